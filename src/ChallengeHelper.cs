@@ -1,3 +1,4 @@
+using Parse = QuaroNor.Parse;
 using QuaroNor;
 using Pathfinding.Serialization.JsonFx;
 using System;

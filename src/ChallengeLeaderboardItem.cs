@@ -1,3 +1,4 @@
+using Parse = QuaroNor.Parse;
 using QuaroNor;
 using QuaroNor.UI;
 using UnityEngine;

@@ -1,4 +1,5 @@
 using DG.Tweening;
+using Parse = QuaroNor.Parse;
 using QuaroNor;
 using System;
 using System.Collections.Generic;

@@ -505,7 +505,7 @@ public class ChallengeScene : MonoBehaviour, BackPressListener, EventListener<Ch
         print("onevent: challenge ending event: " + newEvent.eventType);
         // Remain10 only changes the label. Remain2 stops new plays. Ended refetches the data so
         // the screen switches to the finished layout.
-        if (newEvent.eventType == ChallengeEndingEventType.Remain10)
+        if (newEvent.eventType == ChallengeEndingEventType.Remain5)
         {
             remainingLabel.GetComponent<LeanLocalizedText>().PhraseName = "challenge_ended_soon";
         }

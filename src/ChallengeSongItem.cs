@@ -163,7 +163,7 @@ public class ChallengeSongItem : SongHolderGeneral
     {
         if (User.isSignedIn())
         {
-            RubyAnalytics.logEventActionValue("all_song_play_count", "song_title", songData.title);
+            RubyAnalytics.logEventActionValue("all_song_play_count", "song_title", songData.title, null, 1);
             GameManager.songData = songData;
             SongPreviewer.instance.stop();
             SoundManager.playSoundOnClick();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using QuaroNor;
 using QuaroNor.Parse;
+using QuaroNor.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

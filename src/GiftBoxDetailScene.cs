@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DG.Tweening;
-using JetBrains.Annotations;
 using Lean.Localization;
 using QuaroNor;
 using UnityEngine;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using QuaroNor.Achievement;
 using UnityEngine;
 using Pathfinding.Serialization.JsonFx;
 using QuaroNor;
-using QuaroNor.KingFishing;
 
 //*****UserProterties class is using for tracking user's data*******//
 //***...all data in this class using only for tracking data...******//

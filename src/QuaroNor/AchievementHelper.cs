@@ -66,7 +66,7 @@ namespace QuaroNor
                 {
                     item.achievement.Unlock();
                     // Progress 1 is sent to the backend on unlock regardless of maxLevel.
-                    ParseClient.updateUserAchievement(id, 1);
+                    ParseClient.updateUserAchievement(id, 1, false);
                     return;
                 }
             }
@@ -87,7 +87,7 @@ namespace QuaroNor
                 {
                     if (achievement.Equals(item.achievement))
                     {
-                        ParseClient.updateUserAchievement(item.id, 1);
+                        ParseClient.updateUserAchievement(item.id, 1, false);
                         return;
                     }
                 }

@@ -3,9 +3,6 @@ using QuaroNor.UI;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using TapBattle;
-using QuaroNor.MusicBox;
-using QuaroNor.Database;
-using QuaroNor.KingFishing;
 using Pathfinding.Serialization.JsonFx;
 
 namespace QuaroNor

@@ -1,4 +1,3 @@
-using UI.InGame;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using System.Collections.Generic;
 using Lean.Localization;
 
-using DG.Tweening.Plugins.Options;
 using System.Collections;
 
 using QuaroNor.UI;
@@ -166,7 +165,7 @@ namespace QuaroNor.TwistTheBall {
 				onShowBanner();
 			}
 			videoAdsAvailable = AdsManager.isRewardedVideoAvailable();
-			if(GameSystem.isEditor()) {
+			if(Device.isEditor()) {
 				videoAdsAvailable = true;
 			}
 
@@ -770,7 +769,7 @@ namespace QuaroNor.TwistTheBall {
 		public void onClickBtnContinueAds() {
 			if(locked) return;
 			circleProgressBar.GetComponent<CircleProgressBarSmooth>().pauseCountDown();
-			DOTween.Clear(btnNoThanks);
+			DOTween.Kill(btnNoThanks.transform);
 			SoundManager.playSoundOnClick();
 			if (AdsManager.isRewardedVideoAvailable ()) {
 				FindObjectOfType<AdsManager>().ShowRewardedVideo("revive", (t) =>{
@@ -793,7 +792,7 @@ namespace QuaroNor.TwistTheBall {
 		public void onClickBtnContinueDiamond() {
 			if(locked) return;
 			circleProgressBar.GetComponent<CircleProgressBarSmooth>().pauseCountDown();
-			DOTween.Clear(btnNoThanks);
+			DOTween.Kill(btnNoThanks.transform);
 			SoundManager.playSoundOnClick();
 			if(isContinueForFree) {
 				logEventSongRevival("Diamonds");
@@ -1483,7 +1482,7 @@ namespace QuaroNor.TwistTheBall {
             logEventEndgameAction("home");
             SoundManager.playSoundOnClick();
 
-			string curentThemeSceneName = GameSystem.currentTheme == Theme.Theme1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2";
+			string curentThemeSceneName = GameSystem.currentTheme == Theme.THEME_1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2";
 			if(UnityEngine.SceneManagement.SceneManager.GetSceneByName(curentThemeSceneName).isLoaded) {
 				UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(curentThemeSceneName);
 			}

@@ -68,7 +68,7 @@ namespace QuaroNor.UI
 		private static void Log(object message)
 		{
 			float timeSinceStartup = Time.realtimeSinceStartup;
-			Evvezo.Utils.Utils.Log("DailyReward", timeSinceStartup + ":" + message);
+			QuaroNor.Utils.Log("DailyReward", timeSinceStartup + ":" + message);
 		}
 		
 		/// <summary>

@@ -7,10 +7,7 @@ using UnityEngine.UI;
 using Facebook.Unity;
 
 using QuaroNor.TwistTheBall;
-using JsonFx.Json;
 using DG.Tweening;
-using DG.Tweening.Core.Easing;
-using DG.Tweening.Core;
 using UnityEngine.Purchasing;
 
 using Debug = UnityEngine.Debug;

@@ -263,7 +263,7 @@ namespace QuaroNor.UI
                                                         height);
 
             // Runs after all labels are set, so the refresh sees the new texts.
-            QuaroNor.UI.UppercaseHelper.updateAllObjects();
+            UppercaseHelper.updateAllObjects();
         }
 
         protected override void removeSelf()

@@ -211,14 +211,14 @@ namespace QuaroNor.UI {
                 if (FindObjectOfType<ShopScript>() != null) {
                     FindObjectOfType<ShopScript>().startDisappearanceEffectOnTryBall(() => {
                         SceneManager.LoadSceneAsync(
-                            GameSystem.currentTheme == THEME.THEME_1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2",
+                            GameSystem.currentTheme == Theme.THEME_1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2",
                             LoadSceneMode.Additive);
                     });
                 } else if (FindObjectOfType<FreeShop>() != null) {
 
                     FindObjectOfType<FreeShop>().startDisappearanceEffect(() => {
                         SceneManager.LoadSceneAsync(
-                            GameSystem.currentTheme == THEME.THEME_1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2",
+                            GameSystem.currentTheme == Theme.THEME_1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2",
                             LoadSceneMode.Additive);
                         FindObjectOfType<FreeShop>().setDisappeared();
                     });

@@ -85,8 +85,8 @@ namespace QuaroNor.UI {
 		}
 
 		void loadGameplayScene() {
-			GameManager.setGameMode(GameMode.Story);
-			var sceneName = GameSystem.currentTheme == Theme.ONE ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2";
+			GameManager.setGameMode(GameMode.NORMAL);
+			var sceneName = GameSystem.currentTheme == Theme.THEME_1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2";
 			SceneManager.LoadSceneAsync(sceneName);
 		}
 

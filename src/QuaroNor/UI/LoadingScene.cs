@@ -7,8 +7,6 @@ using QuaroNor.Parse;
 using Lean.Localization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Utilities;
-using MiniJSON;
 using System.Text;
 using QuaroNor;
 using System.IO;
@@ -322,7 +320,7 @@ namespace QuaroNor.UI
                 {
                     GameManager.songData = song;
                     Log ("load gameplay scene");
-                    string gameplay = GameSystem.currentTheme == Theme.Theme1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2";
+                    string gameplay = GameSystem.currentTheme == Theme.THEME_1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2";
                     SceneManager.LoadSceneAsync(gameplay);
                     break;
                 }

@@ -93,7 +93,7 @@ namespace QuaroNor.UI
 					setSongUnlocked (songData);
 				} 
 				else {
-					descriptionText.updateValues(songData.starsToUnlock.ToString());
+					descriptionText.updateValues(new string[] { songData.starsToUnlock.ToString() });
 					bool isUnlockSongByDiamond = RemoteConfig.getInstance().getConfigUnlockSongByDiamond();
 					iconLock.SetActive(!isUnlockSongByDiamond);
 					btnUnlock.GetComponentInChildren<LeanLocalizedText>().enabled = true;
@@ -392,7 +392,7 @@ namespace QuaroNor.UI
 		}
 
 		public void setLocked() {
-			descriptionText.updateValues(songData.starsToUnlock.ToString());
+			descriptionText.updateValues(new string[] { songData.starsToUnlock.ToString() });
 			bool isUnlockSongByDiamond = RemoteConfig.getInstance().getConfigUnlockSongByDiamond();
 			iconLock.SetActive(!isUnlockSongByDiamond);
 			btnUnlock.GetComponentInChildren<LeanLocalizedText>().enabled = true;

@@ -40,7 +40,7 @@ namespace QuaroNor.UI
 
 		IEnumerator loadGameplayScene() {
 			GameManager.setGameMode (GameMode.ENDLESS);
-			FindObjectOfType<Songbook> ().disappearNDestroy ();
+			FindObjectOfType<Songbook> ().disappearNDestroy (null);
 			// Waits 0.7 s for the songbook to leave before loading the theme additively.
 			yield return new WaitForSeconds (0.7f);
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DG.Tweening;
-using Lean.Touch;
 using QuaroNor;
 using QuaroNor.UI;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Lean.Touch;
 using QuaroNor;
 using QuaroNor.UI;
 using UnityEngine;
@@ -38,7 +37,7 @@ namespace QuaroNor.UI
                 FindObjectOfType<Songbook>().isAnimating = true;
                 SongHelper.loadSong(songData, delegate
                 {
-                    GameManager.setGameMode(SongModel.GameMode.SinglePlayer);
+                    GameManager.setGameMode(GameMode.NORMAL);
                     FindObjectOfType<UnlockedSongScene>().closeDialog(delegate
                     {
                         FindObjectOfType<Songbook>().startDisappearanceEffect(delegate

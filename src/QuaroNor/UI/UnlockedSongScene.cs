@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Lean.Localization;
 using QuaroNor;
-using QuaroNor.Database;
 using QuaroNor.UI;
 using System;
 using System.Collections.Generic;

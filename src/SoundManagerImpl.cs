@@ -1,0 +1,23 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// A player for the song of a round or a preview.
+/// </summary>
+public interface SoundManagerImpl
+{
+    void init();
+    void loadSong(MonoBehaviour behaviour, SongData songData, bool playOnLoaded, float position, Action callback);
+    void pause();
+    void play();
+    bool isPlaying();
+    void unPause();
+    void seekTo(float time);
+    void setVolume(float volume);
+    void stop();
+    void unloadSong();
+    void fadeOutMusic(int time);
+    void resetVelocity();
+    void setMusicSpeed(float percent);
+    float currentTime();
+}
