@@ -7,6 +7,11 @@ public static class Constant
 {
     public static bool DEBUG_MODE = false;
 
+    /// <summary>
+    /// The game server, from the environment variable GAME_SERVER_URL; this machine by default.
+    /// </summary>
+    public static string SERVER_URL = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://127.0.0.1:8765";
+
     public static string APP_ID;
     public static string APPFLYER_KEY = "appsflyer-dev-key";
     public static string LINK_SHARE;

@@ -40,7 +40,7 @@ namespace CloudOnce
         /// <summary>The signed-in account id, or null.</summary>
         public static string SignedInId { get; internal set; }
 
-        /// <summary>Progress (0-100) of each achievement by id.</summary>
+        /// <summary>Progress (0-100) of each achievement on the game service, by id.</summary>
         public static readonly Dictionary<string, double> AchievementProgress = new Dictionary<string, double>();
         /// <summary>Best submitted score of each leaderboard by id.</summary>
         public static readonly Dictionary<string, long> BestScores = new Dictionary<string, long>();
@@ -67,8 +67,10 @@ namespace CloudOnce.Internal
 
         public UnifiedAchievement(string internalId, string platformId) { ID = internalId; PlatformID = platformId; }
 
-        public double Progress { get { double p; return CloudOnceStandIn.AchievementProgress.TryGetValue(ID, out p) ? p : 0; } }
-        public bool IsUnlocked { get { return Progress >= 100; } }
+        /// <summary>Progress (0-100) kept on the device, also while signed out.</summary>
+        public double Progress { get { return PlayerPrefs.GetFloat("cloudonce_progress_" + ID, 0); } }
+        /// <summary>Unlocked on the game service (only while signed in).</summary>
+        public bool IsUnlocked { get { double p; return CloudOnceStandIn.AchievementProgress.TryGetValue(ID, out p) && p >= 100; } }
 
         public void Unlock(Action<CloudRequestResult<bool>> onComplete = null) { setProgress(100, "Unlock", onComplete); }
 
@@ -81,8 +83,11 @@ namespace CloudOnce.Internal
 
         void setProgress(double percent, string what, Action<CloudRequestResult<bool>> onComplete)
         {
-            if (!Cloud.IsSignedIn) { done(onComplete, "Can't " + what + " " + ID + ": not signed in"); return; }
-            CloudOnceStandIn.AchievementProgress[ID] = Math.Max(Progress, percent);
+            PlayerPrefs.SetFloat("cloudonce_progress_" + ID, (float)Math.Max(Progress, percent));
+            if (!Cloud.IsSignedIn) { done(onComplete, what + " " + ID + " kept on the device: not signed in"); return; }
+            double service;
+            CloudOnceStandIn.AchievementProgress.TryGetValue(ID, out service);
+            CloudOnceStandIn.AchievementProgress[ID] = Math.Max(service, percent);
             Debug.Log("[CloudOnce] " + what + " " + ID + ": progress " + Progress + "%" + (IsUnlocked ? " (unlocked)" : ""));
             done(onComplete, null);
         }
