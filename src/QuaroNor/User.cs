@@ -1,7 +1,6 @@
 using System;
 using QuaroNor.UI;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using TapBattle;
 using Pathfinding.Serialization.JsonFx;
 

@@ -237,6 +237,3 @@ namespace UnityEngine
         public static float value { get { return (float)random.NextDouble(); } }
     }
 }
-
-// Imported by the scripts; nothing from it is used.
-namespace UnityEngine.SocialPlatforms { }

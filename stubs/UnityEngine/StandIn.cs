@@ -219,6 +219,8 @@ namespace UnityEngine
                 if (co.stopped || co.done) continue;
                 if (co.owner == null || !co.owner.gameObject.activeInHierarchy) { co.stopped = true; continue; }
                 if (co.waitEndOfFrame != endOfFrame) continue;
+                // One that started or stepped during this frame's Update resumes next frame.
+                if (!endOfFrame && co.lastStepFrame == Time.frameCount) continue;
                 step(co, true);
             }
             coroutines.RemoveAll(c => c.stopped || c.done);
@@ -240,6 +242,7 @@ namespace UnityEngine
             if (resumed && waiting(co)) return;
             co.current = null;
             co.waitEndOfFrame = false;
+            co.lastStepFrame = Time.frameCount;
             while (!co.stopped && co.stack.Count > 0)
             {
                 IEnumerator top = co.stack.Peek();
@@ -414,6 +417,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object current;
         internal bool stopped, done, waitEndOfFrame;
+        internal int lastStepFrame = -1;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
     }
