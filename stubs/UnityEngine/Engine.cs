@@ -210,6 +210,9 @@ namespace UnityEngine
         public static Object Load(string path, Type type)
         {
             string name = Path.GetFileName(path);
+            Func<Object> make;
+            Object registered = StandIn.resources.TryGetValue(path, out make) ? make() : null;
+            if (type.IsInstanceOfType(registered)) return registered;
             if (type == typeof(TextAsset) || type == typeof(Object))
             {
                 string dir = Path.Combine(root, Path.GetDirectoryName(path) ?? "");

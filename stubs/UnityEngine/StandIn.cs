@@ -18,6 +18,7 @@ namespace UnityEngine
         static List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
         internal static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
+        internal static readonly Dictionary<string, Func<Object>> resources = new Dictionary<string, Func<Object>>();
         internal static SceneData buildingScene;
         internal static int pendingWebRequests;
 
@@ -31,6 +32,10 @@ namespace UnityEngine
 
         /// <summary>Registers what a scene holds: run when SceneManager loads that name.</summary>
         public static void RegisterScene(string name, Action builder) { sceneBuilders[name] = builder; }
+
+        /// <summary>Registers an asset under Resources that is not in src/Resources (the art is
+        /// missing): Resources.Load of that path gives what make returns, if of the type asked for.</summary>
+        public static void RegisterResource(string path, Func<Object> make) { resources[path] = make; }
 
         /// <summary>Makes a prefab (an asset, outside every scene) built by the given action.</summary>
         public static GameObject Prefab(string name, Action<GameObject> build)
@@ -47,6 +52,7 @@ namespace UnityEngine
             coroutines.Clear();
             toDestroy.Clear();
             sceneBuilders.Clear();
+            resources.Clear();
             exceptions.Clear();
             pendingWebRequests = 0;
             Time.reset();
