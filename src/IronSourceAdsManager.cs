@@ -231,7 +231,7 @@ public class IronSourceAdsManager : MonoBehaviour {
 
     void InterstitialAdShowSucceededEvent () {
         SingletonMono<AdsService>.Instance.ResetDefaultInterstitialAds();
-        SingletonMono<AdsService>.instance.LogIncFullAds ();
+        SingletonMono<AdsService>.Instance.LogIncFullAds ();
         paramData.Clear ();
         paramData["from"] = "IronSource";
         paramData["status"] = "show_success";
@@ -361,7 +361,7 @@ public class IronSourceAdsManager : MonoBehaviour {
         SingletonMono<AdsService>.Instance.LogEvent(EVENT_REWARD_VIDEO, paramData);
         // The video-ad counter and "videoads_show" are advanced when the video opens, whether or
         // not it is later rewarded.
-        SingletonMono<AdsService>.instance.LogIncVideoAds ();
+        SingletonMono<AdsService>.Instance.LogIncVideoAds ();
         logEvent (EVENT_REWARD_VIDEO, STATE_SHOW);
     }
 

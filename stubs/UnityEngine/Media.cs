@@ -62,6 +62,7 @@ namespace UnityEngine
     {
         /// <summary>Length in seconds; 0 when unknown (a placeholder plays on until stopped).</summary>
         public float length;
+        public bool UnloadAudioData() { return true; }
     }
 
     public class AudioSource : Behaviour

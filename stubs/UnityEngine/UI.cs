@@ -157,6 +157,7 @@ namespace UnityEngine.UI
         public Type type;
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
+        public void SetNativeSize() { if (m_Sprite != null) rectTransform.sizeDelta = m_Sprite.rect.size; }
     }
 
     public class RawImage : MaskableGraphic

@@ -161,7 +161,7 @@ namespace QuaroNor.TwistTheBall {
 		}
 
         void Start () {
-			if(SingletonMono<AdsService>.instance.displayOrLoadBanner()) {
+			if(SingletonMono<AdsService>.Instance.displayOrLoadBanner()) {
 				onShowBanner();
 			}
 			videoAdsAvailable = AdsManager.isRewardedVideoAvailable();
@@ -1600,9 +1600,9 @@ namespace QuaroNor.TwistTheBall {
 		void OnDestroy() {
 			if(SingletonMono<AdsService>.IsInstanceValid()){
 				if(destroyBannerOnDisable){
-					SingletonMono<AdsService>.instance.destroyBanner();
+					SingletonMono<AdsService>.Instance.destroyBanner();
 				}else{
-					SingletonMono<AdsService>.instance.hideBanner();
+					SingletonMono<AdsService>.Instance.hideBanner();
 				}
 			}
 

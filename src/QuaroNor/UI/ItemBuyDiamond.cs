@@ -35,7 +35,7 @@ namespace QuaroNor.UI {
             SoundManager.playSoundOnClick();
             // The purchase is only started here by product id. Diamonds are credited elsewhere
             // when the store confirms the purchase.
-            IAPManager.getInstance().OnPurchaseClicked(data.productId);
+            IAPManager.getInstance().purchaseProduct(data.productId);
         }
     }
 }
