@@ -39,9 +39,9 @@ public class FacebookHelper
 						object value = key == "access_token" ? (object)"***" : result.ResultDictionary[key];
 						Log("key: " + key + ", value: " + value);
 					}
-					// Only a null Error counts as success; the logged-in flag is saved only in
-					// that case.
-					bool success = result.Error == null;
+					// Only a log-in with no error that was not cancelled counts as success; the
+					// logged-in flag is saved only in that case.
+					bool success = result.Error == null && !result.Cancelled;
 					if (success)
 					{
 						PlayerPrefs.SetInt("prefs_logged_in_fb", 1);

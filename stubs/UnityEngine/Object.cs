@@ -141,6 +141,7 @@ namespace UnityEngine
                     if (req != null && GetComponent(req) == null) AddComponent(req);
             if (typeof(Transform).IsAssignableFrom(type)) return transform;
             var c = (Component)Activator.CreateInstance(type, true);
+            StandIn.serializationDefaults(c);
             c.gameObject = this;
             components.Add(c);
             if (activeInHierarchy) StandIn.awakeAndEnable(c);

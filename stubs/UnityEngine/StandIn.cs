@@ -48,6 +48,7 @@ namespace UnityEngine
             toDestroy.Clear();
             sceneBuilders.Clear();
             exceptions.Clear();
+            Debug.messages.Clear();
             pendingWebRequests = 0;
             Time.reset();
             Input.reset();
@@ -365,6 +366,20 @@ namespace UnityEngine
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     yield return f;
                 }
+        }
+
+        /// <summary>As Unity's serializer does for a new component: empty arrays and lists, and
+        /// serializable classes, where a serialized field is null.</summary>
+        internal static void serializationDefaults(object target)
+        {
+            foreach (FieldInfo f in serializedFields(target.GetType()))
+            {
+                if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(string)) continue;
+                if (f.FieldType.IsArray) f.SetValue(target, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                else if (f.FieldType.IsClass && f.FieldType.GetConstructor(Type.EmptyTypes) != null
+                    && (f.FieldType.IsGenericType && typeof(IList).IsAssignableFrom(f.FieldType) || f.FieldType.GetCustomAttribute<SerializableAttribute>() != null))
+                    f.SetValue(target, Activator.CreateInstance(f.FieldType));
+            }
         }
 
         static void copyFields(object source, object target, Dictionary<object, object> map)
