@@ -420,7 +420,7 @@ namespace QuaroNor.TwistTheBall {
 			}
 			btnNoThanks.SetActive(false);
 			circleProgressBar.SetActive(false);
-			Text priceText = btnContinueDiamond.transform.GetChild(1).GetComponentInChildren<Text>();
+			Text priceText = btnContinueDiamond.transform.GetChild(1).GetComponentInChildren<Text>(true);
 			priceText.text = "-" + Diamond.diamondNeedToContinue;
 
 			if(isEndlessRestart) {
