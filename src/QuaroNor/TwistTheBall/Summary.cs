@@ -763,7 +763,7 @@ namespace QuaroNor.TwistTheBall {
 
 		void moveOutResultButtons(TweenCallback callback = null){
 			TweenUtils.moveObjects(resultButtons, -1080f, Ease.InQuad, false, callback);
-			TweenUtils.moveObjects(new List<GameObject>(){ btnLeaderboard.gameObject}, -1080f, Ease.InQuad, false, callback);
+			TweenUtils.moveObjects(new List<GameObject>(){ btnLeaderboard.gameObject}, -1080f, Ease.InQuad, false);
 		}
 
 		public void onClickBtnContinueAds() {
@@ -1033,7 +1033,7 @@ namespace QuaroNor.TwistTheBall {
 
 		void awardDiamonds(int amount) {
 			DG.Tweening.DOTween.Kill(transformDiamondReward.Find("Text"), false);
-			transformDiamondReward.GetComponentInChildren<Text>().text = "+" + (currentRewardDiamond += amount);
+			transformDiamondReward.GetComponentInChildren<Text>(true).text = "+" + (currentRewardDiamond += amount);
 			transformDiamondReward.Find("Text").DOScale(1.6f, 0.08f).SetLoops(2, LoopType.Yoyo);
 		}
 
