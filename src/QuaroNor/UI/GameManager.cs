@@ -242,6 +242,8 @@ namespace QuaroNor.UI
             }
             if (isPlaying)
             {
+                // Read again: a new endless lap has sent the song back to its start.
+                time = songTime();
                 float from = lastLandTime, to = notes[nextNote].time;
                 float progress = Mathf.Clamp01((time - from) / Mathf.Max(0.01f, to - from));
                 player.moveTo((lapOffset + time) * baseSpeed, JUMP_HEIGHT * 4 * progress * (1 - progress));
@@ -483,7 +485,8 @@ namespace QuaroNor.UI
         /// <summary>
         /// Lays out a platform for each note still to come: at the note's time along the way, in
         /// its side's lane, as long as the base length and the current head and tail; a checkpoint
-        /// note's platform carries a diamond. Passed platforms are hidden.
+        /// note's platform carries a diamond. Passed platforms are hidden. A platform (prefab) holds
+        /// its cube and the children "ComboHolder" (PerfectPoint) and "CompletionPoint".
         /// </summary>
         public void startRenderPlatforms()
         {
