@@ -29,6 +29,9 @@ namespace UnityEngine
 
         public static int frameCount { get { return Time.frameCount; } }
 
+        /// <summary>Web requests sent and not answered yet.</summary>
+        public static int PendingWebRequests { get { return pendingWebRequests; } }
+
         /// <summary>Registers what a scene holds: run when SceneManager loads that name.</summary>
         public static void RegisterScene(string name, Action builder) { sceneBuilders[name] = builder; }
 
