@@ -8,7 +8,7 @@ namespace QuaroNor.UI
     /// </summary>
     public class DiamondUIDirector : MonoBehaviour
     {
-        void Start()
+        void OnEnable()
         {
             updateUI();
         }

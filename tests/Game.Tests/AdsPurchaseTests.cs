@@ -1,0 +1,223 @@
+using System.Linq;
+using Evvezo.Utils;
+using QuaroNor;
+using QuaroNor.TwistTheBall;
+using QuaroNor.UI;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Ads and in-app purchases: the diamond store, the remove-ads item, the free diamonds.</summary>
+    public class AdsPurchaseTests : EngineTest
+    {
+        const string STORE = "TwistTheBall-PlatformJumper/Scene/DiamondStore";
+        const string REWARDED = "TwistTheBall-PlatformJumper/Scene/DialogDiamondRewarded";
+        const string SERVER_PRODUCTS = "{\"result\":[{\"productId\":\"diamond_pack_2\",\"value\":550,\"productType\":\"Consumable\"}," +
+            "{\"productId\":\"diamond_pack_1\",\"value\":100,\"productType\":\"Consumable\"}]}";
+
+        /// <summary>What the boot leaves: the ads object (LoadingScene.initAds), the main user and
+        /// the server's product list with the ad-free product (ParseClient.getIAPProducts).</summary>
+        static AdsManager boot()
+        {
+            var ads = Kit.obj("AdsManager").AddComponent<AdsManager>();
+            Object.DontDestroyOnLoad(ads.gameObject);
+            ads.requestInterstitial();
+            User.initializeMainUser();
+            IAPManager.products = IAPProduct.parse(SERVER_PRODUCTS);
+            IAPManager.products.Add(new IAPProduct(IAPManager.AD_FREE_PRODUCT_ID, 0, ProductType.NonConsumable));
+            UiScenes.registerDialog();
+            return ads;
+        }
+
+        /// <summary>The screen under the store: the diamond counter and the collecting effect's holder.</summary>
+        static Text counter()
+        {
+            var group = Kit.obj("Diamond Group");
+            Kit.obj("Icon", group.transform, typeof(Image));
+            var count = Kit.text("Count", group.transform);
+            group.AddComponent<DiamondUIDirector>();
+            Kit.obj("Diamond Holder");
+            return count;
+        }
+
+        static GameObject diamonds(string name, Transform parent, int count)
+        {
+            var group = Kit.obj(name, parent);
+            for (int i = 0; i < count; i++) Kit.obj("Diamond", group.transform, typeof(Image));
+            return group;
+        }
+
+        static void registerStore()
+        {
+            GameObject row = StandIn.Prefab("ItemBuyDiamond", go =>
+            {
+                var item = go.AddComponent<ItemBuyDiamond>();
+                item.textValue = Kit.text("Value", go.transform);
+                item.textPrice = Kit.text("Price", go.transform);
+                item.iconGroups = Kit.obj("Icon Group", go.transform);
+                for (int i = 0; i < 3; i++) diamonds("Icons" + i, item.iconGroups.transform, i + 2);
+                Kit.button("Buy", go.transform).onClick.AddPersistentListener(item, "onClickButtonBuy");
+            });
+            StandIn.RegisterScene(STORE, () =>
+            {
+                var go = Kit.inactive("DialogDiamondStore");
+                go.AddComponent<Image>();
+                var panel = Kit.obj("Panel", go.transform, typeof(CanvasGroup));
+                var store = go.AddComponent<DialogDiamondStoreScript>();
+                store.title = Kit.text("Title", panel.transform);
+                var require = Kit.inactive("RequireTitle", panel.transform);
+                require.AddComponent<Text>();
+                store.requireTitle = require.AddComponent<LocalizedMappingText>();
+                store.requireTitle.PhraseName = "diamond_required_to_continue";
+                store.verticleGroup = Kit.obj("Items", panel.transform).transform;
+                store.loadingIndicator = Kit.obj("Loading", store.verticleGroup);
+                var free = Kit.inactive("ItemGetDiamondFree", store.verticleGroup);
+                store.itemDiamondFree = free.AddComponent<ItemGetDiamondFree>();
+                store.itemDiamondFree.value = Kit.text("Value", free.transform);
+                Kit.button("Watch", free.transform).onClick.AddPersistentListener(store.itemDiamondFree, "onClickButtonGetDiamondFree");
+                store.touchBlocker = Kit.obj("Touch Blocker", go.transform, typeof(Image)).GetComponent<Image>();
+                store.touchBlocker.raycastTarget = false;
+                store.prefabItemDiamond = row;
+                Kit.button("Close", panel.transform).onClick.AddPersistentListener(store, "onClickButtonClose");
+                go.SetActive(true);
+            });
+        }
+
+        static void registerDiamondRewarded()
+        {
+            StandIn.RegisterScene(REWARDED, () =>
+            {
+                var go = Kit.inactive("DialogDiamondRewarded");
+                go.AddComponent<Image>();
+                var panel = Kit.obj("Panel", go.transform);
+                var dialog = go.AddComponent<DialogDiamondRewarded>();
+                var got = Kit.text("GotReward", panel.transform);
+                dialog.textGotReward = got.gameObject.AddComponent<LocalizedMappingText>();
+                dialog.textGotReward.PhraseName = "you_got_reward";
+                dialog.rewardValue = Kit.text("Value", panel.transform);
+                dialog.diamondGroup = diamonds("Diamonds", panel.transform, 5).transform;
+                Kit.button("Claim", panel.transform).onClick.AddPersistentListener(dialog, "onClickButtonClose");
+                go.SetActive(true);
+            });
+        }
+
+        static ItemBuyDiamond[] rows() { return Object.FindObjectsOfType<ItemBuyDiamond>(); }
+
+        static Button button(Component c, string name) { return c.transform.Find(name).GetComponent<Button>(); }
+
+        [Fact]
+        public void TheStoreListsTheServerPacksAndOnlyAPaidPurchaseCreditsDiamondsThroughTheCollectingEffect()
+        {
+            boot();
+            StandInStore.prices["diamond_pack_2"] = 4.99m;
+            Text count = counter();
+            registerStore();
+            SongHolder.openDiamondStore();
+            Assert.True(Kit.until(() => rows().Length == 2, 30));
+            ItemBuyDiamond[] shown = rows().OrderBy(r => r.transform.GetSiblingIndex()).ToArray();
+            Assert.Equal(new[] { "X100", "X550" }, shown.Select(r => r.textValue.text));
+            Assert.Equal(new[] { "$0.99", "$4.99" }, shown.Select(r => r.textPrice.text));
+            Assert.Equal("0", count.text);
+
+            Kit.tap(button(shown[1], "Buy"));
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 1, 30));
+            Assert.Equal("PaymentDeclined", Object.FindObjectOfType<DialogSampleScript>().dialogBody.text);
+            Kit.tap(UiScenes.dialogButtons()[0]);
+            Assert.True(Kit.until(() => !SceneManager.GetSceneByName(UiScenes.DIALOG).isLoaded, 60));
+            Assert.Equal(0, User.main.diamonds);
+
+            StandInStore.succeedNextPurchase();
+            Kit.tap(button(shown[1], "Buy"));
+            Assert.True(Kit.until(() => User.main.diamonds == 550, 30));
+            Assert.Equal("0", count.text);
+            Assert.True(Kit.until(() => count.text == "550" && count.gameObject.activeInHierarchy, 300));
+            Assert.False(Object.FindObjectOfType<DialogDiamondStoreScript>().touchBlocker.raycastTarget);
+            StandIn.Frame();
+            Assert.Single(Object.FindObjectsOfType<DiamondUIDirector>());
+        }
+
+        [Fact]
+        public void AnInterstitialLetsItsCallerGoOnAndTheNextWaitsOutTheInterval()
+        {
+            AdsManager ads = boot();
+            Assert.True(Kit.until(() => ads.checkAllConditionsForIntersitial(), 10));
+            bool done = false;
+            ads.StartCoroutine(ads.showInterstitial(0.3f, () => done = true));
+            Assert.True(Kit.until(() => done, 60));
+            Assert.Equal("interstitial", IronSourceStandIn.shownAds.Single());
+            Assert.True(Kit.until(() => IronSource.Agent.isInterstitialReady(), 10));
+            Assert.False(ads.checkAllConditionsForIntersitial());
+            StandIn.RunSeconds(AdsManager.INTERSTITIAL_INTERVAL);
+            Assert.True(ads.checkAllConditionsForIntersitial());
+            Assert.Equal(1, UserProperties.totalInterstitialViews);
+        }
+
+        [Fact]
+        public void BuyingRemoveAdsStopsInterstitialsAndTheBanner()
+        {
+            AdsManager ads = boot();
+            var go = Kit.inactive("ItemRemoveAds");
+            var item = go.AddComponent<ItemRemoveAdsScript>();
+            item.textPrice = Kit.text("Price", go.transform);
+            item.purchasedGroup = Kit.obj("Purchased", go.transform);
+            item.buyGroup = Kit.obj("Buy Group", go.transform);
+            Button buy = Kit.button("Buy", item.buyGroup.transform);
+            buy.onClick.AddPersistentListener(item, "onClickButtonBuy");
+            go.SetActive(true);
+            Assert.True(Kit.until(() => item.textPrice.text == "$0.99" && ads.checkAllConditionsForIntersitial(), 30));
+            SingletonMono<AdsService>.Instance.displayOrLoadBanner();
+            Assert.True(Kit.until(() => IronSourceStandIn.bannerState == "shown", 10));
+
+            StandInStore.succeedNextPurchase();
+            Kit.tap(buy);
+            Assert.True(Kit.until(() => item.purchasedGroup.activeSelf, 30));
+            Assert.False(item.buyGroup.activeSelf);
+            Assert.False(ads.checkAllConditionsForIntersitial());
+            Assert.Equal("destroyed", IronSourceStandIn.bannerState);
+            Assert.False(SingletonMono<AdsService>.Instance.displayOrLoadBanner());
+            StandIn.RunFrames(5);
+            Assert.Equal("destroyed", IronSourceStandIn.bannerState);
+        }
+
+        [Fact]
+        public void TheFreeDiamondsVideoCreditsItsDiamondsOnlyWhenAVideoCanBeShown()
+        {
+            boot();
+            Text count = counter();
+            registerStore();
+            registerDiamondRewarded();
+            SongHolder.openDiamondStore();
+            Assert.True(Kit.until(() => Object.FindObjectOfType<ItemGetDiamondFree>() != null, 10));
+            var free = Object.FindObjectOfType<ItemGetDiamondFree>();
+            StandIn.Frame();
+            Assert.Equal("X5", free.value.text);
+
+            IronSourceStandIn.rewardedVideoUnavailable = true;
+            StandIn.Frame();
+            Kit.tap(button(free, "Watch"));
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 1, 30));
+            Kit.tap(UiScenes.dialogButtons()[0]);
+            Assert.True(Kit.until(() => !SceneManager.GetSceneByName(UiScenes.DIALOG).isLoaded, 60));
+            Assert.Empty(IronSourceStandIn.shownAds);
+
+            IronSourceStandIn.rewardedVideoUnavailable = false;
+            Assert.True(Kit.until(() => AdsManager.isRewardedVideoAvailable(), 10));
+            Kit.tap(button(free, "Watch"));
+            Assert.True(Kit.until(() => Object.FindObjectOfType<DialogDiamondRewarded>() != null, 30));
+            var dialog = Object.FindObjectOfType<DialogDiamondRewarded>();
+            StandIn.Frame();
+            Assert.Equal("+5", dialog.rewardValue.text);
+            Assert.Equal(0, User.main.diamonds);
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(button(dialog.transform.GetChild(0), "Claim"));
+            Assert.True(Kit.until(() => !SceneManager.GetSceneByName(REWARDED).isLoaded, 300));
+            Assert.Equal(5, User.main.diamonds);
+            Assert.True(Kit.until(() => count.text == "5" && count.gameObject.activeInHierarchy, 300));
+            Assert.Equal("rewarded_video:DefaultRewardedVideo", IronSourceStandIn.shownAds.Single());
+        }
+    }
+}
