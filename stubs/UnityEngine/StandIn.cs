@@ -49,7 +49,6 @@ namespace UnityEngine
             sceneBuilders.Clear();
             exceptions.Clear();
             Debug.messages.Clear();
-            pendingWebRequests = 0;
             Time.reset();
             Input.reset();
             UnityEngine.Random.InitState(1);

@@ -57,6 +57,8 @@ namespace Game.Tests
                     else if (v is IDictionary d) foreach (object item in items) d.Add(((dynamic)item).Key, ((dynamic)item).Value);
                 }
                 if (!p.Key.IsInitOnly) p.Key.SetValue(null, v);
+                // A queue's action that was running when the engine was reset never completes.
+                if (v is QuaroNor.ActionQueue queue) queue.clear();
             }
             Screen.width = 1080;
             Screen.height = 1920;
