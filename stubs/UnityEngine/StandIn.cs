@@ -58,7 +58,6 @@ namespace UnityEngine
             resources.Clear();
             exceptions.Clear();
             Debug.messages.Clear();
-            pendingWebRequests = 0;
             Time.reset();
             Input.reset();
             UnityEngine.Random.InitState(1);
