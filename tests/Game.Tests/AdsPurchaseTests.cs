@@ -184,6 +184,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheResultScreenShowsTheBannerAndDestroysItWhenThePlayerGoesHome()
+        {
+            Scenes.boot();
+            Kit.obj("AdsManager").AddComponent<AdsManager>().requestInterstitial();
+            GameManager.songData = SongData.songList.First(s => s.songId == "sunrise_steps");
+            SceneManager.LoadSceneAsync(Scenes.THEME1);
+            StandIn.RunSeconds(1);
+            Scenes.touch(0);
+            GameManager game = Object.FindObjectOfType<GameManager>();
+            Scenes.touch(1 - game.mainTrack.notes[1].side);
+
+            Assert.True(Kit.until(() => IronSourceStandIn.bannerState == "shown", 300));
+            Summary summary = Object.FindObjectOfType<Summary>();
+            Assert.True(Kit.until(() => summary.buttonHome.gameObject.activeInHierarchy, 600));
+            Kit.tap(summary.buttonHome.GetComponent<Button>());
+            Assert.True(Kit.until(() => summary == null, 600));
+            Assert.Equal("destroyed", IronSourceStandIn.bannerState);
+        }
+
+        [Fact]
         public void TheFreeDiamondsVideoCreditsItsDiamondsOnlyWhenAVideoCanBeShown()
         {
             boot();

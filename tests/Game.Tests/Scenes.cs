@@ -29,6 +29,7 @@ namespace Game.Tests
             Device.initialize();
             SongData.buildSongList();
             GameManagerSetting.init();
+            GradientController.createGradientBackground();
             StandIn.RegisterResource("Trail", () => StandIn.Prefab("Trail", g => g.AddComponent<TrailRenderer>()));
             StandIn.RegisterResource("Light Emitter", () => StandIn.Prefab("Light Emitter", g => g.AddComponent<ParticleSystem>()));
             foreach (SongData song in SongData.songList.Where(s => s.isLocalSong()))
