@@ -1,3 +1,4 @@
+using Evvezo.Utils;
 using System.Collections.Generic;
 using QuaroNor;
 using QuaroNor.UI;
@@ -11,8 +12,6 @@ using UnityEngine.UI;
 /// </summary>
 public class GameSystem : MonoBehaviour
 {
-    private static GameSystem _instance;
-
     public static string currentScene { get; set; }
     public static Theme currentTheme;
     public static int graphicLevel = 2;
@@ -37,16 +36,7 @@ public class GameSystem : MonoBehaviour
 
     public static GameSystem instance
     {
-        get
-        {
-            if (_instance == null)
-            {
-                GameObject go = new GameObject("GameSystem");
-                DontDestroyOnLoad(go);
-                _instance = go.AddComponent<GameSystem>();
-            }
-            return _instance;
-        }
+        get { return SingletonMono<GameSystem>.Instance; }
     }
 
     void Awake()

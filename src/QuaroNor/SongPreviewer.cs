@@ -1,3 +1,4 @@
+using Evvezo.Utils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -62,8 +63,6 @@ namespace QuaroNor
     /// </summary>
     public class SongPreviewer : MonoBehaviour
     {
-        private static SongPreviewer _instance;
-
         public PreviewData previewData;
         private float duration;
 
@@ -74,16 +73,7 @@ namespace QuaroNor
 
         public static SongPreviewer instance
         {
-            get
-            {
-                if (_instance == null)
-                {
-                    GameObject go = new GameObject("SongPreviewer");
-                    DontDestroyOnLoad(go);
-                    _instance = go.AddComponent<SongPreviewer>();
-                }
-                return _instance;
-            }
+            get { return SingletonMono<SongPreviewer>.Instance; }
         }
 
         public static PreviewData createPreviewData(SongData songData, Action<float> onProgress, Action<bool> onStop)

@@ -1,3 +1,4 @@
+using Evvezo.Utils;
 using UnityEngine;
 
 namespace QuaroNor
@@ -10,24 +11,13 @@ namespace QuaroNor
     {
         private const string PREFS_SOUND_FX = "soundfx_setting";
 
-        private static SoundManager _instance;
-
         public SoundManagerImpl soundImpl;
         public AudioClip clickClip;
         private AudioSource effectSource;
 
         public static SoundManager instance
         {
-            get
-            {
-                if (_instance == null)
-                {
-                    GameObject go = new GameObject("SoundManager");
-                    DontDestroyOnLoad(go);
-                    _instance = go.AddComponent<SoundManager>();
-                }
-                return _instance;
-            }
+            get { return SingletonMono<SoundManager>.Instance; }
         }
 
         void Awake()
