@@ -163,13 +163,20 @@ namespace Game.Tests
             s.resultButtons = new List<GameObject> { s.btnRestart.gameObject, s.buttonHome.gameObject };
             s.btnPosition = Kit.obj("ButtonPosition", t).transform;
             s.btnPositionWithBanner = Kit.obj("ButtonPositionWithBanner", t).transform;
-            GameObject user = Kit.obj("UserInfo", t);
-            s.userInfo = user.AddComponent<UserInfoGroupDirector>();
-            s.userInfo.avatarImage = Kit.obj("Avatar", user.transform, typeof(Image), typeof(NetworkAvatar)).GetComponent<NetworkAvatar>();
-            s.userInfo.displayNameDirector = Kit.obj("Name", user.transform, typeof(TextShrinkDirector)).GetComponent<TextShrinkDirector>();
-            s.userInfo.displayNameDirector.textObject = Kit.text("Text", user.transform);
+            s.userInfo = userInfo(t);
             root.SetActive(true);
             return s;
+        }
+
+        /// <summary>The player's avatar and name, as the menus show them.</summary>
+        public static UserInfoGroupDirector userInfo(Transform parent)
+        {
+            GameObject user = Kit.obj("UserInfo", parent);
+            var info = user.AddComponent<UserInfoGroupDirector>();
+            info.avatarImage = Kit.obj("Avatar", user.transform, typeof(Image), typeof(NetworkAvatar)).GetComponent<NetworkAvatar>();
+            info.displayNameDirector = Kit.obj("Name", user.transform, typeof(TextShrinkDirector)).GetComponent<TextShrinkDirector>();
+            info.displayNameDirector.textObject = Kit.text("Text", user.transform);
+            return info;
         }
 
         static GameObject button(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
