@@ -21,7 +21,7 @@ namespace Game.Tests
 
         /// <summary>What the boot leaves: the ads object (LoadingScene.initAds), the main user and
         /// the server's product list with the ad-free product (ParseClient.getIAPProducts).</summary>
-        static AdsManager boot()
+        internal static AdsManager boot()
         {
             var ads = Kit.obj("AdsManager").AddComponent<AdsManager>();
             Object.DontDestroyOnLoad(ads.gameObject);
@@ -51,7 +51,7 @@ namespace Game.Tests
             return group;
         }
 
-        static void registerStore()
+        internal static void registerStore()
         {
             GameObject row = StandIn.Prefab("ItemBuyDiamond", go =>
             {
@@ -87,7 +87,7 @@ namespace Game.Tests
             });
         }
 
-        static void registerDiamondRewarded()
+        internal static void registerDiamondRewarded()
         {
             StandIn.RegisterScene(REWARDED, () =>
             {

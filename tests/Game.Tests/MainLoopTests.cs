@@ -4,6 +4,7 @@ using QuaroNor;
 using QuaroNor.TwistTheBall;
 using QuaroNor.UI;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -75,6 +76,93 @@ namespace Game.Tests
             float time = SongPreviewer.instance.previewData.time;
             StandIn.RunSeconds(1);
             Assert.True(SongPreviewer.instance.previewData.time > time);
+        }
+        /// <summary>The song list over what the boot leaves (ads, the server's products, the
+        /// dialog scene), with the diamond store registered.</summary>
+        static Songbook songbook()
+        {
+            Scenes.boot();
+            AdsPurchaseTests.boot();
+            AdsPurchaseTests.registerStore();
+            SongbookScene.register();
+            return SongbookScene.open();
+        }
+
+        static T shown<T>() where T : Object
+        {
+            T found = null;
+            Assert.True(Kit.until(() => (found = Object.FindObjectOfType<T>()) != null, 60), typeof(T).Name + " is not shown");
+            return found;
+        }
+
+        static void close(Dialog dialog, string scene)
+        {
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(SongbookScene.button(dialog, "Close"));
+            Assert.True(Kit.until(() => !SceneManager.GetSceneByName(scene).isLoaded, 60));
+        }
+
+        static void played(string songId)
+        {
+            Assert.True(Kit.until(() => SceneManager.GetSceneByName(Scenes.THEME1).isLoaded, 600));
+            Assert.Equal(songId, GameManager.songData.songId);
+        }
+
+        [Fact]
+        public void ADiamondSongShortOfDiamondsOpensTheStoreAndOnceBoughtIsUnlockedAndPlayed()
+        {
+            songbook();
+            SongHolder row = SongbookScene.row("crystal_drops");
+            Kit.tap(SongbookScene.button(row, "Unlock"));
+            Assert.True(Kit.until(() => Object.FindObjectsOfType<ItemBuyDiamond>().Length == 2, 60));
+            Assert.False(SongHelper.isUnlockedByDiamond("crystal_drops"));
+
+            StandInStore.succeedNextPurchase();
+            Kit.tap(SongbookScene.button(Object.FindObjectsOfType<ItemBuyDiamond>().Single(i => i.textValue.text == "X100"), "Buy"));
+            Assert.True(Kit.until(() => active(row.buttonPlay), 600));
+            Assert.Equal(50, User.main.diamonds);
+            Assert.True(SongHelper.isUnlockedByDiamond("crystal_drops"));
+            played("crystal_drops");
+        }
+
+        [Fact]
+        public void AdsUnlockAnAdSongForGoodAndAStarSongForThirtyMinutesAndDiamondsForGood()
+        {
+            songbook();
+            Assert.True(Kit.until(() => AdsManager.isRewardedVideoAvailable(), 10));
+            SongHolder adSong = SongbookScene.row("tidal_echo");
+            Assert.False(active(adSong.buttonPlay));
+            Kit.tap(SongbookScene.button(adSong, "WatchAds"));
+            Assert.Equal("Tidal Echo", shown<DialogSongRewarded>().songTitle.text);
+            Assert.True(active(adSong.buttonPlay));
+            Assert.True(SongHelper.isUnlockedByWatchingAds("tidal_echo"));
+            close(shown<DialogSongRewarded>(), SongbookScene.SONG_REWARDED);
+
+            SongHolder lantern = SongbookScene.row("paper_lantern");
+            Kit.tap(SongbookScene.button(lantern, "Unlock"));
+            DialogUnlockSong unlock = shown<DialogUnlockSong>();
+            Assert.Equal("Paper Lantern", unlock.songTitle.text);
+            Assert.Equal("50", unlock.priceText.text);
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(SongbookScene.button(unlock, "Watch"));
+            Assert.Equal("Paper Lantern", shown<DialogSongRewarded>().songTitle.text);
+            Assert.True(active(lantern.buttonPlay));
+            StandIn.RunSeconds(1.1f);
+            Assert.StartsWith("29:5", lantern.textCountdown.text);
+            close(shown<DialogSongRewarded>(), SongbookScene.SONG_REWARDED);
+
+            // The trial started 31 minutes ago: a later visit shows the song locked again.
+            PlayerPrefs.SetString("30mins_unlocked_paper_lantern", System.DateTime.Now.AddMinutes(-31).ToString());
+            SongbookScene.open();
+            lantern = SongbookScene.row("paper_lantern");
+            Assert.False(active(lantern.buttonPlay));
+            User.main.diamonds = 60;
+            Kit.tap(SongbookScene.button(lantern, "Unlock"));
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(SongbookScene.button(shown<DialogUnlockSong>(), "Diamond"));
+            played("paper_lantern");
+            Assert.Equal(10, User.main.diamonds);
+            Assert.True(SongHelper.isUnlockedByDiamond("paper_lantern"));
         }
     }
 }
