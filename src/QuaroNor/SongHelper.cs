@@ -54,21 +54,25 @@ namespace QuaroNor
 
 				bool completeFileTrack = false;
 				bool completeFileAudio = false;
+				bool failed = false;
 
 				// Audio and track download in parallel; each completion handler reports its own
-				// flag, and the dialog closes only once both are true.
+				// flag and whether every file so far succeeded, and the dialog closes only once
+				// both are true.
 				GameSystem.instance.StartCoroutine (showDialogDownloadProgress (songData.title));
 				GameSystem.instance.StartCoroutine(DownloadHelper.download(songData.urlAudio, audioFile, delegate (WWW www) {
                     GameSystem.instance.StartCoroutine(showLoadingProgress (www));
 				}, delegate(bool isSuccess) {
 					completeFileAudio = true;
-					onDownloadComplete (songData, isSuccess, completeFileTrack, completeFileAudio);
+					failed |= !isSuccess;
+					onDownloadComplete (songData, !failed, completeFileTrack, completeFileAudio);
 				}));
 
 				Log (songData.urlTrack);
 				GameSystem.instance.StartCoroutine(DownloadHelper.download(songData.urlTrack, trackFile, delegate(bool isSuccess) {
 					completeFileTrack = true;
-					onDownloadComplete(songData, isSuccess, completeFileTrack, completeFileAudio);
+					failed |= !isSuccess;
+					onDownloadComplete(songData, !failed, completeFileTrack, completeFileAudio);
 				}));
             }
 		}

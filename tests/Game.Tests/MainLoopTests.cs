@@ -164,5 +164,62 @@ namespace Game.Tests
             Assert.Equal(10, User.main.diamonds);
             Assert.True(SongHelper.isUnlockedByDiamond("paper_lantern"));
         }
+        /// <summary>The song list with the server's songs (fetched as the boot fetches them).</summary>
+        static Songbook songbookWithServerSongs()
+        {
+            Kit.startServer();
+            Scenes.boot();
+            ParseClient.getSongListFromServer();
+            Assert.True(Kit.until(() => PlayerPrefs.HasKey("song_list_from_server"), 600));
+            UiScenes.registerDialog();
+            SongbookScene.register();
+            return SongbookScene.open();
+        }
+
+        [Fact]
+        public void AServerSongIsDownloadedWithItsProgressShownThenPlayedToItsResult()
+        {
+            songbookWithServerSongs();
+            SongData song = SongbookScene.row("morning_run").songData;
+            Kit.tap(SongbookScene.button(SongbookScene.row("morning_run"), "Play"));
+            Assert.Equal("Morning Run", shown<LoadingProgress>().songTitle.text);
+            played("morning_run");
+            Assert.Null(Object.FindObjectOfType<LoadingProgress>());
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, song.mp3) + ".mp3"));
+            Assert.Equal(1, PlayerPrefs.GetInt("revision_encrypted/morning_run"));
+
+            StandIn.RunSeconds(1);
+            Scenes.touch(0);
+            GameManager game = Object.FindObjectOfType<GameManager>();
+            Assert.Equal(SongModel.Song.fromEncryptedFile(null, song).tracks[0].notes.Count, game.mainTrack.notes.Count);
+            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
+            Summary summary = shown<Summary>();
+            // The revive offer runs out by itself, then the result shows.
+            Assert.True(Kit.until(() => summary.btnNoThanks.activeInHierarchy, 300));
+            Assert.True(Kit.until(() => summary.uiState2.activeSelf && summary.textCompletion.text == "100%", 900));
+            Assert.Equal("Morning Run", summary.songTitle.text);
+            Assert.Equal(3, Score.loadBestStars(song.file));
+            Assert.Equal(summary.score.text, Score.loadBestScore(song.file).ToString());
+        }
+
+        [Fact]
+        public void ASongWhoseAudioFailsToDownloadShowsTheErrorAndIsNotPlayed()
+        {
+            songbookWithServerSongs();
+            SongHolder row = SongbookScene.row("morning_run");
+            string audio = row.songData.urlAudio;
+            row.songData.urlAudio = "file:///no/such/morning_run.mp3";
+            Kit.tap(SongbookScene.button(row, "Play"));
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 1, 600));
+            Assert.Equal("Network error. Please check your connection and try again.", Object.FindObjectOfType<DialogSampleScript>().dialogBody.text);
+            Assert.False(PlayerPrefs.HasKey("revision_encrypted/morning_run"));
+            Kit.tap(UiScenes.dialogButtons()[0]);
+            StandIn.RunSeconds(1);
+            Assert.False(SceneManager.GetSceneByName(Scenes.THEME1).isLoaded);
+
+            row.songData.urlAudio = audio;
+            Kit.tap(SongbookScene.button(row, "Play"));
+            played("morning_run");
+        }
     }
 }
