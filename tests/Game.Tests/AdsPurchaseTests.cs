@@ -36,12 +36,8 @@ namespace Game.Tests
         /// <summary>The screen under the store: the diamond counter and the collecting effect's holder.</summary>
         static Text counter()
         {
-            var group = Kit.obj("Diamond Group");
-            Kit.obj("Icon", group.transform, typeof(Image));
-            var count = Kit.text("Count", group.transform);
-            group.AddComponent<DiamondUIDirector>();
             Kit.obj("Diamond Holder");
-            return count;
+            return Scenes.counter<DiamondUIDirector>("Diamond Group", null);
         }
 
         static GameObject diamonds(string name, Transform parent, int count)
@@ -188,11 +184,7 @@ namespace Game.Tests
         {
             Scenes.boot();
             Kit.obj("AdsManager").AddComponent<AdsManager>().requestInterstitial();
-            GameManager.songData = SongData.songList.First(s => s.songId == "sunrise_steps");
-            SceneManager.LoadSceneAsync(Scenes.THEME1);
-            StandIn.RunSeconds(1);
-            Scenes.touch(0);
-            GameManager game = Object.FindObjectOfType<GameManager>();
+            GameManager game = Scenes.startRound("sunrise_steps");
             Scenes.touch(1 - game.mainTrack.notes[1].side);
 
             Assert.True(Kit.until(() => IronSourceStandIn.bannerState == "shown", 300));

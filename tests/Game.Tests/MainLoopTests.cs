@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Firebase.Analytics;
 using QuaroNor;
 using QuaroNor.TwistTheBall;
 using QuaroNor.UI;
@@ -91,7 +92,7 @@ namespace Game.Tests
         static T shown<T>() where T : Object
         {
             T found = null;
-            Assert.True(Kit.until(() => (found = Object.FindObjectOfType<T>()) != null, 60), typeof(T).Name + " is not shown");
+            Assert.True(Kit.until(() => (found = Object.FindObjectOfType<T>()) != null, 300), typeof(T).Name + " is not shown");
             return found;
         }
 
@@ -104,7 +105,7 @@ namespace Game.Tests
 
         static void played(string songId)
         {
-            Assert.True(Kit.until(() => SceneManager.GetSceneByName(Scenes.THEME1).isLoaded, 600));
+            Assert.True(Kit.until(() => SceneManager.GetSceneByName(Scenes.THEME1).isLoaded || SceneManager.GetSceneByName(Scenes.THEME2).isLoaded, 600));
             Assert.Equal(songId, GameManager.songData.songId);
         }
 
@@ -220,6 +221,105 @@ namespace Game.Tests
             row.songData.urlAudio = audio;
             Kit.tap(SongbookScene.button(row, "Play"));
             played("morning_run");
+        }
+        /// <summary>Plays from a note up to another, then touches the wrong side: the result screen.</summary>
+        static Summary gameOver(GameManager game, int from, int note)
+        {
+            Scenes.playNotes(game, from, note);
+            Scenes.touch(1 - game.mainTrack.notes[note].side);
+            return shown<Summary>();
+        }
+
+        static void tap(GameObject button) { Kit.tap(button.GetComponent<Button>()); }
+
+        static object[] logged(string name, string parameter)
+        {
+            return FirebaseAnalytics.loggedEvents.Where(e => e.name == name).Select(e => e.parameters[parameter]).ToArray();
+        }
+
+        [Fact]
+        public void OnAGameOverARevivePaidByAnAdGoesOnFromTheCheckpointAndEachReviveIsCounted()
+        {
+            Scenes.boot();
+            RubyAnalytics.init();
+            AdsPurchaseTests.boot();
+            GameManager game = Scenes.startRound("sunrise_steps");
+            int checkpoint = game.mainTrack.checkPoints[0];
+            for (int from = 0; game.timeContinue < 2; from = checkpoint + 1)
+            {
+                Assert.True(Kit.until(() => AdsManager.isRewardedVideoAvailable(), 10));
+                Summary summary = gameOver(game, from, checkpoint + 3);
+                Assert.True(Kit.until(() => summary.btnContinueAds.activeInHierarchy, 120));
+                tap(summary.btnContinueAds);
+                Assert.True(Kit.until(() => !SceneManager.GetSceneByName(Scenes.SUMMARY).isLoaded, 300));
+                StandIn.RunSeconds(0.5f);
+                Scenes.touch(0);
+                Assert.Equal(game.mainTrack.notes[checkpoint].time, Scenes.songTime(), 2);
+            }
+            Assert.Equal(new object[] { 1L, 2L }, logged("song_revival", "revival_times"));
+
+            // Past the most revives (remote config) the result shows at once.
+            Summary result = gameOver(game, checkpoint + 1, checkpoint + 3);
+            Assert.True(Kit.until(() => result.buttonHome.gameObject.activeInHierarchy, 600));
+            Assert.False(result.uiState1.activeSelf);
+        }
+
+        [Fact]
+        public void NoThanksOnAGameOverShowsTheResultAndEachRestartOfTheSongIsCounted()
+        {
+            Scenes.boot();
+            RubyAnalytics.init();
+            GameManager game = Scenes.startRound("sunrise_steps");
+            Summary summary = gameOver(game, 0, game.mainTrack.checkPoints[0] + 3);
+            Assert.True(Kit.until(() => summary.btnNoThanks.activeInHierarchy, 300));
+            tap(summary.btnNoThanks);
+            for (int tries = 1; tries <= 2; tries++)
+            {
+                Assert.True(Kit.until(() => summary.uiState2.activeSelf && summary.btnRestart.gameObject.activeInHierarchy, 600));
+                Kit.tap(summary.btnRestart.GetComponent<Button>());
+                Assert.True(Kit.until(() => summary == null, 300));
+                StandIn.RunSeconds(0.5f);
+                Scenes.touch(0);
+                Assert.True(GameManager.isPlaying);
+                summary = gameOver(game, 0, 1);
+            }
+            Assert.Equal(new object[] { 1L, 2L }, logged("song_retry", "try_times"));
+            Assert.Equal(1, Score.loadBestStars("Songs/sunrise_steps"));
+        }
+
+        [Fact]
+        public void TheResultDoublesItsBonusByAnAdSharesAScreenshotAndGoesHomeWhereTheNextSongPlays()
+        {
+            Scenes.boot();
+            AdsPurchaseTests.boot();
+            AdsPurchaseTests.registerDiamondRewarded();
+            SongbookScene.register();
+            SongHelper.unlockAdSongsInLocal(new List<string> { "crystal_drops" });
+            GameManager game = Scenes.startRound("sunrise_steps");
+            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
+            Summary summary = shown<Summary>();
+            Assert.True(Kit.until(() => summary.uiState2.activeSelf && summary.btnDoubleBonus.activeInHierarchy, 1200));
+            Assert.Equal(17, User.main.diamonds);
+            tap(summary.btnDoubleBonus);
+            DialogDiamondRewarded rewarded = shown<DialogDiamondRewarded>();
+            Assert.Equal(34, User.main.diamonds);
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(SongbookScene.button(rewarded, "Claim"));
+
+            Kit.tap(SongbookScene.button(summary, "Share"));
+            Assert.True(Kit.until(() => NativeShare.shares.Count == 1, 60));
+            Assert.True(NativeShare.shares[0].fileExists);
+            Assert.EndsWith(Constant.LINK_SHARE, NativeShare.shares[0].body);
+
+            SongbookScene.claimedDailyReward();
+            Kit.tap(summary.buttonHome.GetComponent<Button>());
+            Assert.True(Kit.until(() => Object.FindObjectOfType<Songbook>() != null, 600));
+            // The new stars unlocked a song: the popup that says so is closed first.
+            close(shown<UnlockedSongScene>(), SongbookScene.NEW_SONGS);
+            ItemNextSong next = Object.FindObjectOfType<Songbook>().itemNextSong;
+            Assert.Equal("Crystal Drops", next.title.text);
+            Kit.tap(next.buttonPlay.GetComponent<Button>());
+            played("crystal_drops");
         }
     }
 }

@@ -4,6 +4,7 @@ using QuaroNor;
 using QuaroNor.TwistTheBall;
 using QuaroNor.UI;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Game.Tests
@@ -25,6 +26,7 @@ namespace Game.Tests
         /// </summary>
         public static void boot()
         {
+            Constant.initPlatformBaseConstants();
             User.initializeMainUser();
             Device.initialize();
             SongData.buildSongList();
@@ -133,11 +135,14 @@ namespace Game.Tests
             s.scoreGroup = Kit.obj("ScoreGroup", t);
             s.bannerNewScore = Kit.obj("BannerNewScore", t, typeof(CanvasGroup));
             s.bannerNewStar = Kit.obj("BannerNewStar", t, typeof(CanvasGroup));
-            s.btnDoubleBonus = Kit.button("DoubleBonus", t).gameObject;
+            s.btnDoubleBonus = button("DoubleBonus", t, s.onClickButtonDoubleBonus);
+            button("Share", t, s.onClickButtonShare);
             s.avatarGroup = Kit.obj("AvatarGroup", t);
             Kit.obj("Content", s.avatarGroup.transform);
             s.diamondGroup = Kit.obj("DiamondGroup", t);
-            Kit.obj("Content", s.diamondGroup.transform);
+            counter<DiamondUIDirector>("Content", s.diamondGroup.transform);
+            Kit.obj("Diamond Holder", t);
+            s.root = t;
             s.starGroup = Kit.obj("Stars", t).transform;
             for (int i = 0; i < 3; i++) Kit.obj("Lit", Kit.obj("Star", s.starGroup).transform).SetActive(false);
             s.transformDiamondReward = Kit.obj("DiamondReward", t, typeof(CanvasGroup)).transform;
@@ -168,6 +173,16 @@ namespace Game.Tests
             return s;
         }
 
+        /// <summary>A counter as the menus show one: an icon and a Text, the director T filling it.</summary>
+        public static Text counter<T>(string name, Transform parent) where T : Component
+        {
+            var group = Kit.obj(name, parent);
+            Kit.obj("Icon", group.transform, typeof(Image));
+            Text count = Kit.text("Count", group.transform);
+            group.AddComponent<T>();
+            return count;
+        }
+
         /// <summary>The player's avatar and name, as the menus show them.</summary>
         public static UserInfoGroupDirector userInfo(Transform parent)
         {
@@ -184,6 +199,18 @@ namespace Game.Tests
             Button b = Kit.button(name, parent);
             b.onClick.AddListener(onClick);
             return b.gameObject;
+        }
+
+        /// <summary>Loads the game scene for the song in the given mode and starts the round with
+        /// the player's first touch.</summary>
+        public static GameManager startRound(string songId, GameMode mode = GameMode.NORMAL)
+        {
+            GameManager.songData = SongData.songList.First(s => s.songId == songId);
+            GameManager.setGameMode(mode);
+            SceneManager.LoadSceneAsync(THEME1);
+            StandIn.RunSeconds(1);
+            touch(0);
+            return Object.FindObjectOfType<GameManager>();
         }
 
         /// <summary>

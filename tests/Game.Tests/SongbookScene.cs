@@ -74,15 +74,21 @@ namespace Game.Tests
         }
 
         /// <summary>Loads the Songbook and runs frames until its appearance is done (the popups it
-        /// queues then are shown). By default today's daily reward counts as claimed, as after an
-        /// earlier visit, so that its popup (another scene) does not open.</summary>
+        /// queues then are shown). By default today's daily reward counts as claimed, so that its
+        /// popup (another scene) does not open.</summary>
         public static Songbook open(bool dailyRewardClaimed = true)
         {
-            if (dailyRewardClaimed) PlayerPrefs.SetInt("prefs_claim_daily", int.Parse(DateTime.Now.ToString("yyyyMMdd")));
+            if (dailyRewardClaimed) claimedDailyReward();
             SceneManager.LoadSceneAsync(SONGBOOK);
             Assert(Kit.until(() => Object.FindObjectOfType<Songbook>() != null, 10));
             StandIn.RunSeconds(1);
             return Object.FindObjectOfType<Songbook>();
+        }
+
+        /// <summary>Today's daily reward counts as claimed, as after an earlier visit.</summary>
+        public static void claimedDailyReward()
+        {
+            PlayerPrefs.SetInt("prefs_claim_daily", int.Parse(DateTime.Now.ToString("yyyyMMdd")));
         }
 
         static void Assert(bool condition) { Xunit.Assert.True(condition, "the Songbook did not load"); }
@@ -105,16 +111,6 @@ namespace Game.Tests
             Button b = Kit.button(name, parent);
             b.onClick.AddListener(onClick);
             return b;
-        }
-
-        /// <summary>A counter as the menus show one: an icon and a Text, the director T filling it.</summary>
-        public static Text counter<T>(string name, Transform parent) where T : Component
-        {
-            var group = Kit.obj(name, parent);
-            Kit.obj("Icon", group.transform, typeof(Image));
-            Text count = Kit.text("Count", group.transform);
-            group.AddComponent<T>();
-            return count;
         }
 
         /// <summary>A song row (the list's rows and the new-songs popup's): locked as built;
@@ -194,10 +190,10 @@ namespace Game.Tests
             s.avatarGroup = Kit.obj("AvatarGroup", menu);
             Transform avatar = Kit.obj("Content", s.avatarGroup.transform).transform;
             s.userInfo = Scenes.userInfo(avatar);
-            counter<StarUIDirector>("Stars", avatar);
+            Scenes.counter<StarUIDirector>("Stars", avatar);
             s.diamondGroup = Kit.obj("DiamondGroup", menu);
             Transform diamonds = Kit.obj("Content", s.diamondGroup.transform).transform;
-            counter<DiamondUIDirector>("Diamonds", diamonds);
+            Scenes.counter<DiamondUIDirector>("Diamonds", diamonds);
             button("BuyMore", diamonds, s.onClickButtonBuyMoreDiamond);
             Kit.obj("Diamond Holder", menu);
             s.footerGroup = Kit.obj("FooterGroup", menu);

@@ -132,8 +132,8 @@ namespace QuaroNor.TwistTheBall {
 		bool bgExpanded = false;
 
 		static string lastPlayedSong;
-		int retryCount;
-		int reviveCount;
+		static int retryCount;
+		static int reviveCount;
 		bool isContinueForFree;
 
 		void Awake () {
