@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Firebase.Analytics;
+using Firebase.Messaging;
 using QuaroNor;
 using QuaroNor.TwistTheBall;
 using QuaroNor.UI;
@@ -41,6 +42,7 @@ namespace Game.Tests
             Assert.True(Kit.until(() => loaded.Count == 2, 600));
             Assert.Equal(SongbookScene.SONGBOOK, loaded[1]);
             Assert.Contains(SongData.songList, s => s.songId == "morning_run");
+            Assert.True(Kit.until(() => StandIn.PendingWebRequests == 0, 600));
         }
 
         [Fact]
@@ -89,13 +91,6 @@ namespace Game.Tests
             return SongbookScene.open();
         }
 
-        static T shown<T>() where T : Object
-        {
-            T found = null;
-            Assert.True(Kit.until(() => (found = Object.FindObjectOfType<T>()) != null, 300), typeof(T).Name + " is not shown");
-            return found;
-        }
-
         static void close(Dialog dialog, string scene)
         {
             StandIn.RunSeconds(0.5f);
@@ -134,23 +129,23 @@ namespace Game.Tests
             SongHolder adSong = SongbookScene.row("tidal_echo");
             Assert.False(active(adSong.buttonPlay));
             Kit.tap(SongbookScene.button(adSong, "WatchAds"));
-            Assert.Equal("Tidal Echo", shown<DialogSongRewarded>().songTitle.text);
+            Assert.Equal("Tidal Echo", Kit.shown<DialogSongRewarded>().songTitle.text);
             Assert.True(active(adSong.buttonPlay));
             Assert.True(SongHelper.isUnlockedByWatchingAds("tidal_echo"));
-            close(shown<DialogSongRewarded>(), SongbookScene.SONG_REWARDED);
+            close(Kit.shown<DialogSongRewarded>(), SongbookScene.SONG_REWARDED);
 
             SongHolder lantern = SongbookScene.row("paper_lantern");
             Kit.tap(SongbookScene.button(lantern, "Unlock"));
-            DialogUnlockSong unlock = shown<DialogUnlockSong>();
+            DialogUnlockSong unlock = Kit.shown<DialogUnlockSong>();
             Assert.Equal("Paper Lantern", unlock.songTitle.text);
             Assert.Equal("50", unlock.priceText.text);
             StandIn.RunSeconds(0.5f);
             Kit.tap(SongbookScene.button(unlock, "Watch"));
-            Assert.Equal("Paper Lantern", shown<DialogSongRewarded>().songTitle.text);
+            Assert.Equal("Paper Lantern", Kit.shown<DialogSongRewarded>().songTitle.text);
             Assert.True(active(lantern.buttonPlay));
             StandIn.RunSeconds(1.1f);
             Assert.StartsWith("29:5", lantern.textCountdown.text);
-            close(shown<DialogSongRewarded>(), SongbookScene.SONG_REWARDED);
+            close(Kit.shown<DialogSongRewarded>(), SongbookScene.SONG_REWARDED);
 
             // The trial started 31 minutes ago: a later visit shows the song locked again.
             PlayerPrefs.SetString("30mins_unlocked_paper_lantern", System.DateTime.Now.AddMinutes(-31).ToString());
@@ -160,7 +155,7 @@ namespace Game.Tests
             User.main.diamonds = 60;
             Kit.tap(SongbookScene.button(lantern, "Unlock"));
             StandIn.RunSeconds(0.5f);
-            Kit.tap(SongbookScene.button(shown<DialogUnlockSong>(), "Diamond"));
+            Kit.tap(SongbookScene.button(Kit.shown<DialogUnlockSong>(), "Diamond"));
             played("paper_lantern");
             Assert.Equal(10, User.main.diamonds);
             Assert.True(SongHelper.isUnlockedByDiamond("paper_lantern"));
@@ -177,27 +172,39 @@ namespace Game.Tests
             return SongbookScene.open();
         }
 
+        static GameManager touchToStart()
+        {
+            StandIn.RunSeconds(1);
+            Scenes.touch(0);
+            return Object.FindObjectOfType<GameManager>();
+        }
+
+        /// <summary>Plays every note of the round, then lets the revive offer run out: the result.</summary>
+        static Summary playToTheResult(GameManager game)
+        {
+            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
+            Summary summary = Kit.shown<Summary>();
+            Assert.True(Kit.until(() => summary.btnNoThanks.activeInHierarchy, 300));
+            Assert.True(Kit.until(() => summary.uiState2.activeSelf && summary.buttonHome.gameObject.activeInHierarchy, 900));
+            return summary;
+        }
+
         [Fact]
         public void AServerSongIsDownloadedWithItsProgressShownThenPlayedToItsResult()
         {
             songbookWithServerSongs();
             SongData song = SongbookScene.row("morning_run").songData;
             Kit.tap(SongbookScene.button(SongbookScene.row("morning_run"), "Play"));
-            Assert.Equal("Morning Run", shown<LoadingProgress>().songTitle.text);
+            Assert.Equal("Morning Run", Kit.shown<LoadingProgress>().songTitle.text);
             played("morning_run");
             Assert.Null(Object.FindObjectOfType<LoadingProgress>());
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, song.mp3) + ".mp3"));
             Assert.Equal(1, PlayerPrefs.GetInt("revision_encrypted/morning_run"));
 
-            StandIn.RunSeconds(1);
-            Scenes.touch(0);
-            GameManager game = Object.FindObjectOfType<GameManager>();
+            GameManager game = touchToStart();
             Assert.Equal(SongModel.Song.fromEncryptedFile(null, song).tracks[0].notes.Count, game.mainTrack.notes.Count);
-            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
-            Summary summary = shown<Summary>();
-            // The revive offer runs out by itself, then the result shows.
-            Assert.True(Kit.until(() => summary.btnNoThanks.activeInHierarchy, 300));
-            Assert.True(Kit.until(() => summary.uiState2.activeSelf && summary.textCompletion.text == "100%", 900));
+            Summary summary = playToTheResult(game);
+            Assert.True(Kit.until(() => summary.textCompletion.text == "100%", 300));
             Assert.Equal("Morning Run", summary.songTitle.text);
             Assert.Equal(3, Score.loadBestStars(song.file));
             Assert.Equal(summary.score.text, Score.loadBestScore(song.file).ToString());
@@ -227,7 +234,7 @@ namespace Game.Tests
         {
             Scenes.playNotes(game, from, note);
             Scenes.touch(1 - game.mainTrack.notes[note].side);
-            return shown<Summary>();
+            return Kit.shown<Summary>();
         }
 
         static void tap(GameObject button) { Kit.tap(button.GetComponent<Button>()); }
@@ -288,20 +295,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheResultDoublesItsBonusByAnAdSharesAScreenshotAndGoesHomeWhereTheNextSongPlays()
+        public void AfterACompletedSongTheResultDoublesItsBonusByAnAdAndSharesAScreenshot()
         {
             Scenes.boot();
             AdsPurchaseTests.boot();
             AdsPurchaseTests.registerDiamondRewarded();
-            SongbookScene.register();
-            SongHelper.unlockAdSongsInLocal(new List<string> { "crystal_drops" });
-            GameManager game = Scenes.startRound("sunrise_steps");
-            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
-            Summary summary = shown<Summary>();
-            Assert.True(Kit.until(() => summary.uiState2.activeSelf && summary.btnDoubleBonus.activeInHierarchy, 1200));
+            Summary summary = playToTheResult(Scenes.startRound("sunrise_steps"));
+            Assert.True(Kit.until(() => summary.btnDoubleBonus.activeInHierarchy, 900));
             Assert.Equal(17, User.main.diamonds);
             tap(summary.btnDoubleBonus);
-            DialogDiamondRewarded rewarded = shown<DialogDiamondRewarded>();
+            DialogDiamondRewarded rewarded = Kit.shown<DialogDiamondRewarded>();
             Assert.Equal(34, User.main.diamonds);
             StandIn.RunSeconds(0.5f);
             Kit.tap(SongbookScene.button(rewarded, "Claim"));
@@ -310,16 +313,72 @@ namespace Game.Tests
             Assert.True(Kit.until(() => NativeShare.shares.Count == 1, 60));
             Assert.True(NativeShare.shares[0].fileExists);
             Assert.EndsWith(Constant.LINK_SHARE, NativeShare.shares[0].body);
+        }
 
+        [Fact]
+        public void StarsWonOnASongFromTheListUnlockSongsThatThePopupListsBackHomeWhereTheNextSongPlays()
+        {
+            songbookWithServerSongs();
+            Kit.tap(SongbookScene.button(SongbookScene.row("sunrise_steps"), "Play"));
+            played("sunrise_steps");
+            Summary summary = playToTheResult(touchToStart());
+            Assert.Equal(3, User.main.stars);
             SongbookScene.claimedDailyReward();
             Kit.tap(summary.buttonHome.GetComponent<Button>());
-            Assert.True(Kit.until(() => Object.FindObjectOfType<Songbook>() != null, 600));
-            // The new stars unlocked a song: the popup that says so is closed first.
-            close(shown<UnlockedSongScene>(), SongbookScene.NEW_SONGS);
-            ItemNextSong next = Object.FindObjectOfType<Songbook>().itemNextSong;
-            Assert.Equal("Crystal Drops", next.title.text);
-            Kit.tap(next.buttonPlay.GetComponent<Button>());
-            played("crystal_drops");
+
+            UnlockedSongScene popup = Kit.shown<UnlockedSongScene>();
+            SongHolder[] unlocked = popup.listview.GetComponentsInChildren<SongHolder>();
+            Assert.Equal(new[] { "Paper Lantern", "City Lights" }, unlocked.Select(h => h.title.text));
+            Assert.All(unlocked, h => Assert.True(active(h.buttonPlay)));
+            close(popup, SongbookScene.NEW_SONGS);
+            Assert.True(active(SongbookScene.row("city_lights").buttonPlay));
+            // A later visit with no new stars shows no popup.
+            Songbook songbook = SongbookScene.open();
+            Assert.Null(Object.FindObjectOfType<UnlockedSongScene>());
+
+            Assert.Equal("Morning Run", songbook.itemNextSong.title.text);
+            Kit.tap(songbook.itemNextSong.buttonPlay.GetComponent<Button>());
+            played("morning_run");
+        }
+
+        [Fact]
+        public void TheEndlessRowStartsAnEndlessRoundAsTheSongListLeaves()
+        {
+            Scenes.boot();
+            SongbookScene.register();
+            Songbook songbook = SongbookScene.open();
+            Kit.tap(SongbookScene.button(Object.FindObjectOfType<SongHolderEndless>(), "Play"));
+            played(SongData.END_LESS);
+            Assert.True(Kit.until(() => songbook == null, 120));
+            GameManager game = touchToStart();
+            Assert.True(GameManager.isPlaying);
+            Assert.Equal(1, GameManager.getGameMode());
+            Scenes.playNotes(game, 0, 3);
+            Assert.Equal(3, game.canvasManager.getPoint());
+        }
+
+        [Fact]
+        public void ASongPushedWhileTheGameStartsIsAddedToTheSongListAndShownInThePopup()
+        {
+            Kit.startServer();
+            PlayerPrefs.SetInt("played_before", 1);
+            SongbookScene.register();
+            SongbookScene.claimedDailyReward();
+            startBoot();
+            FirebaseMessaging.standInReceiveMessage("/topics/new_songs", new Dictionary<string, string> {
+                { "type", "song" }, { "song_id", "night_drive" }, { "song_type", "stars" }, { "url_audio", "audio/night_drive.mp3" },
+                { "url_track", "tracks/night_drive.bytes" }, { "star_required", "0" }, { "song_title", "Night Drive" } });
+
+            UnlockedSongScene popup = Kit.shown<UnlockedSongScene>();
+            Assert.Equal("New songs available!", popup.title.text);
+            Assert.Equal("Night Drive", popup.listview.GetComponentInChildren<SongHolder>().title.text);
+            SongHolder row = SongbookScene.row("night_drive");
+            Assert.True(active(row.iconNew));
+            Assert.True(active(row.bgNewSong.gameObject));
+            Assert.True(active(row.buttonPlay));
+            Assert.True(Kit.until(() => StandIn.PendingWebRequests == 0, 600));
+            SongData.buildSongList();
+            Assert.Contains(SongData.songList, s => s.songId == "night_drive");
         }
     }
 }
