@@ -26,6 +26,76 @@ namespace Game.Tests
             boot.AddComponent<LoadingScene>().progress = Kit.text("Progress", boot.transform);
         }
 
+        /// <summary>The song list over what the boot leaves (ads, the server's products, the
+        /// dialog scene), with the diamond store registered.</summary>
+        static Songbook songbook()
+        {
+            Scenes.boot();
+            AdsPurchaseTests.boot();
+            AdsPurchaseTests.registerStore();
+            SongbookScene.register();
+            return SongbookScene.open();
+        }
+
+        /// <summary>Taps the dialog's Close once it has appeared; its scene unloads.</summary>
+        static void close(Dialog dialog, string scene)
+        {
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(SongbookScene.button(dialog, "Close"));
+            Assert.True(Kit.until(() => !SceneManager.GetSceneByName(scene).isLoaded, 60));
+        }
+
+        /// <summary>The game scene (either theme) has loaded with the song.</summary>
+        static void played(string songId)
+        {
+            Assert.True(Kit.until(() => SceneManager.GetSceneByName(Scenes.THEME1).isLoaded || SceneManager.GetSceneByName(Scenes.THEME2).isLoaded, 600));
+            Assert.Equal(songId, GameManager.songData.songId);
+        }
+
+        /// <summary>The song list with the server's songs (fetched as the boot fetches them).</summary>
+        static Songbook songbookWithServerSongs()
+        {
+            Kit.startServer();
+            Scenes.boot();
+            ParseClient.getSongListFromServer();
+            Assert.True(Kit.until(() => PlayerPrefs.HasKey("song_list_from_server"), 600));
+            UiScenes.registerDialog();
+            SongbookScene.register();
+            return SongbookScene.open();
+        }
+
+        static GameManager touchToStart()
+        {
+            StandIn.RunSeconds(1);
+            Scenes.touch(0);
+            return Object.FindObjectOfType<GameManager>();
+        }
+
+        /// <summary>Plays every note of the round, then lets the revive offer run out: the result.</summary>
+        static Summary playToTheResult(GameManager game)
+        {
+            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
+            Summary summary = Kit.shown<Summary>();
+            Assert.True(Kit.until(() => summary.btnNoThanks.activeInHierarchy, 300));
+            Assert.True(Kit.until(() => summary.uiState2.activeSelf && summary.buttonHome.gameObject.activeInHierarchy, 900));
+            return summary;
+        }
+
+        /// <summary>Plays from a note up to another, then touches the wrong side: the result screen.</summary>
+        static Summary gameOver(GameManager game, int from, int note)
+        {
+            Scenes.playNotes(game, from, note);
+            Scenes.touch(1 - game.mainTrack.notes[note].side);
+            return Kit.shown<Summary>();
+        }
+
+        static void tap(GameObject button) { Kit.tap(button.GetComponent<Button>()); }
+
+        static object[] logged(string name, string parameter)
+        {
+            return FirebaseAnalytics.loggedEvents.Where(e => e.name == name).Select(e => e.parameters[parameter]).ToArray();
+        }
+
         [Fact]
         public void TheBootChainGoesToTheFirstSongOnAFirstRunAndToTheSongListOnALaterOne()
         {
@@ -79,29 +149,6 @@ namespace Game.Tests
             float time = SongPreviewer.instance.previewData.time;
             StandIn.RunSeconds(1);
             Assert.True(SongPreviewer.instance.previewData.time > time);
-        }
-        /// <summary>The song list over what the boot leaves (ads, the server's products, the
-        /// dialog scene), with the diamond store registered.</summary>
-        static Songbook songbook()
-        {
-            Scenes.boot();
-            AdsPurchaseTests.boot();
-            AdsPurchaseTests.registerStore();
-            SongbookScene.register();
-            return SongbookScene.open();
-        }
-
-        static void close(Dialog dialog, string scene)
-        {
-            StandIn.RunSeconds(0.5f);
-            Kit.tap(SongbookScene.button(dialog, "Close"));
-            Assert.True(Kit.until(() => !SceneManager.GetSceneByName(scene).isLoaded, 60));
-        }
-
-        static void played(string songId)
-        {
-            Assert.True(Kit.until(() => SceneManager.GetSceneByName(Scenes.THEME1).isLoaded || SceneManager.GetSceneByName(Scenes.THEME2).isLoaded, 600));
-            Assert.Equal(songId, GameManager.songData.songId);
         }
 
         [Fact]
@@ -160,34 +207,6 @@ namespace Game.Tests
             Assert.Equal(10, User.main.diamonds);
             Assert.True(SongHelper.isUnlockedByDiamond("paper_lantern"));
         }
-        /// <summary>The song list with the server's songs (fetched as the boot fetches them).</summary>
-        static Songbook songbookWithServerSongs()
-        {
-            Kit.startServer();
-            Scenes.boot();
-            ParseClient.getSongListFromServer();
-            Assert.True(Kit.until(() => PlayerPrefs.HasKey("song_list_from_server"), 600));
-            UiScenes.registerDialog();
-            SongbookScene.register();
-            return SongbookScene.open();
-        }
-
-        static GameManager touchToStart()
-        {
-            StandIn.RunSeconds(1);
-            Scenes.touch(0);
-            return Object.FindObjectOfType<GameManager>();
-        }
-
-        /// <summary>Plays every note of the round, then lets the revive offer run out: the result.</summary>
-        static Summary playToTheResult(GameManager game)
-        {
-            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
-            Summary summary = Kit.shown<Summary>();
-            Assert.True(Kit.until(() => summary.btnNoThanks.activeInHierarchy, 300));
-            Assert.True(Kit.until(() => summary.uiState2.activeSelf && summary.buttonHome.gameObject.activeInHierarchy, 900));
-            return summary;
-        }
 
         [Fact]
         public void AServerSongIsDownloadedWithItsProgressShownThenPlayedToItsResult()
@@ -216,6 +235,7 @@ namespace Game.Tests
             songbookWithServerSongs();
             SongHolder row = SongbookScene.row("morning_run");
             string audio = row.songData.urlAudio;
+            // The audio cannot be read: that file fails at once, before the track arrives.
             row.songData.urlAudio = "file:///no/such/morning_run.mp3";
             Kit.tap(SongbookScene.button(row, "Play"));
             Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 1, 600));
@@ -228,20 +248,6 @@ namespace Game.Tests
             row.songData.urlAudio = audio;
             Kit.tap(SongbookScene.button(row, "Play"));
             played("morning_run");
-        }
-        /// <summary>Plays from a note up to another, then touches the wrong side: the result screen.</summary>
-        static Summary gameOver(GameManager game, int from, int note)
-        {
-            Scenes.playNotes(game, from, note);
-            Scenes.touch(1 - game.mainTrack.notes[note].side);
-            return Kit.shown<Summary>();
-        }
-
-        static void tap(GameObject button) { Kit.tap(button.GetComponent<Button>()); }
-
-        static object[] logged(string name, string parameter)
-        {
-            return FirebaseAnalytics.loggedEvents.Where(e => e.name == name).Select(e => e.parameters[parameter]).ToArray();
         }
 
         [Fact]

@@ -16,6 +16,8 @@ namespace Game.Tests
     /// dialogs (DialogUnlockSong, DialogSongRewarded).
     /// Use: Scenes.boot(); SongbookScene.register(); Songbook songbook = SongbookScene.open();
     /// then SongbookScene.row(songId) and SongbookScene.button(parent, name) to tap what a player taps.
+    /// A test that reaches the Songbook another way (home from the result screen, the boot) calls
+    /// SongbookScene.claimedDailyReward() first, unless it has the DailyReward scene registered.
     /// </summary>
     public static class SongbookScene
     {
