@@ -14,7 +14,6 @@ namespace Game.Tests
     /// <summary>Ads and in-app purchases: the diamond store, the remove-ads item, the free diamonds.</summary>
     public class AdsPurchaseTests : EngineTest
     {
-        const string STORE = "TwistTheBall-PlatformJumper/Scene/DiamondStore";
         const string REWARDED = "TwistTheBall-PlatformJumper/Scene/DialogDiamondRewarded";
         const string SERVER_PRODUCTS = "{\"result\":[{\"productId\":\"diamond_pack_2\",\"value\":550,\"productType\":\"Consumable\"}," +
             "{\"productId\":\"diamond_pack_1\",\"value\":100,\"productType\":\"Consumable\"}]}";
@@ -33,60 +32,6 @@ namespace Game.Tests
             return ads;
         }
 
-        /// <summary>The screen under the store: the diamond counter and the collecting effect's holder.</summary>
-        static Text counter()
-        {
-            var group = Kit.obj("Diamond Group");
-            Kit.obj("Icon", group.transform, typeof(Image));
-            var count = Kit.text("Count", group.transform);
-            group.AddComponent<DiamondUIDirector>();
-            Kit.obj("Diamond Holder");
-            return count;
-        }
-
-        static GameObject diamonds(string name, Transform parent, int count)
-        {
-            var group = Kit.obj(name, parent);
-            for (int i = 0; i < count; i++) Kit.obj("Diamond", group.transform, typeof(Image));
-            return group;
-        }
-
-        static void registerStore()
-        {
-            GameObject row = StandIn.Prefab("ItemBuyDiamond", go =>
-            {
-                var item = go.AddComponent<ItemBuyDiamond>();
-                item.textValue = Kit.text("Value", go.transform);
-                item.textPrice = Kit.text("Price", go.transform);
-                item.iconGroups = Kit.obj("Icon Group", go.transform);
-                for (int i = 0; i < 3; i++) diamonds("Icons" + i, item.iconGroups.transform, i + 2);
-                Kit.button("Buy", go.transform).onClick.AddPersistentListener(item, "onClickButtonBuy");
-            });
-            StandIn.RegisterScene(STORE, () =>
-            {
-                var go = Kit.inactive("DialogDiamondStore");
-                go.AddComponent<Image>();
-                var panel = Kit.obj("Panel", go.transform, typeof(CanvasGroup));
-                var store = go.AddComponent<DialogDiamondStoreScript>();
-                store.title = Kit.text("Title", panel.transform);
-                var require = Kit.inactive("RequireTitle", panel.transform);
-                require.AddComponent<Text>();
-                store.requireTitle = require.AddComponent<LocalizedMappingText>();
-                store.requireTitle.PhraseName = "diamond_required_to_continue";
-                store.verticleGroup = Kit.obj("Items", panel.transform).transform;
-                store.loadingIndicator = Kit.obj("Loading", store.verticleGroup);
-                var free = Kit.inactive("ItemGetDiamondFree", store.verticleGroup);
-                store.itemDiamondFree = free.AddComponent<ItemGetDiamondFree>();
-                store.itemDiamondFree.value = Kit.text("Value", free.transform);
-                Kit.button("Watch", free.transform).onClick.AddPersistentListener(store.itemDiamondFree, "onClickButtonGetDiamondFree");
-                store.touchBlocker = Kit.obj("Touch Blocker", go.transform, typeof(Image)).GetComponent<Image>();
-                store.touchBlocker.raycastTarget = false;
-                store.prefabItemDiamond = row;
-                Kit.button("Close", panel.transform).onClick.AddPersistentListener(store, "onClickButtonClose");
-                go.SetActive(true);
-            });
-        }
-
         static void registerDiamondRewarded()
         {
             StandIn.RegisterScene(REWARDED, () =>
@@ -99,7 +44,7 @@ namespace Game.Tests
                 dialog.textGotReward = got.gameObject.AddComponent<LocalizedMappingText>();
                 dialog.textGotReward.PhraseName = "you_got_reward";
                 dialog.rewardValue = Kit.text("Value", panel.transform);
-                dialog.diamondGroup = diamonds("Diamonds", panel.transform, 5).transform;
+                dialog.diamondGroup = ShopScenes.diamonds("Diamonds", panel.transform, 5).transform;
                 Kit.button("Claim", panel.transform).onClick.AddPersistentListener(dialog, "onClickButtonClose");
                 go.SetActive(true);
             });
@@ -114,8 +59,8 @@ namespace Game.Tests
         {
             boot();
             StandInStore.prices["diamond_pack_2"] = 4.99m;
-            Text count = counter();
-            registerStore();
+            Text count = ShopScenes.counter();
+            ShopScenes.registerStore();
             SongHolder.openDiamondStore();
             Assert.True(Kit.until(() => rows().Length == 2, 30));
             ItemBuyDiamond[] shown = rows().OrderBy(r => r.transform.GetSiblingIndex()).ToArray();
@@ -207,8 +152,8 @@ namespace Game.Tests
         public void TheFreeDiamondsVideoCreditsItsDiamondsOnlyWhenAVideoCanBeShown()
         {
             boot();
-            Text count = counter();
-            registerStore();
+            Text count = ShopScenes.counter();
+            ShopScenes.registerStore();
             registerDiamondRewarded();
             SongHolder.openDiamondStore();
             Assert.True(Kit.until(() => Object.FindObjectOfType<ItemGetDiamondFree>() != null, 10));

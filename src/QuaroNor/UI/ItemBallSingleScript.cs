@@ -44,18 +44,18 @@ namespace QuaroNor.UI {
 
             // The price label is written even when Buy is hidden, so it may read "0" on ad-only
             // balls.
-            btnBuy.GetComponentInChildren<Text>().text = ballData.diamondSpent.ToString();
+            btnBuy.GetComponentInChildren<Text>(true).text = ballData.diamondSpent.ToString();
             icon.sprite = Resources.Load<Sprite>("balls/preview/" + ballData.iconName);
 
             // Only the ball matching the stored current id shows "current" with a disabled Select
             // button and the light effect. Every other item is reset, so refreshing all items
             // moves the highlight.
             if (ballData.id == BallHelper.getCurrentBallId()) {
-                btnSelect.GetComponentInChildren<Text>().text = LeanLocalization.GetTranslationText("current");
+                btnSelect.GetComponentInChildren<Text>(true).text = LeanLocalization.GetTranslationText("current");
                 btnSelect.GetComponent<Button>().interactable = false;
                 decorateLightEffect();
             } else {
-                btnSelect.GetComponentInChildren<Text>().text = LeanLocalization.GetTranslationText("select");
+                btnSelect.GetComponentInChildren<Text>(true).text = LeanLocalization.GetTranslationText("select");
                 btnSelect.GetComponent<Button>().interactable = true;
                 removeLightEffect();
             }

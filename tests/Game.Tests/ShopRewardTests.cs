@@ -1,0 +1,65 @@
+using System.Linq;
+using QuaroNor;
+using QuaroNor.TwistTheBall;
+using QuaroNor.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The shops, rewards and settings screens run by a player.</summary>
+    public class ShopRewardTests : EngineTest
+    {
+        static void openShop()
+        {
+            SceneManager.LoadSceneAsync(ShopScenes.SHOP, LoadSceneMode.Additive);
+            Assert.True(Kit.until(() => ShopScenes.ball("Grey Ball") != null, 10));
+        }
+
+        static bool loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
+
+        [Fact]
+        public void ATriedBallIsOfferedAfterItsRoundAndBoughtThroughTheConfirmDialogOnceTheDiamondsSuffice()
+        {
+            Scenes.boot();
+            Text count = ShopScenes.counter();
+            ShopScenes.registerShop();
+            openShop();
+            Kit.tap(ShopScenes.button(ShopScenes.ball("The Earth"), "Try"));
+            Assert.True(Kit.until(() => Object.FindObjectOfType<GameManager>() != null, 120));
+            StandIn.RunSeconds(1);
+            Assert.Equal("earth(Clone)", Object.FindObjectOfType<Player>().ball.GetChild(0).name);
+            Scenes.touch(0);
+            Scenes.touch(1 - Object.FindObjectOfType<GameManager>().mainTrack.notes[1].side);
+
+            Assert.True(Kit.until(() => Object.FindObjectOfType<DialogConfirmBuy>() != null, 300));
+            var confirm = Object.FindObjectOfType<DialogConfirmBuy>();
+            StandIn.Frame();
+            Assert.False(loaded(Scenes.THEME1));
+            Assert.Null(Object.FindObjectOfType<Summary>());
+            Assert.Equal("The Earth", confirm.ballName.text);
+            Assert.Equal("30", confirm.numberDiamond.text);
+            Button buy = confirm.transform.GetChild(0).Find("Buy").GetComponent<Button>();
+            Kit.tap(buy);
+            Assert.True(Kit.until(() => Object.FindObjectOfType<DialogDiamondStoreScript>() != null, 30));
+            var store = Object.FindObjectOfType<DialogDiamondStoreScript>();
+            StandIn.Frame();
+            Assert.True(store.requireTitle.gameObject.activeSelf);
+            Assert.Contains("30", store.requireTitle.GetComponent<Text>().text);
+            Kit.tap(store.transform.GetChild(0).Find("Close").GetComponent<Button>());
+            Assert.True(Kit.until(() => !loaded(ShopScenes.STORE), 120));
+
+            User.main.diamonds = 40;
+            Kit.tap(buy);
+            Assert.True(Kit.until(() => !loaded(ShopScenes.CONFIRM), 120));
+            Assert.Equal(10, User.main.diamonds);
+            Assert.Equal("10", count.text);
+            ItemBallSingleScript earth = ShopScenes.ball("The Earth");
+            Assert.True(earth.btnSelect.activeSelf);
+            Assert.False(earth.btnBuy.activeSelf);
+            Assert.Equal(1, PlayerPrefs.GetInt("prefs_ball_isactive_1"));
+        }
+    }
+}

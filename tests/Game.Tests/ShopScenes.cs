@@ -1,0 +1,162 @@
+using System.Linq;
+using QuaroNor;
+using QuaroNor.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The ball shop, its dialogs and the diamond store as their scenes hold them, and the
+    /// diamond counter of the screen under them.
+    /// </summary>
+    public static class ShopScenes
+    {
+        const string SCENE = "TwistTheBall-PlatformJumper/Scene/";
+        public const string SHOP = SCENE + "Shop";
+        public const string CONFIRM = SCENE + "DialogConfirmBuyBall";
+        public const string BALL_REWARDED = SCENE + "DialogBallRewarded";
+        public const string STORE = SCENE + "DiamondStore";
+
+        /// <summary>The song list's diamond counter (with its "Icon") and the collecting effect's holder.</summary>
+        public static Text counter()
+        {
+            var group = Kit.obj("Diamond Group");
+            Kit.obj("Icon", group.transform, typeof(Image));
+            var count = Kit.text("Count", group.transform);
+            group.AddComponent<DiamondUIDirector>();
+            Kit.obj("Diamond Holder");
+            return count;
+        }
+
+        public static GameObject diamonds(string name, Transform parent, int count)
+        {
+            var group = Kit.obj(name, parent);
+            for (int i = 0; i < count; i++) Kit.obj("Diamond", group.transform, typeof(Image));
+            return group;
+        }
+
+        /// <summary>A button under parent whose tap calls target's handler (wired as in the inspector,
+        /// so a clone of a prefab calls its own clone).</summary>
+        public static Button wired(string name, Transform parent, Object target, string handler)
+        {
+            Button b = Kit.button(name, parent);
+            b.onClick.AddPersistentListener(target, handler);
+            return b;
+        }
+
+        /// <summary>A ball row: its card (child 0) with the name, the icon and the four buttons.</summary>
+        public static GameObject ballRow()
+        {
+            return StandIn.Prefab("ItemBall", go =>
+            {
+                var item = go.AddComponent<ItemBallSingleScript>();
+                Transform card = Kit.obj("Card", go.transform).transform;
+                item.ballName = Kit.text("Name", card);
+                item.icon = Kit.obj("Icon", card, typeof(Image)).GetComponent<Image>();
+                item.btnTry = wired("Try", card, item, "onClickButtonTry").gameObject;
+                item.btnBuy = wired("Buy", card, item, "onClickButtonBuy").gameObject;
+                Kit.text("Price", item.btnBuy.transform);
+                item.btnSelect = wired("Select", card, item, "onClickButtonSelect").gameObject;
+                Kit.text("Label", item.btnSelect.transform);
+                item.btnGetFree = wired("GetFree", card, item, "onClickButtonGetFree").gameObject;
+            });
+        }
+
+        /// <summary>The row of the ball with this name, and its button.</summary>
+        public static ItemBallSingleScript ball(string name)
+        {
+            return Object.FindObjectsOfType<ItemBallSingleScript>().FirstOrDefault(b => b.ballName.text == name);
+        }
+
+        public static Button button(ItemBallSingleScript row, string name) { return row.transform.GetChild(0).Find(name).GetComponent<Button>(); }
+
+        /// <summary>
+        /// Registers the shop (the remove-ads row, the ball and egg grids under their headers, the
+        /// back and buy-more-diamonds buttons), the confirm-buy and ball-rewarded dialogs, and the
+        /// diamond store.
+        /// </summary>
+        public static void registerShop()
+        {
+            registerStore();
+            GameObject row = ballRow();
+            StandIn.RegisterScene(SHOP, () =>
+            {
+                var go = Kit.inactive("Shop");
+                var shop = go.AddComponent<ShopScript>();
+                shop.topBar = Kit.obj("TopBar", go.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+                shop.buttonBack = wired("Back", shop.topBar.transform, shop, "goback").transform;
+                wired("BuyMoreDiamond", shop.topBar.transform, shop, "onClickBuyMoreDiamond");
+                shop.topGradient = Kit.obj("TopGradient", go.transform, typeof(Image)).GetComponent<Image>();
+                shop.listview = Kit.obj("Listview", go.transform).transform;
+                shop.verticleGroup = Kit.obj("Content", shop.listview, typeof(CanvasGroup)).transform;
+                shop.itemRemoveAds = Kit.inactive("ItemRemoveAds", shop.verticleGroup);
+                Kit.obj("Card", shop.itemRemoveAds.transform);
+                shop.itemCategoryBall = Kit.obj("Balls", shop.verticleGroup).transform;
+                Kit.text("Header", shop.itemCategoryBall);
+                shop.gridViewItemBalls = Kit.obj("Grid", shop.itemCategoryBall).transform;
+                shop.itemCategoryEgg = Kit.inactive("Eggs", shop.verticleGroup);
+                Kit.text("Header", shop.itemCategoryEgg.transform);
+                shop.gridViewItemEggs = Kit.obj("Grid", shop.itemCategoryEgg.transform).transform;
+                shop.prefabItemBall = row;
+                go.SetActive(true);
+            });
+            StandIn.RegisterScene(CONFIRM, () =>
+            {
+                var d = UiScenes.dialog<DialogConfirmBuy>("DialogConfirmBuy");
+                Transform panel = d.transform.GetChild(0);
+                d.ballImage = Kit.obj("Ball", panel, typeof(Image)).GetComponent<Image>();
+                d.ballName = Kit.text("Name", panel);
+                d.numberDiamond = Kit.text("Price", panel);
+                wired("Buy", panel, d, "onClickButtonBuy");
+                wired("Close", panel, d, "onClickButtonClose");
+            });
+            StandIn.RegisterScene(BALL_REWARDED, () =>
+            {
+                var d = UiScenes.dialog<DialogBallRewarded>("DialogBallRewarded");
+                Transform panel = d.transform.GetChild(0);
+                d.ballImage = Kit.obj("Ball", panel, typeof(Image)).GetComponent<Image>();
+                d.ballName = Kit.text("Name", panel);
+                wired("Close", panel, d, "onClickButtonClose");
+            });
+        }
+
+        /// <summary>The diamond store: its product rows (ItemBuyDiamond), the free-diamonds row, the
+        /// shortfall title, the close button.</summary>
+        public static void registerStore()
+        {
+            GameObject row = StandIn.Prefab("ItemBuyDiamond", go =>
+            {
+                var item = go.AddComponent<ItemBuyDiamond>();
+                item.textValue = Kit.text("Value", go.transform);
+                item.textPrice = Kit.text("Price", go.transform);
+                item.iconGroups = Kit.obj("Icon Group", go.transform);
+                for (int i = 0; i < 3; i++) diamonds("Icons" + i, item.iconGroups.transform, i + 2);
+                wired("Buy", go.transform, item, "onClickButtonBuy");
+            });
+            StandIn.RegisterScene(STORE, () =>
+            {
+                var go = Kit.inactive("DialogDiamondStore");
+                go.AddComponent<Image>();
+                var panel = Kit.obj("Panel", go.transform, typeof(CanvasGroup));
+                var store = go.AddComponent<DialogDiamondStoreScript>();
+                store.title = Kit.text("Title", panel.transform);
+                var require = Kit.inactive("RequireTitle", panel.transform);
+                require.AddComponent<Text>();
+                store.requireTitle = require.AddComponent<LocalizedMappingText>();
+                store.requireTitle.PhraseName = "diamond_required_to_continue";
+                store.verticleGroup = Kit.obj("Items", panel.transform).transform;
+                store.loadingIndicator = Kit.obj("Loading", store.verticleGroup);
+                var free = Kit.inactive("ItemGetDiamondFree", store.verticleGroup);
+                store.itemDiamondFree = free.AddComponent<ItemGetDiamondFree>();
+                store.itemDiamondFree.value = Kit.text("Value", free.transform);
+                wired("Watch", free.transform, store.itemDiamondFree, "onClickButtonGetDiamondFree");
+                store.touchBlocker = Kit.obj("Touch Blocker", go.transform, typeof(Image)).GetComponent<Image>();
+                store.touchBlocker.raycastTarget = false;
+                store.prefabItemDiamond = row;
+                wired("Close", panel.transform, store, "onClickButtonClose");
+                go.SetActive(true);
+            });
+        }
+    }
+}
