@@ -19,15 +19,16 @@ namespace Game.Tests
         public const string SUMMARY = "TwistTheBall-PlatformJumper/Scene/Summary";
 
         /// <summary>
-        /// What the boot scene sets up (user, song list, settings), the Resources assets the
-        /// round uses that are not in src/Resources (songs' audio, prefabs), and the game scene
-        /// (both themes) and Summary registered.
+        /// What the boot scene sets up (user, song list, owned balls, settings), the Resources
+        /// assets the round uses that are not in src/Resources (songs' audio, prefabs), and the
+        /// game scene (both themes) and Summary registered.
         /// </summary>
         public static void boot()
         {
             User.initializeMainUser();
             Device.initialize();
             SongData.buildSongList();
+            BallHelper.initialize();
             GameManagerSetting.init();
             GradientController.createGradientBackground();
             StandIn.RegisterResource("Trail", () => StandIn.Prefab("Trail", g => g.AddComponent<TrailRenderer>()));

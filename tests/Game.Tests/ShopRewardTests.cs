@@ -61,5 +61,45 @@ namespace Game.Tests
             Assert.False(earth.btnBuy.activeSelf);
             Assert.Equal(1, PlayerPrefs.GetInt("prefs_ball_isactive_1"));
         }
+
+        static bool lit(ItemBallSingleScript row) { return row.transform.GetChild(0).Find("LightRotate") != null; }
+
+        [Fact]
+        public void ABallIsWonByAVideoAnotherBoughtFromItsRowAndTheSelectedOneBecomesCurrent()
+        {
+            Scenes.boot();
+            Text count = ShopScenes.counter();
+            ShopScenes.registerShop();
+            Kit.obj("AdsManager").AddComponent<AdsManager>().requestInterstitial();
+            openShop();
+            ItemBallSingleScript grey = ShopScenes.ball("Grey Ball"), green = ShopScenes.ball("Green Ball"), candy = ShopScenes.ball("Candy Ball");
+            Assert.Equal("Current", grey.btnSelect.GetComponentInChildren<Text>().text);
+            Assert.True(lit(grey));
+            Assert.False(green.btnBuy.activeSelf);
+            Assert.True(Kit.until(() => AdsManager.isRewardedVideoAvailable(), 10));
+            Kit.tap(ShopScenes.button(green, "GetFree"));
+            Assert.True(Kit.until(() => Object.FindObjectOfType<DialogBallRewarded>() != null, 30));
+            StandIn.Frame();
+            Assert.Equal("Green Ball", Object.FindObjectOfType<DialogBallRewarded>().ballName.text);
+            Assert.StartsWith("rewarded_video", IronSourceStandIn.shownAds.Single());
+            Assert.True(green.btnSelect.activeSelf);
+            Assert.False(green.btnGetFree.activeSelf);
+
+            User.main.diamonds = 50;
+            Kit.tap(ShopScenes.button(candy, "Buy"));
+            Assert.Equal(10, User.main.diamonds);
+            Assert.Equal("10", count.text);
+            Assert.True(candy.btnSelect.activeSelf);
+            Assert.Equal(1, CloudOnce.Achievements.unlock_2_balls_in_total.getLocalLevel());
+
+            Kit.tap(ShopScenes.button(candy, "Select"));
+            StandIn.Frame();
+            Assert.Equal(3, BallHelper.getCurrentBallId());
+            Assert.Equal("Current", candy.btnSelect.GetComponentInChildren<Text>().text);
+            Assert.False(candy.btnSelect.GetComponent<Button>().interactable);
+            Assert.Equal("Select", grey.btnSelect.GetComponentInChildren<Text>().text);
+            Assert.True(lit(candy));
+            Assert.False(lit(grey));
+        }
     }
 }
