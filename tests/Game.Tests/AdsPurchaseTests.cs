@@ -133,11 +133,7 @@ namespace Game.Tests
         {
             Scenes.boot();
             Kit.obj("AdsManager").AddComponent<AdsManager>().requestInterstitial();
-            GameManager.songData = SongData.songList.First(s => s.songId == "sunrise_steps");
-            SceneManager.LoadSceneAsync(Scenes.THEME1);
-            StandIn.RunSeconds(1);
-            Scenes.touch(0);
-            GameManager game = Object.FindObjectOfType<GameManager>();
+            GameManager game = Scenes.startRound("sunrise_steps");
             Scenes.touch(1 - game.mainTrack.notes[1].side);
 
             Assert.True(Kit.until(() => IronSourceStandIn.bannerState == "shown", 300));

@@ -21,13 +21,9 @@ namespace Game.Tests
         {
             Scenes.boot();
             EventRegister.StartEventListener<GameEvent>(this);
-            GameManager.songData = SongData.songList.First(s => s.songId == songId);
-            GameManager.setGameMode(mode);
-            SceneManager.LoadSceneAsync(Scenes.THEME1);
-            StandIn.RunSeconds(1);
-            Scenes.touch(0);
+            GameManager game = Scenes.startRound(songId, mode);
             Assert.True(GameManager.isPlaying);
-            return Object.FindObjectOfType<GameManager>();
+            return game;
         }
 
         [Fact]

@@ -181,6 +181,19 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Starts a round of the song as the song list does: the game scene, then the first touch.
+        /// </summary>
+        public static GameManager startRound(string songId, GameMode mode = GameMode.NORMAL)
+        {
+            GameManager.songData = SongData.songList.First(s => s.songId == songId);
+            GameManager.setGameMode(mode);
+            UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(THEME1);
+            StandIn.RunSeconds(1);
+            touch(0);
+            return Object.FindObjectOfType<GameManager>();
+        }
+
+        /// <summary>
         /// The player's tap on the left (side 0) or right (side 1) half of the screen: one frame.
         /// </summary>
         public static void touch(int side)

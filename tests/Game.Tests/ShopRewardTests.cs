@@ -101,5 +101,42 @@ namespace Game.Tests
             Assert.True(lit(candy));
             Assert.False(lit(grey));
         }
+    
+        static void openAchievements()
+        {
+            ShopScenes.registerAchievements();
+            SceneManager.LoadSceneAsync(ShopScenes.ACHIEVEMENT, LoadSceneMode.Additive);
+            Assert.True(Kit.until(() => ShopScenes.achievement("Star Collector") != null, 10));
+            StandIn.RunSeconds(0.5f);
+        }
+
+        [Fact]
+        public void ARoundsStarsAndItsCompletedSongShowAsAchievementsAndAClaimPaysItsDiamonds()
+        {
+            Scenes.boot();
+            GameManager game = Scenes.startRound("sunrise_steps");
+            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
+            Assert.True(Kit.until(() => Object.FindObjectOfType<Summary>() != null, 120));
+            Summary summary = Object.FindObjectOfType<Summary>();
+            Assert.True(Kit.until(() => summary.btnNoThanks.activeInHierarchy, 300));
+            Kit.tap(summary.btnNoThanks.GetComponent<Button>());
+            Assert.True(Kit.until(() => User.main.diamonds == 17, 900));
+
+            Text count = ShopScenes.counter();
+            openAchievements();
+            AchievementItem stars3 = ShopScenes.achievement("Star Collector"), stars30 = ShopScenes.achievement("Star Collector II");
+            Assert.Equal("3/30", stars30.buttonLabel.text);
+            Assert.Equal(0.1f, stars30.progressFill.fillAmount, 3);
+            Assert.False(stars30.progressFill.GetComponent<Button>().interactable);
+            Assert.Equal("Claim", stars3.buttonLabel.text);
+            Assert.Equal("Claim", ShopScenes.achievement("First song completed").buttonLabel.text);
+            Assert.True(ShopScenes.achievement("Perfection").iconLock.activeSelf);
+
+            Kit.tap(stars3.progressFill.GetComponent<Button>());
+            Assert.Equal(27, User.main.diamonds);
+            Assert.True(Kit.until(() => stars3.claimedIcon.activeSelf, 120));
+            Assert.False(stars3.buttonClaim.activeSelf);
+            Assert.Equal("27", count.text);
+        }
     }
 }

@@ -7,8 +7,8 @@ using UnityEngine.UI;
 namespace Game.Tests
 {
     /// <summary>
-    /// The ball shop, its dialogs and the diamond store as their scenes hold them, and the
-    /// diamond counter of the screen under them.
+    /// The ball shop, its dialogs, the diamond store, the achievements, the daily reward and the
+    /// settings screens as their scenes hold them, and the diamond counter of the screen under them.
     /// </summary>
     public static class ShopScenes
     {
@@ -17,6 +17,7 @@ namespace Game.Tests
         public const string CONFIRM = SCENE + "DialogConfirmBuyBall";
         public const string BALL_REWARDED = SCENE + "DialogBallRewarded";
         public const string STORE = SCENE + "DiamondStore";
+        public const string ACHIEVEMENT = SCENE + "Achievement";
 
         /// <summary>The song list's diamond counter (with its "Icon") and the collecting effect's holder.</summary>
         public static Text counter()
@@ -157,6 +158,71 @@ namespace Game.Tests
                 wired("Close", panel.transform, store, "onClickButtonClose");
                 go.SetActive(true);
             });
+        }
+    
+        /// <summary>
+        /// Registers the achievements screen: the connect row (Icon/GameServices, Icon/GameCenter,
+        /// Title, the connect button), the Facebook and Twitter share rows, and the rows made from
+        /// its prefab: a claim button whose fill is the button and whose label turns to "Claim".
+        /// </summary>
+        public static void registerAchievements()
+        {
+            GameObject row = StandIn.Prefab("AchievementItem", go =>
+            {
+                ((RectTransform)go.transform).sizeDelta = new Vector2(900, 180);
+                var item = go.AddComponent<AchievementItem>();
+                item.achievementIcon = Kit.obj("Icon", go.transform, typeof(Image)).GetComponent<Image>();
+                item.title = Kit.text("Title", go.transform);
+                item.description = Kit.text("Description", go.transform);
+                item.iconLock = Kit.inactive("Lock", go.transform);
+                item.claimedIcon = Kit.inactive("Claimed", go.transform);
+                item.buttonClaim = Kit.obj("ButtonClaim", go.transform);
+                item.progressFill = wired("Fill", item.buttonClaim.transform, item, "claimReward").GetComponent<Image>();
+                item.buttonLabel = Kit.text("Label", item.progressFill.transform);
+                var label = item.buttonLabel.gameObject.AddComponent<Lean.Localization.LeanLocalizedTextArgs>();
+                label.PhraseName = "claim";
+                label.enabled = false;
+                Transform reward = Kit.obj("Reward", go.transform).transform;
+                item.iconDiamondReward = Kit.obj("Diamond", reward, typeof(Image));
+                item.textDiamondReward = Kit.text("Value", reward);
+            });
+            StandIn.RegisterScene(ACHIEVEMENT, () =>
+            {
+                var go = Kit.inactive("Achievement");
+                var scene = go.AddComponent<AchievementScene>();
+                scene.fadingGroup = Kit.obj("Top", go.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+                scene.buttonBack = wired("Back", scene.fadingGroup.transform, scene, "goback").transform;
+                scene.transformTotalDiamonds = Kit.obj("TotalDiamonds", go.transform).transform;
+                scene.topGradient = Kit.obj("TopGradient", go.transform, typeof(Image)).GetComponent<Image>();
+                scene.touchBlocker = Kit.obj("TouchBlocker", go.transform, typeof(Image)).GetComponent<Image>();
+                Transform scroll = Kit.obj("Scroll", go.transform, typeof(ScrollRect)).transform;
+                scene.verticleGroup = Kit.obj("Content", scroll, typeof(CanvasGroup), typeof(VerticalLayoutGroup)).transform;
+                scene.itemConnectGpgs = Kit.obj("Connect", scene.verticleGroup);
+                Kit.text("Title", scene.itemConnectGpgs.transform);
+                Transform icon = Kit.obj("Icon", scene.itemConnectGpgs.transform).transform;
+                Kit.obj("GameServices", icon);
+                Kit.obj("GameCenter", icon);
+                wired("Connect", scene.itemConnectGpgs.transform, scene, "signInGameService");
+                scene.itemShareFB = shareRow("ShareFacebook", scene, "onClickButtonShareFacebook");
+                scene.itemShareTT = shareRow("ShareTwitter", scene, "onClickButtonShareTwitter");
+                scene.itemPrefab = row;
+                go.SetActive(true);
+            });
+        }
+
+        static GameObject shareRow(string name, AchievementScene scene, string handler)
+        {
+            var row = Kit.obj(name, scene.verticleGroup);
+            wired("Share", row.transform, scene, handler);
+            Kit.text("Description", row.transform);
+            row.AddComponent<AchievementItem>().iconDiamondReward = Kit.obj("Diamond", Kit.obj("Reward", row.transform).transform, typeof(Image));
+            return row;
+        }
+
+        /// <summary>The achievement row with this title.</summary>
+        public static AchievementItem achievement(string title)
+        {
+            return Object.FindObjectsOfType<AchievementItem>().FirstOrDefault(i => i.title != null && i.title.text == title);
         }
     }
 }
