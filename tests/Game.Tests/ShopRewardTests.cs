@@ -1,4 +1,6 @@
 using System.Linq;
+using Facebook.Unity;
+using TwitterKit.Unity;
 using QuaroNor;
 using QuaroNor.TwistTheBall;
 using QuaroNor.UI;
@@ -137,6 +139,53 @@ namespace Game.Tests
             Assert.True(Kit.until(() => stars3.claimedIcon.activeSelf, 120));
             Assert.False(stars3.buttonClaim.activeSelf);
             Assert.Equal("27", count.text);
+        }
+    
+        static Button rowButton(GameObject row, string name) { return row.transform.Find(name).GetComponent<Button>(); }
+
+        [Fact]
+        public void EachSharePaysOnceADayAndSigningInToGameServicesUnlocksWhatWasEarnedOnTheDevice()
+        {
+            Scenes.boot();
+            Constant.initPlatformBaseConstants();
+            string image = System.IO.Path.Combine(Application.persistentDataPath, "art.png");
+            System.IO.File.WriteAllBytes(image, new byte[] { 137, 80, 78, 71 });
+            Constant.shareImageURL = new System.Uri(image).AbsoluteUri;
+            FB.Init(null);
+            FacebookStandIn.Account = "4242|Ann Lee|ann@example.com";
+            FacebookHelper.login(ok => { });
+            TwitterStandIn.Account = "77|annlee";
+            AchievementHelper.unlockAchievement("first_song");
+            Text count = ShopScenes.counter();
+            openAchievements();
+            var scene = Object.FindObjectOfType<AchievementScene>();
+
+            Kit.tap(rowButton(scene.itemShareFB, "Share"));
+            Assert.Equal(20, User.main.diamonds);
+            Assert.Equal(Constant.LINK_SHARE, FacebookStandIn.Shares.Single().link.ToString());
+            Kit.tap(rowButton(scene.itemShareTT, "Share"));
+            Assert.True(Kit.until(() => User.main.diamonds == 40, 120));
+            Assert.Contains(Constant.LINK_SHARE, TwitterStandIn.Tweets.Single().text);
+            Assert.EndsWith("shareImage.png", TwitterStandIn.Tweets.Single().imageUri);
+            Assert.True(Kit.until(() => !rowButton(scene.itemShareTT, "Share").gameObject.activeSelf, 120));
+            Assert.False(rowButton(scene.itemShareFB, "Share").gameObject.activeSelf);
+            Assert.Equal("Available tomorrow", scene.itemShareFB.transform.Find("Description").GetComponent<Text>().text);
+            Assert.Equal("40", count.text);
+
+            Kit.tap(rowButton(scene.itemConnectGpgs, "Connect"));
+            Assert.True(scene.itemConnectGpgs.activeSelf);
+            CloudOnce.CloudOnceStandIn.Account = "player-1";
+            Kit.tap(rowButton(scene.itemConnectGpgs, "Connect"));
+            Assert.False(scene.itemConnectGpgs.activeSelf);
+            Assert.True(CloudOnce.Achievements.complete_1st_song.IsUnlocked);
+
+            SceneManager.UnloadSceneAsync(ShopScenes.ACHIEVEMENT);
+            PlayerPrefs.SetInt("shared_twitter", DateTimeHelper.dateToNumber() - 1);
+            openAchievements();
+            scene = Object.FindObjectOfType<AchievementScene>();
+            Assert.False(rowButton(scene.itemShareFB, "Share").gameObject.activeSelf);
+            Assert.True(rowButton(scene.itemShareTT, "Share").gameObject.activeSelf);
+            Assert.False(scene.itemConnectGpgs.activeSelf);
         }
     }
 }
