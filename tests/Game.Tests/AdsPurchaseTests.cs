@@ -20,7 +20,7 @@ namespace Game.Tests
 
         /// <summary>What the boot leaves: the ads object (LoadingScene.initAds), the main user and
         /// the server's product list with the ad-free product (ParseClient.getIAPProducts).</summary>
-        static AdsManager boot()
+        internal static AdsManager boot()
         {
             var ads = Kit.obj("AdsManager").AddComponent<AdsManager>();
             Object.DontDestroyOnLoad(ads.gameObject);
@@ -32,7 +32,7 @@ namespace Game.Tests
             return ads;
         }
 
-        static void registerDiamondRewarded()
+        internal static void registerDiamondRewarded()
         {
             StandIn.RegisterScene(REWARDED, () =>
             {
