@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Facebook.Unity;
 using TwitterKit.Unity;
@@ -72,7 +73,7 @@ namespace Game.Tests
             Scenes.boot();
             Text count = ShopScenes.counter();
             ShopScenes.registerShop();
-            Kit.obj("AdsManager").AddComponent<AdsManager>().requestInterstitial();
+            AdsPurchaseTests.boot();
             openShop();
             ItemBallSingleScript grey = ShopScenes.ball("Grey Ball"), green = ShopScenes.ball("Green Ball"), candy = ShopScenes.ball("Candy Ball");
             Assert.Equal("Current", grey.btnSelect.GetComponentInChildren<Text>().text);
@@ -186,6 +187,38 @@ namespace Game.Tests
             Assert.False(rowButton(scene.itemShareFB, "Share").gameObject.activeSelf);
             Assert.True(rowButton(scene.itemShareTT, "Share").gameObject.activeSelf);
             Assert.False(scene.itemConnectGpgs.activeSelf);
+        }
+    
+        [Fact]
+        public void TheFreeShopListsTheFreeBallsAndTheAdSongsAndPlaysASongItUnlocks()
+        {
+            Scenes.boot();
+            AdsPurchaseTests.boot();
+            SongbookScene.register();
+            ShopScenes.registerShop();
+            ShopScenes.registerFreeShop();
+            Kit.tap(SongbookScene.button(SongbookScene.open(), "FreeShop"));
+            Assert.True(Kit.until(() => Object.FindObjectOfType<FreeShop>() != null, 60));
+            StandIn.RunSeconds(1);
+            FreeShop shop = Object.FindObjectOfType<FreeShop>();
+            ItemBallSingleScript[] balls = shop.gridviewBall.GetComponentsInChildren<ItemBallSingleScript>();
+            Assert.Equal(new[] { "Green Ball", "Yellow Maze", "Pool Ball 15 ", "Vietnam", "Easter Ball 9" }, balls.Select(b => b.ballName.text));
+            Assert.All(balls, b => Assert.True(b.btnGetFree.activeSelf));
+            SongHolder song = shop.verticleGroup.GetComponentsInChildren<SongHolder>().Single();
+            Assert.Equal("Tidal Echo", song.title.text);
+            Assert.True(song.btnWatchAds.activeSelf);
+
+            Assert.True(Kit.until(() => AdsManager.isRewardedVideoAvailable(), 10));
+            Kit.tap(ShopScenes.button(balls[1], "GetFree"));
+            Assert.True(Kit.until(() => Object.FindObjectOfType<DialogBallRewarded>() != null, 30));
+            StandIn.Frame();
+            Assert.Equal("Yellow Maze", Object.FindObjectOfType<DialogBallRewarded>().ballName.text);
+            Assert.True(balls[1].btnSelect.activeSelf);
+            Kit.tap(SongbookScene.button(song, "WatchAds"));
+            Assert.True(Kit.until(() => song.buttonPlay.activeSelf, 30));
+            Kit.tap(SongbookScene.button(song, "Play"));
+            Assert.True(Kit.until(() => loaded(Scenes.THEME1), 600));
+            Assert.Equal("tidal_echo", GameManager.songData.songId);
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Game.Tests
         public const string BALL_REWARDED = SCENE + "DialogBallRewarded";
         public const string STORE = SCENE + "DiamondStore";
         public const string ACHIEVEMENT = SCENE + "Achievement";
+        public const string FREE_SHOP = SCENE + "FreeShop";
 
         /// <summary>The song list's diamond counter (with its "Icon") and the collecting effect's holder.</summary>
         public static Text counter()
@@ -223,6 +224,25 @@ namespace Game.Tests
         public static AchievementItem achievement(string title)
         {
             return Object.FindObjectsOfType<AchievementItem>().FirstOrDefault(i => i.title != null && i.title.text == title);
+        }
+    
+        /// <summary>Registers the free shop: the back button and the fading top, the list (under its
+        /// list view) with the ball grid and the song rows made from their prefabs.</summary>
+        public static void registerFreeShop()
+        {
+            GameObject ballItem = ballRow(), songItem = StandIn.Prefab("ItemSong", SongbookScene.songRow);
+            StandIn.RegisterScene(FREE_SHOP, () =>
+            {
+                var go = Kit.inactive("FreeShop");
+                var shop = go.AddComponent<FreeShop>();
+                shop.fadingGroup = Kit.obj("Top", go.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+                shop.buttonBack = wired("Back", shop.fadingGroup.transform, shop, "goback").transform;
+                shop.verticleGroup = Kit.obj("Content", Kit.obj("Listview", go.transform).transform).transform;
+                shop.gridviewBall = Kit.obj("Balls", shop.verticleGroup).transform;
+                shop.ballItemPrefab = ballItem;
+                shop.songItemPrefab = songItem;
+                go.SetActive(true);
+            });
         }
     }
 }

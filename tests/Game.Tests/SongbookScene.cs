@@ -117,9 +117,9 @@ namespace Game.Tests
             return count;
         }
 
-        /// <summary>A song row (the list's rows and the new-songs popup's): locked as built;
-        /// its buttons wired to the row's handlers, as the prefab's inspector wires them.</summary>
-        static void songRow(GameObject g)
+        /// <summary>A song row (the list's rows, the new-songs popup's and the free shop's): locked
+        /// as built; its buttons wired to the row's handlers, as the prefab's inspector wires them.</summary>
+        public static void songRow(GameObject g)
         {
             Transform t = g.transform;
             var h = g.AddComponent<SongHolder>();
