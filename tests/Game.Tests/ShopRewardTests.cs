@@ -220,5 +220,88 @@ namespace Game.Tests
             Assert.True(Kit.until(() => loaded(Scenes.THEME1), 600));
             Assert.Equal("tidal_echo", GameManager.songData.songId);
         }
+    
+        /// <summary>The song list over what the boot leaves, with the reward screens registered.</summary>
+        static Songbook songbook(bool dailyRewardClaimed = true)
+        {
+            Scenes.boot();
+            AdsPurchaseTests.boot();
+            SongbookScene.register();
+            ShopScenes.registerDailyReward();
+            return SongbookScene.open(dailyRewardClaimed);
+        }
+
+        static DailyRewardScene dailyReward()
+        {
+            Assert.True(Kit.until(() => Object.FindObjectOfType<DailyRewardScene>() != null, 60));
+            StandIn.RunSeconds(0.6f);
+            return Object.FindObjectOfType<DailyRewardScene>();
+        }
+
+        static string label(GameObject button) { return button.GetComponentInChildren<Text>().text; }
+
+        [Fact]
+        public void TheFirstDaysRewardIsClaimedFromItsPopupAndTheBadgeOffersTheVideoClaimUntilItIsTaken()
+        {
+            Songbook list = songbook(false);
+            DailyRewardScene daily = dailyReward();
+            Text count = list.diamondGroup.GetComponentInChildren<Text>();
+            Assert.Equal("Day 1", daily.transformRewardItems.GetChild(0).Find("Title").GetComponent<Text>().text);
+            Assert.Equal("100", daily.transformRewardItems.GetChild(5).Find("Main/Text").GetComponent<Text>().text);
+            Assert.Equal("Claim", label(daily.btnClaim));
+            Assert.Equal("Claim x2", label(daily.btnWatch));
+            Kit.tap(daily.btnClaim.GetComponent<Button>());
+            Assert.Equal(10, User.main.diamonds);
+            Assert.True(Kit.until(() => !loaded(ShopScenes.DAILY_REWARD) && GameObject.Find("DiamondHolder") == null, 300));
+            Assert.Equal("10", count.text);
+            GameObject badge = SongbookScene.button(list, "DailyReward").transform.Find("Badge").gameObject;
+            Assert.True(badge.activeSelf);
+            Assert.Equal("1", badge.GetComponentInChildren<Text>().text);
+
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(SongbookScene.button(list, "DailyReward"));
+            daily = dailyReward();
+            Assert.False(ShopScenes.ticked(daily.transformRewardItems.GetChild(0)));
+            Assert.Equal("Close", label(daily.btnClaim));
+            Assert.Equal("Claim again", label(daily.btnWatch));
+            Assert.True(Kit.until(() => AdsManager.isRewardedVideoAvailable(), 10));
+            Kit.tap(daily.btnWatch.GetComponent<Button>());
+            Assert.True(Kit.until(() => User.main.diamonds == 20, 30));
+            Assert.True(Kit.until(() => !loaded(ShopScenes.DAILY_REWARD) && count.text == "20", 300));
+            Assert.True(Kit.until(() => !badge.activeSelf, 60));
+
+            Kit.tap(SongbookScene.button(list, "DailyReward"));
+            daily = dailyReward();
+            Assert.True(ShopScenes.ticked(daily.transformRewardItems.GetChild(0)));
+            Assert.False(daily.btnWatch.activeSelf);
+            Assert.Equal("Close", label(daily.btnClaim));
+            Kit.tap(daily.btnClaim.GetComponent<Button>());
+            Assert.True(Kit.until(() => !loaded(ShopScenes.DAILY_REWARD), 120));
+            Assert.Equal(20, User.main.diamonds);
+        }
+    
+        static int daysAgo(int days) { return int.Parse(System.DateTime.Now.AddDays(-days).ToString("yyyyMMdd")); }
+
+        [Fact]
+        public void TheStreakGoesOnFromYesterdayAndStartsOverAfterAMissedDay()
+        {
+            PlayerPrefs.SetInt("prefs_claim_daily", daysAgo(1));
+            PlayerPrefs.SetInt("prefs_last_daily_reward", 3);
+            Songbook list = songbook(false);
+            DailyRewardScene daily = dailyReward();
+            Transform slots = daily.transformRewardItems;
+            Assert.Equal(new[] { true, true, true, false, false, false }, Enumerable.Range(0, 6).Select(i => ShopScenes.ticked(slots.GetChild(i))));
+            Kit.tap(daily.btnClaim.GetComponent<Button>());
+            Assert.Equal(40, User.main.diamonds);
+            Assert.True(Kit.until(() => !loaded(ShopScenes.DAILY_REWARD) && GameObject.Find("DiamondHolder") == null, 300));
+
+            PlayerPrefs.SetInt("prefs_claim_daily", daysAgo(2));
+            Kit.tap(SongbookScene.button(list, "DailyReward"));
+            slots = dailyReward().transformRewardItems;
+            Assert.DoesNotContain(Enumerable.Range(0, 6), i => ShopScenes.ticked(slots.GetChild(i)));
+            Kit.tap(Object.FindObjectOfType<DailyRewardScene>().btnClaim.GetComponent<Button>());
+            Assert.Equal(50, User.main.diamonds);
+            Assert.Equal(1, PlayerPrefs.GetInt("prefs_last_daily_reward"));
+        }
     }
 }

@@ -19,6 +19,7 @@ namespace Game.Tests
         public const string STORE = SCENE + "DiamondStore";
         public const string ACHIEVEMENT = SCENE + "Achievement";
         public const string FREE_SHOP = SCENE + "FreeShop";
+        public const string DAILY_REWARD = SCENE + "DailyReward";
 
         /// <summary>The song list's diamond counter (with its "Icon") and the collecting effect's holder.</summary>
         public static Text counter()
@@ -244,5 +245,45 @@ namespace Game.Tests
                 go.SetActive(true);
             });
         }
+    
+        /// <summary>
+        /// Registers the daily reward: its six slots (Title, Main with its Text and DiamondGroup),
+        /// the claim and watch buttons, the description, the tick prefab, and the holder that
+        /// carries the claimed card over the song list (the root "DiamondHolder" with "TouchBlock",
+        /// kept while the scene unloads).
+        /// </summary>
+        public static void registerDailyReward()
+        {
+            GameObject tick = StandIn.Prefab("Tick", g => g.AddComponent<Image>());
+            StandIn.RegisterScene(DAILY_REWARD, () =>
+            {
+                var go = Kit.inactive("DailyReward");
+                go.AddComponent<Image>();
+                var daily = go.AddComponent<DailyRewardScene>();
+                daily.prefabTickIcon = tick;
+                Transform panel = Kit.obj("Panel", go.transform).transform;
+                daily.transformRewardItems = Kit.obj("Items", panel).transform;
+                for (int i = 0; i < 6; i++)
+                {
+                    Transform slot = Kit.obj("Day" + (i + 1), daily.transformRewardItems).transform;
+                    Kit.text("Title", slot).gameObject.AddComponent<LocalizedMappingText>().PhraseName = "daily_reward_day";
+                    Transform main = Kit.obj("Main", slot, typeof(Image)).transform;
+                    Kit.text("Text", main);
+                    diamonds("DiamondGroup", main, 3);
+                }
+                daily.btnClaim = wired("Claim", panel, daily, "onBtnClick").gameObject;
+                Kit.text("Label", daily.btnClaim.transform);
+                daily.btnWatch = wired("Watch", panel, daily, "onBtnWatchClick").gameObject;
+                Kit.text("Label", daily.btnWatch.transform);
+                daily.btnWatch.transform.localPosition = new Vector3(200, -400, 0);
+                daily.txtDes = Kit.text("Description", panel);
+                var holder = Kit.obj("DiamondHolder", null, typeof(CanvasGroup));
+                Kit.obj("TouchBlock", holder.transform, typeof(Image)).GetComponent<Image>().raycastTarget = false;
+                go.SetActive(true);
+            });
+        }
+
+        /// <summary>A slot shows its tick once claimed.</summary>
+        public static bool ticked(Transform slot) { return slot.Find("Tick(Clone)") != null; }
     }
 }

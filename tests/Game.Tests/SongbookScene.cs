@@ -160,7 +160,8 @@ namespace Game.Tests
         /// <summary>
         /// The scene: the list view (logIn, challenge, the first song row, the endless row, rate
         /// and the bottom marker) and the menu ("Menu Songbook": top gradient, the player's avatar,
-        /// name and stars, the diamonds with the collecting effect's holder, the footer buttons,
+        /// name and stars, the diamonds with the collecting effect's holder, the footer buttons (with the
+        /// achievements' and the daily reward's badges),
         /// the next-song item, the gift box button).
         /// </summary>
         static Songbook build(GameObject row)
@@ -204,8 +205,8 @@ namespace Game.Tests
             Transform footer = Kit.obj("Content", s.footerGroup.transform).transform;
             button("FreeShop", footer, s.openFreeShop);
             button("Shop", footer, s.openShop);
-            button("Achievement", footer, s.openAchievementScene);
-            button("DailyReward", footer, s.openDailyReward);
+            Kit.text("Count", Kit.obj("Badge", button("Achievement", footer, s.openAchievementScene).transform, typeof(AchievementNotification)).transform);
+            Kit.text("Count", Kit.obj("Badge", button("DailyReward", footer, s.openDailyReward).transform, typeof(DailyRewardNotification)).transform);
             button("Settings", footer, s.openSettingScene);
             s.itemNextSong = nextSong(menu);
             s.giftBoxButton = Kit.obj("GiftBox", menu, typeof(CanvasGroup)).GetComponent<CanvasGroup>();

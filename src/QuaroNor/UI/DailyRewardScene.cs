@@ -95,9 +95,11 @@ namespace QuaroNor.UI
 			// The claim button's centred spot, used when the watch button is hidden.
 			posCenter.x = 0;
 
+			// Asked before the index is read, because after a missed day it deletes the index.
+			bool hasReward = hasDailyReward();
 			rewardIndex = PlayerPrefs.GetInt(DailyRewardScene.PREFS_LAST_DAILY_REWARD, 0);
 
-			if (!hasDailyReward())
+			if (!hasReward)
 			{
 				// Nothing is claimable today, so show the slot already claimed. A stored 0 (just
 				// after day six) becomes 5.
