@@ -105,6 +105,18 @@ namespace Game.Tests
             Assert.False(lit(grey));
         }
     
+        /// <summary>Plays the song to its end and turns the revive down: the result screen.</summary>
+        static Summary playThrough(string songId)
+        {
+            GameManager game = Scenes.startRound(songId);
+            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
+            Assert.True(Kit.until(() => Object.FindObjectOfType<Summary>() != null, 120));
+            Summary summary = Object.FindObjectOfType<Summary>();
+            Assert.True(Kit.until(() => summary.btnNoThanks.activeInHierarchy, 300));
+            Kit.tap(summary.btnNoThanks.GetComponent<Button>());
+            return summary;
+        }
+
         static void openAchievements()
         {
             ShopScenes.registerAchievements();
@@ -117,12 +129,7 @@ namespace Game.Tests
         public void ARoundsStarsAndItsCompletedSongShowAsAchievementsAndAClaimPaysItsDiamonds()
         {
             Scenes.boot();
-            GameManager game = Scenes.startRound("sunrise_steps");
-            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
-            Assert.True(Kit.until(() => Object.FindObjectOfType<Summary>() != null, 120));
-            Summary summary = Object.FindObjectOfType<Summary>();
-            Assert.True(Kit.until(() => summary.btnNoThanks.activeInHierarchy, 300));
-            Kit.tap(summary.btnNoThanks.GetComponent<Button>());
+            playThrough("sunrise_steps");
             Assert.True(Kit.until(() => User.main.diamonds == 17, 900));
 
             Text count = ShopScenes.counter();
@@ -302,6 +309,36 @@ namespace Game.Tests
             Kit.tap(Object.FindObjectOfType<DailyRewardScene>().btnClaim.GetComponent<Button>());
             Assert.Equal(50, User.main.diamonds);
             Assert.Equal(1, PlayerPrefs.GetInt("prefs_last_daily_reward"));
+        }
+    
+        [Fact]
+        public void AfterEnoughGoodRoundsTheSongListAsksForARatingAndTheRateRowOpensTheStorePage()
+        {
+            Scenes.boot();
+            AdsPurchaseTests.boot();
+            SongbookScene.register();
+            Constant.initPlatformBaseConstants();
+            PlayerPrefs.SetInt("prefs_claim_daily", daysAgo(0));
+            PlayerPrefs.SetInt("rate_us_counter1", RateUsManager.SONGS_TO_ASK - 1);
+            PlayerPrefs.SetInt("rate_us_counter2", RateUsManager.GOOD_ROUNDS_TO_ASK - 1);
+            Summary summary = playThrough("sunrise_steps");
+            Assert.True(Kit.until(() => summary.score.text == "83", 600));
+            StandIn.RunSeconds(1);
+            Kit.tap(summary.buttonHome.GetComponent<Button>());
+            Assert.True(Kit.until(() => Object.FindObjectOfType<UnlockedSongScene>() != null, 900));
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(SongbookScene.button(Object.FindObjectOfType<UnlockedSongScene>(), "Close"));
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 120));
+            Assert.Equal("Enjoying the game?", Object.FindObjectOfType<DialogSampleScript>().dialogTitle.text);
+            Kit.tap(UiScenes.dialogButtons()[0]);
+            Assert.True(Kit.until(() => !loaded(UiScenes.DIALOG), 60));
+            Assert.False(RateUsManager.getInstance().needShowRateDialog());
+            Assert.Empty(Application.openedUrls);
+
+            Kit.tap(SongbookScene.button(Object.FindObjectOfType<Songbook>(), "Rate"));
+            Assert.Equal(Constant.LINK_SHARE, Application.openedUrls.Single());
+            PlayerPrefs.SetInt("rate_us_counter2", RateUsManager.GOOD_ROUNDS_TO_ASK);
+            Assert.False(RateUsManager.getInstance().needShowRateDialog());
         }
     }
 }
