@@ -340,5 +340,61 @@ namespace Game.Tests
             PlayerPrefs.SetInt("rate_us_counter2", RateUsManager.GOOD_ROUNDS_TO_ASK);
             Assert.False(RateUsManager.getInstance().needShowRateDialog());
         }
+    
+        [Fact]
+        public void TheTuningPanelWritesItsValuesToThePrefsAndTheRoundAndTheSoundButtonShowsItsState()
+        {
+            Scenes.boot();
+            PlayerPrefs.SetFloat("headLength", 1.5f);
+            PlayerPrefs.SetInt("ingame_ball_trail", 0);
+            ShopScenes.registerExpansionSettings();
+            GameManager game = Scenes.buildGame();
+            SceneManager.LoadSceneAsync(ShopScenes.EXPANSION_SETTINGS, LoadSceneMode.Additive);
+            Assert.True(Kit.until(() => Object.FindObjectOfType<ExpansionSettings>() != null, 10));
+            StandIn.Frame();
+            var panel = Object.FindObjectOfType<ExpansionSettings>();
+            Assert.Equal("1.5", panel.textHeadLength.text);
+            Assert.False(panel.toggleBallTrail.isOn);
+            Assert.Equal(1, game.headLength);
+
+            panel.sliderHeadLength.value = 2;
+            panel.sliderBallSize.value = 25;
+            panel.toggleDecrementByPlatformHead.isOn = false;
+            panel.togglePerfectPointAnim.isOn = false;
+            panel.dropdownDeltaTime.value = 2;
+            Assert.Equal(2, game.currentHeadLength);
+            Assert.Equal("2.0", panel.textHeadLength.text);
+            Assert.Equal(1.25f, game.player.ball.localScale.x, 3);
+            Assert.Equal("25%", panel.textBallSize.text);
+            Assert.False(game.headExpansionDecreaseByPlatform);
+            Assert.True(panel.disablingDecrementByPlatformHead.activeSelf);
+            Assert.False(GameSystem.instance.perfectPointAnim);
+            Assert.Equal(2, GameSystem.instance.deltaTime);
+            Kit.tap(panel.root.Find("Close").GetComponent<Button>());
+            Assert.True(Kit.until(() => !loaded(ShopScenes.EXPANSION_SETTINGS), 60));
+            Transform cube = game.platformGroup.GetChild(0).GetComponent<AnimationCube>().cube;
+            Assert.Equal(game.basicLength + 2 + game.currentTailLength, cube.localScale.z, 3);
+            GameManagerSetting.init();
+            Assert.Equal(2, GameManagerSetting.headLength);
+            Assert.Equal(25, GameManagerSetting.ballSize);
+            Assert.False(GameManagerSetting.headExpansionDecreaseByPlatform);
+            Assert.Equal(0, PlayerPrefs.GetInt("perfect_point_anim"));
+
+            var sound = Kit.obj("SoundFx").AddComponent<SoundfxSettingButton>();
+            sound.iconActive = Kit.obj("On", sound.transform);
+            sound.iconInactive = Kit.obj("Off", sound.transform);
+            sound.bgActive = Kit.obj("Bg", sound.transform);
+            sound.title = Kit.text("Title", sound.transform);
+            var toggle = Kit.obj("Toggle", sound.transform, typeof(Toggle)).GetComponent<Toggle>();
+            toggle.SetIsOnWithoutNotify(true);
+            toggle.onValueChanged.AddPersistentListener(sound, "setActive");
+            toggle.isOn = false;
+            Assert.True(sound.iconInactive.activeSelf);
+            Assert.False(sound.iconActive.activeSelf || sound.bgActive.activeSelf);
+            Color off = sound.title.color;
+            toggle.isOn = true;
+            Assert.True(sound.iconActive.activeSelf && sound.bgActive.activeSelf);
+            Assert.True(sound.title.color.b > off.b);
+        }
     }
 }

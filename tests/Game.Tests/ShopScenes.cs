@@ -20,6 +20,7 @@ namespace Game.Tests
         public const string ACHIEVEMENT = SCENE + "Achievement";
         public const string FREE_SHOP = SCENE + "FreeShop";
         public const string DAILY_REWARD = SCENE + "DailyReward";
+        public const string EXPANSION_SETTINGS = SCENE + "ExpansionSettings";
 
         /// <summary>The song list's diamond counter (with its "Icon") and the collecting effect's holder.</summary>
         public static Text counter()
@@ -285,5 +286,52 @@ namespace Game.Tests
 
         /// <summary>A slot shows its tick once claimed.</summary>
         public static bool ticked(Transform slot) { return slot.Find("Tick(Clone)") != null; }
+    
+        /// <summary>
+        /// Registers the tuning panel (ExpansionSettings): a label and a slider (-100..100) for each
+        /// value, a toggle for each effect and expansion mode, the delta-time dropdown, the close
+        /// button; each control calls its handler with itself, as the scene's inspector wires them.
+        /// </summary>
+        public static void registerExpansionSettings()
+        {
+            StandIn.RegisterScene(EXPANSION_SETTINGS, () =>
+            {
+                var go = Kit.inactive("ExpansionSettings");
+                var panel = go.AddComponent<ExpansionSettings>();
+                Transform t = panel.root = Kit.obj("Root", go.transform, typeof(CanvasGroup)).transform;
+                foreach (string name in new[] { "HeadLength", "TailLength", "DecrementPerPlatformHead", "DecrementPerSecondHead",
+                    "DecrementPerPlatformTail", "DecrementPerSecondTail", "BasicLength", "SpeedOnJump", "DeltaTime", "BallSize" })
+                    Kit.set(panel, "text" + name, Kit.text(name, t));
+                var sliders = new (string, System.Action<Slider>)[] { ("HeadLength", panel.onHeadLengthChanged), ("TailLength", panel.onTailLengthChanged),
+                    ("DerementPerPlatformHead", panel.onDecrementPerPlatformHeadChanged), ("DecrementPerSecondHead", panel.onDecrementPerSecondHeadChanged),
+                    ("DerementPerPlatformTail", panel.onDecrementPerPlatformTailChanged), ("DecrementPerSecondTail", panel.onDecrementPerSecondTailChanged),
+                    ("BasicLength", panel.onBasicLengthChanged), ("SpeedOnJump", panel.onJumpSpeedChanged), ("DeltaTime", null), ("BallSize", panel.onBallSizeChanged) };
+                foreach (var (name, handler) in sliders)
+                {
+                    var slider = Kit.obj("Slider" + name, t, typeof(Slider)).GetComponent<Slider>();
+                    slider.minValue = -100;
+                    slider.maxValue = 100;
+                    if (handler != null) slider.onValueChanged.AddListener(v => handler(slider));
+                    Kit.set(panel, "slider" + name, slider);
+                }
+                var toggles = new (string, System.Action<Toggle>)[] { ("PerfectPointAnim", panel.onTogglePerfectPointAnim), ("BgLine", panel.onToggleBgLine),
+                    ("ScoreGainEffect", panel.onToggleScoreGainEffect), ("JumpEffect", panel.onToggleJumpEffect), ("BallTrail", panel.onToggleBallTrail),
+                    ("MeteorCube", panel.onToggleMeteorCube), ("BgStarlight", panel.onToggleBgStarlight), ("DecrementByPlatformHead", null),
+                    ("DecrementByTimeHead", null), ("DecrementByPlatformTail", null), ("DecrementByTimeTail", null) };
+                foreach (var (name, handler) in toggles)
+                {
+                    var toggle = Kit.obj("Toggle" + name, t, typeof(Toggle)).GetComponent<Toggle>();
+                    toggle.SetIsOnWithoutNotify(!name.StartsWith("DecrementByTime"));
+                    toggle.onValueChanged.AddListener(on => { if (handler != null) handler(toggle); else panel.onToggleExpansionDecrement(); });
+                    Kit.set(panel, "toggle" + name, toggle);
+                }
+                foreach (string name in new[] { "PlatformHead", "TimeHead", "PlatformTail", "TimeTail" })
+                    Kit.set(panel, "disablingDecrementBy" + name, Kit.obj("Disabling" + name, t));
+                panel.dropdownDeltaTime = Kit.obj("DeltaTimeDropdown", t, typeof(Dropdown)).GetComponent<Dropdown>();
+                panel.dropdownDeltaTime.onValueChanged.AddListener(v => panel.onDeltaTimeChanged());
+                wired("Close", t, panel, "onClickButtonClose");
+                go.SetActive(true);
+            });
+        }
     }
 }
