@@ -396,5 +396,64 @@ namespace Game.Tests
             Assert.True(sound.iconActive.activeSelf && sound.bgActive.activeSelf);
             Assert.True(sound.title.color.b > off.b);
         }
+    
+        static void back()
+        {
+            Input.PressKey(KeyCode.Escape);
+            StandIn.Frame();
+        }
+
+        [Fact]
+        public void TheBackKeyClosesEachScreenOverTheSongListAndOnTheListAsksBeforeQuitting()
+        {
+            Scenes.boot();
+            AdsPurchaseTests.boot();
+            SongbookScene.register();
+            ShopScenes.registerShop();
+            ShopScenes.registerFreeShop();
+            ShopScenes.registerAchievements();
+            ShopScenes.registerDailyReward();
+            Songbook list = SongbookScene.open();
+            foreach (var (button, scene) in new[] { ("Shop", ShopScenes.SHOP), ("FreeShop", ShopScenes.FREE_SHOP),
+                ("Achievement", ShopScenes.ACHIEVEMENT), ("DailyReward", ShopScenes.DAILY_REWARD) })
+            {
+                Kit.tap(SongbookScene.button(list, button));
+                Assert.True(Kit.until(() => loaded(scene), 120), scene);
+                StandIn.RunSeconds(1);
+                back();
+                Assert.True(Kit.until(() => !loaded(scene), 120), scene);
+                Assert.True(Kit.until(() => !list.isAnimating, 300), scene);
+            }
+
+            back();
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 60));
+            Assert.Equal("Quit game", Object.FindObjectOfType<DialogSampleScript>().dialogTitle.text);
+            StandIn.RunSeconds(0.5f);
+            back();
+            Assert.True(Kit.until(() => !loaded(UiScenes.DIALOG), 60));
+        }
+
+        [Fact]
+        public void ALanguageSwitchRefreshesTheLabelsInTheCaseOfTheNewLanguage()
+        {
+            Scenes.boot();
+            string dir = System.IO.Path.Combine(Application.persistentDataPath, "Localization");
+            System.IO.Directory.CreateDirectory(dir);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "TR.txt"), "claim = iste\n");
+            GameObject go = Kit.inactive("Label");
+            Text label = go.AddComponent<Text>();
+            go.AddComponent<LocalizedMappingText>().PhraseName = "claim";
+            var upper = go.AddComponent<UppercaseHelper>();
+            System.Reflection.FieldInfo method = typeof(UppercaseHelper).GetField("method", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            method.SetValue(upper, System.Enum.Parse(method.FieldType, "FirstLetter"));
+            go.SetActive(true);
+            StandIn.RunFrames(2);
+            Assert.Equal("Claim", label.text);
+
+            User.main.languageCode = "TR";
+            LanguageHelper.loadLanguageFileFromLocal();
+            Assert.Equal("\u0130ste", label.text);
+            Assert.Equal("TR", PlayerPrefs.GetString("LeanLocalization.CurrentLanguage"));
+        }
     }
 }
