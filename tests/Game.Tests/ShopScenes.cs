@@ -25,12 +25,8 @@ namespace Game.Tests
         /// <summary>The song list's diamond counter (with its "Icon") and the collecting effect's holder.</summary>
         public static Text counter()
         {
-            var group = Kit.obj("Diamond Group");
-            Kit.obj("Icon", group.transform, typeof(Image));
-            var count = Kit.text("Count", group.transform);
-            group.AddComponent<DiamondUIDirector>();
             Kit.obj("Diamond Holder");
-            return count;
+            return Scenes.counter<DiamondUIDirector>("Diamond Group", null);
         }
 
         public static GameObject diamonds(string name, Transform parent, int count)
