@@ -89,12 +89,7 @@ namespace Game.Tests
             return SongbookScene.open();
         }
 
-        static T shown<T>() where T : Object
-        {
-            T found = null;
-            Assert.True(Kit.until(() => (found = Object.FindObjectOfType<T>()) != null, 300), typeof(T).Name + " is not shown");
-            return found;
-        }
+        static T shown<T>() where T : Object { return Kit.shown<T>(); }
 
         static void close(Dialog dialog, string scene)
         {

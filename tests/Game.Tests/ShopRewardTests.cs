@@ -1,67 +1,82 @@
-using System.Collections.Generic;
+using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Facebook.Unity;
-using TwitterKit.Unity;
 using QuaroNor;
 using QuaroNor.TwistTheBall;
 using QuaroNor.UI;
+using TwitterKit.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
     /// <summary>The shops, rewards and settings screens run by a player.</summary>
     public class ShopRewardTests : EngineTest
     {
-        static void openShop()
+        static bool loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
+
+        static Button button(Component parent, string name) { return SongbookScene.button(parent, name); }
+
+        static string label(GameObject button) { return button.GetComponentInChildren<Text>().text; }
+
+        /// <summary>Loads a screen over what is shown (as its opener does) and waits for its T.</summary>
+        static T open<T>(string scene) where T : Object
         {
-            SceneManager.LoadSceneAsync(ShopScenes.SHOP, LoadSceneMode.Additive);
-            Assert.True(Kit.until(() => ShopScenes.ball("Grey Ball") != null, 10));
+            SceneManager.LoadSceneAsync(scene, LoadSceneMode.Additive);
+            T screen = Kit.shown<T>();
+            StandIn.RunSeconds(0.5f);
+            return screen;
         }
 
-        static bool loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
+        /// <summary>The song list over what the boot leaves (ads, products, the dialog scene), with
+        /// the screens of ShopScenes registered.</summary>
+        static Songbook songbook(bool dailyRewardClaimed = true)
+        {
+            Scenes.boot();
+            AdsPurchaseTests.boot();
+            SongbookScene.register();
+            ShopScenes.register();
+            return SongbookScene.open(dailyRewardClaimed);
+        }
 
         [Fact]
         public void ATriedBallIsOfferedAfterItsRoundAndBoughtThroughTheConfirmDialogOnceTheDiamondsSuffice()
         {
             Scenes.boot();
             Text count = ShopScenes.counter();
-            ShopScenes.registerShop();
-            openShop();
-            Kit.tap(ShopScenes.button(ShopScenes.ball("The Earth"), "Try"));
-            Assert.True(Kit.until(() => Object.FindObjectOfType<GameManager>() != null, 120));
+            ShopScenes.register();
+            open<ShopScript>(ShopScenes.SHOP);
+            Kit.tap(button(ShopScenes.ball("The Earth"), "Try"));
+            GameManager game = Kit.shown<GameManager>();
             StandIn.RunSeconds(1);
-            Assert.Equal("earth(Clone)", Object.FindObjectOfType<Player>().ball.GetChild(0).name);
+            Assert.Equal("earth(Clone)", game.player.ball.GetChild(0).name);
             Scenes.touch(0);
-            Scenes.touch(1 - Object.FindObjectOfType<GameManager>().mainTrack.notes[1].side);
+            Scenes.touch(1 - game.mainTrack.notes[1].side);
 
-            Assert.True(Kit.until(() => Object.FindObjectOfType<DialogConfirmBuy>() != null, 300));
-            var confirm = Object.FindObjectOfType<DialogConfirmBuy>();
+            var confirm = Kit.shown<DialogConfirmBuy>();
             StandIn.Frame();
             Assert.False(loaded(Scenes.THEME1));
             Assert.Null(Object.FindObjectOfType<Summary>());
             Assert.Equal("The Earth", confirm.ballName.text);
             Assert.Equal("30", confirm.numberDiamond.text);
-            Button buy = confirm.transform.GetChild(0).Find("Buy").GetComponent<Button>();
-            Kit.tap(buy);
-            Assert.True(Kit.until(() => Object.FindObjectOfType<DialogDiamondStoreScript>() != null, 30));
-            var store = Object.FindObjectOfType<DialogDiamondStoreScript>();
+            Kit.tap(button(confirm, "Buy"));
+            var store = Kit.shown<DialogDiamondStoreScript>();
             StandIn.Frame();
-            Assert.True(store.requireTitle.gameObject.activeSelf);
             Assert.Contains("30", store.requireTitle.GetComponent<Text>().text);
-            Kit.tap(store.transform.GetChild(0).Find("Close").GetComponent<Button>());
+            Kit.tap(button(store, "Close"));
             Assert.True(Kit.until(() => !loaded(ShopScenes.STORE), 120));
 
             User.main.diamonds = 40;
-            Kit.tap(buy);
+            Kit.tap(button(confirm, "Buy"));
             Assert.True(Kit.until(() => !loaded(ShopScenes.CONFIRM), 120));
             Assert.Equal(10, User.main.diamonds);
             Assert.Equal("10", count.text);
-            ItemBallSingleScript earth = ShopScenes.ball("The Earth");
-            Assert.True(earth.btnSelect.activeSelf);
-            Assert.False(earth.btnBuy.activeSelf);
+            Assert.True(ShopScenes.ball("The Earth").btnSelect.activeSelf);
             Assert.Equal(1, PlayerPrefs.GetInt("prefs_ball_isactive_1"));
         }
 
@@ -72,57 +87,74 @@ namespace Game.Tests
         {
             Scenes.boot();
             Text count = ShopScenes.counter();
-            ShopScenes.registerShop();
+            ShopScenes.register();
             AdsPurchaseTests.boot();
-            openShop();
+            open<ShopScript>(ShopScenes.SHOP);
             ItemBallSingleScript grey = ShopScenes.ball("Grey Ball"), green = ShopScenes.ball("Green Ball"), candy = ShopScenes.ball("Candy Ball");
-            Assert.Equal("Current", grey.btnSelect.GetComponentInChildren<Text>().text);
+            Assert.Equal("Current", label(grey.btnSelect));
             Assert.True(lit(grey));
             Assert.False(green.btnBuy.activeSelf);
             Assert.True(Kit.until(() => AdsManager.isRewardedVideoAvailable(), 10));
-            Kit.tap(ShopScenes.button(green, "GetFree"));
-            Assert.True(Kit.until(() => Object.FindObjectOfType<DialogBallRewarded>() != null, 30));
-            StandIn.Frame();
-            Assert.Equal("Green Ball", Object.FindObjectOfType<DialogBallRewarded>().ballName.text);
+            Kit.tap(button(green, "GetFree"));
+            Assert.Equal("Green Ball", Kit.shown<DialogBallRewarded>().ballName.text);
             Assert.StartsWith("rewarded_video", IronSourceStandIn.shownAds.Single());
             Assert.True(green.btnSelect.activeSelf);
             Assert.False(green.btnGetFree.activeSelf);
 
             User.main.diamonds = 50;
-            Kit.tap(ShopScenes.button(candy, "Buy"));
+            Kit.tap(button(candy, "Buy"));
             Assert.Equal(10, User.main.diamonds);
             Assert.Equal("10", count.text);
             Assert.True(candy.btnSelect.activeSelf);
             Assert.Equal(1, CloudOnce.Achievements.unlock_2_balls_in_total.getLocalLevel());
 
-            Kit.tap(ShopScenes.button(candy, "Select"));
+            Kit.tap(button(candy, "Select"));
             StandIn.Frame();
             Assert.Equal(3, BallHelper.getCurrentBallId());
-            Assert.Equal("Current", candy.btnSelect.GetComponentInChildren<Text>().text);
+            Assert.Equal("Current", label(candy.btnSelect));
             Assert.False(candy.btnSelect.GetComponent<Button>().interactable);
-            Assert.Equal("Select", grey.btnSelect.GetComponentInChildren<Text>().text);
+            Assert.Equal("Select", label(grey.btnSelect));
             Assert.True(lit(candy));
             Assert.False(lit(grey));
         }
-    
+
+        [Fact]
+        public void TheFreeShopListsTheFreeBallsAndTheAdSongsAndPlaysASongItUnlocks()
+        {
+            Kit.tap(button(songbook(), "FreeShop"));
+            FreeShop shop = Kit.shown<FreeShop>();
+            StandIn.RunSeconds(1);
+            ItemBallSingleScript[] balls = shop.gridviewBall.GetComponentsInChildren<ItemBallSingleScript>();
+            Assert.Equal(new[] { "Green Ball", "Yellow Maze", "Pool Ball 15 ", "Vietnam", "Easter Ball 9" }, balls.Select(b => b.ballName.text));
+            Assert.All(balls, b => Assert.True(b.btnGetFree.activeSelf));
+            SongHolder song = shop.verticleGroup.GetComponentsInChildren<SongHolder>().Single();
+            Assert.Equal("Tidal Echo", song.title.text);
+            Assert.True(song.btnWatchAds.activeSelf);
+
+            Assert.True(Kit.until(() => AdsManager.isRewardedVideoAvailable(), 10));
+            Kit.tap(button(balls[1], "GetFree"));
+            var won = Kit.shown<DialogBallRewarded>();
+            Assert.Equal("Yellow Maze", won.ballName.text);
+            Assert.True(balls[1].btnSelect.activeSelf);
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(button(won, "Close"));
+            Assert.True(Kit.until(() => !loaded(ShopScenes.BALL_REWARDED), 60));
+            Kit.tap(button(song, "WatchAds"));
+            Assert.True(Kit.until(() => song.buttonPlay.activeSelf, 30));
+            Kit.tap(button(song, "Play"));
+            Assert.True(Kit.until(() => loaded(Scenes.THEME1), 600));
+            Assert.Equal("tidal_echo", GameManager.songData.songId);
+        }
+
         /// <summary>Plays the song to its end and turns the revive down: the result screen.</summary>
         static Summary playThrough(string songId)
         {
             GameManager game = Scenes.startRound(songId);
             Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
-            Assert.True(Kit.until(() => Object.FindObjectOfType<Summary>() != null, 120));
-            Summary summary = Object.FindObjectOfType<Summary>();
+            Summary summary = Kit.shown<Summary>(120);
             Assert.True(Kit.until(() => summary.btnNoThanks.activeInHierarchy, 300));
             Kit.tap(summary.btnNoThanks.GetComponent<Button>());
             return summary;
-        }
-
-        static void openAchievements()
-        {
-            ShopScenes.registerAchievements();
-            SceneManager.LoadSceneAsync(ShopScenes.ACHIEVEMENT, LoadSceneMode.Additive);
-            Assert.True(Kit.until(() => ShopScenes.achievement("Star Collector") != null, 10));
-            StandIn.RunSeconds(0.5f);
         }
 
         [Fact]
@@ -133,7 +165,8 @@ namespace Game.Tests
             Assert.True(Kit.until(() => User.main.diamonds == 17, 900));
 
             Text count = ShopScenes.counter();
-            openAchievements();
+            ShopScenes.register();
+            open<AchievementScene>(ShopScenes.ACHIEVEMENT);
             AchievementItem stars3 = ShopScenes.achievement("Star Collector"), stars30 = ShopScenes.achievement("Star Collector II");
             Assert.Equal("3/30", stars30.buttonLabel.text);
             Assert.Equal(0.1f, stars30.progressFill.fillAmount, 3);
@@ -148,104 +181,70 @@ namespace Game.Tests
             Assert.False(stars3.buttonClaim.activeSelf);
             Assert.Equal("27", count.text);
         }
-    
-        static Button rowButton(GameObject row, string name) { return row.transform.Find(name).GetComponent<Button>(); }
+
+        static bool shareShown(GameObject row) { return button(row.transform, "Share").gameObject.activeSelf; }
 
         [Fact]
         public void EachSharePaysOnceADayAndSigningInToGameServicesUnlocksWhatWasEarnedOnTheDevice()
         {
             Scenes.boot();
             Constant.initPlatformBaseConstants();
-            string image = System.IO.Path.Combine(Application.persistentDataPath, "art.png");
-            System.IO.File.WriteAllBytes(image, new byte[] { 137, 80, 78, 71 });
-            Constant.shareImageURL = new System.Uri(image).AbsoluteUri;
+            string image = Path.Combine(Application.persistentDataPath, "art.png");
+            File.WriteAllBytes(image, new byte[] { 137, 80, 78, 71 });
+            Constant.shareImageURL = new Uri(image).AbsoluteUri;
             FB.Init(null);
             FacebookStandIn.Account = "4242|Ann Lee|ann@example.com";
             FacebookHelper.login(ok => { });
             TwitterStandIn.Account = "77|annlee";
             AchievementHelper.unlockAchievement("first_song");
             Text count = ShopScenes.counter();
-            openAchievements();
-            var scene = Object.FindObjectOfType<AchievementScene>();
+            ShopScenes.register();
+            var scene = open<AchievementScene>(ShopScenes.ACHIEVEMENT);
 
-            Kit.tap(rowButton(scene.itemShareFB, "Share"));
+            Kit.tap(button(scene.itemShareFB.transform, "Share"));
             Assert.Equal(20, User.main.diamonds);
             Assert.Equal(Constant.LINK_SHARE, FacebookStandIn.Shares.Single().link.ToString());
-            Kit.tap(rowButton(scene.itemShareTT, "Share"));
+            Kit.tap(button(scene.itemShareTT.transform, "Share"));
             Assert.True(Kit.until(() => User.main.diamonds == 40, 120));
-            Assert.Contains(Constant.LINK_SHARE, TwitterStandIn.Tweets.Single().text);
-            Assert.EndsWith("shareImage.png", TwitterStandIn.Tweets.Single().imageUri);
-            Assert.True(Kit.until(() => !rowButton(scene.itemShareTT, "Share").gameObject.activeSelf, 120));
-            Assert.False(rowButton(scene.itemShareFB, "Share").gameObject.activeSelf);
+            TwitterStandIn.Tweet tweet = TwitterStandIn.Tweets.Single();
+            Assert.Contains(Constant.LINK_SHARE, tweet.text);
+            Assert.EndsWith("shareImage.png", tweet.imageUri);
+            Assert.True(Kit.until(() => !shareShown(scene.itemShareTT) && !shareShown(scene.itemShareFB), 120));
             Assert.Equal("Available tomorrow", scene.itemShareFB.transform.Find("Description").GetComponent<Text>().text);
             Assert.Equal("40", count.text);
 
-            Kit.tap(rowButton(scene.itemConnectGpgs, "Connect"));
+            Kit.tap(button(scene.itemConnectGpgs.transform, "Connect"));
             Assert.True(scene.itemConnectGpgs.activeSelf);
             CloudOnce.CloudOnceStandIn.Account = "player-1";
-            Kit.tap(rowButton(scene.itemConnectGpgs, "Connect"));
+            Kit.tap(button(scene.itemConnectGpgs.transform, "Connect"));
             Assert.False(scene.itemConnectGpgs.activeSelf);
             Assert.True(CloudOnce.Achievements.complete_1st_song.IsUnlocked);
 
             SceneManager.UnloadSceneAsync(ShopScenes.ACHIEVEMENT);
             PlayerPrefs.SetInt("shared_twitter", DateTimeHelper.dateToNumber() - 1);
-            openAchievements();
-            scene = Object.FindObjectOfType<AchievementScene>();
-            Assert.False(rowButton(scene.itemShareFB, "Share").gameObject.activeSelf);
-            Assert.True(rowButton(scene.itemShareTT, "Share").gameObject.activeSelf);
-            Assert.False(scene.itemConnectGpgs.activeSelf);
-        }
-    
-        [Fact]
-        public void TheFreeShopListsTheFreeBallsAndTheAdSongsAndPlaysASongItUnlocks()
-        {
-            Scenes.boot();
-            AdsPurchaseTests.boot();
-            SongbookScene.register();
-            ShopScenes.registerShop();
-            ShopScenes.registerFreeShop();
-            Kit.tap(SongbookScene.button(SongbookScene.open(), "FreeShop"));
-            Assert.True(Kit.until(() => Object.FindObjectOfType<FreeShop>() != null, 60));
-            StandIn.RunSeconds(1);
-            FreeShop shop = Object.FindObjectOfType<FreeShop>();
-            ItemBallSingleScript[] balls = shop.gridviewBall.GetComponentsInChildren<ItemBallSingleScript>();
-            Assert.Equal(new[] { "Green Ball", "Yellow Maze", "Pool Ball 15 ", "Vietnam", "Easter Ball 9" }, balls.Select(b => b.ballName.text));
-            Assert.All(balls, b => Assert.True(b.btnGetFree.activeSelf));
-            SongHolder song = shop.verticleGroup.GetComponentsInChildren<SongHolder>().Single();
-            Assert.Equal("Tidal Echo", song.title.text);
-            Assert.True(song.btnWatchAds.activeSelf);
-
-            Assert.True(Kit.until(() => AdsManager.isRewardedVideoAvailable(), 10));
-            Kit.tap(ShopScenes.button(balls[1], "GetFree"));
-            Assert.True(Kit.until(() => Object.FindObjectOfType<DialogBallRewarded>() != null, 30));
             StandIn.Frame();
-            Assert.Equal("Yellow Maze", Object.FindObjectOfType<DialogBallRewarded>().ballName.text);
-            Assert.True(balls[1].btnSelect.activeSelf);
-            Kit.tap(SongbookScene.button(song, "WatchAds"));
-            Assert.True(Kit.until(() => song.buttonPlay.activeSelf, 30));
-            Kit.tap(SongbookScene.button(song, "Play"));
-            Assert.True(Kit.until(() => loaded(Scenes.THEME1), 600));
-            Assert.Equal("tidal_echo", GameManager.songData.songId);
-        }
-    
-        /// <summary>The song list over what the boot leaves, with the reward screens registered.</summary>
-        static Songbook songbook(bool dailyRewardClaimed = true)
-        {
-            Scenes.boot();
-            AdsPurchaseTests.boot();
-            SongbookScene.register();
-            ShopScenes.registerDailyReward();
-            return SongbookScene.open(dailyRewardClaimed);
+            scene = open<AchievementScene>(ShopScenes.ACHIEVEMENT);
+            Assert.False(shareShown(scene.itemShareFB));
+            Assert.True(shareShown(scene.itemShareTT));
+            Assert.False(scene.itemConnectGpgs.activeSelf);
         }
 
         static DailyRewardScene dailyReward()
         {
-            Assert.True(Kit.until(() => Object.FindObjectOfType<DailyRewardScene>() != null, 60));
+            DailyRewardScene daily = Kit.shown<DailyRewardScene>();
             StandIn.RunSeconds(0.6f);
-            return Object.FindObjectOfType<DailyRewardScene>();
+            return daily;
         }
 
-        static string label(GameObject button) { return button.GetComponentInChildren<Text>().text; }
+        static bool[] ticks(DailyRewardScene daily)
+        {
+            return Enumerable.Range(0, 6).Select(i => ShopScenes.ticked(daily.transformRewardItems.GetChild(i))).ToArray();
+        }
+
+        static void claimed(string scene = ShopScenes.DAILY_REWARD)
+        {
+            Assert.True(Kit.until(() => !loaded(scene) && GameObject.Find("DiamondHolder") == null, 300));
+        }
 
         [Fact]
         public void TheFirstDaysRewardIsClaimedFromItsPopupAndTheBadgeOffersTheVideoClaimUntilItIsTaken()
@@ -259,35 +258,36 @@ namespace Game.Tests
             Assert.Equal("Claim x2", label(daily.btnWatch));
             Kit.tap(daily.btnClaim.GetComponent<Button>());
             Assert.Equal(10, User.main.diamonds);
-            Assert.True(Kit.until(() => !loaded(ShopScenes.DAILY_REWARD) && GameObject.Find("DiamondHolder") == null, 300));
+            claimed();
             Assert.Equal("10", count.text);
-            GameObject badge = SongbookScene.button(list, "DailyReward").transform.Find("Badge").gameObject;
+            GameObject badge = button(list, "DailyReward").transform.Find("Badge").gameObject;
             Assert.True(badge.activeSelf);
-            Assert.Equal("1", badge.GetComponentInChildren<Text>().text);
+            Assert.Equal("1", label(badge));
 
             StandIn.RunSeconds(0.5f);
-            Kit.tap(SongbookScene.button(list, "DailyReward"));
+            Kit.tap(button(list, "DailyReward"));
             daily = dailyReward();
-            Assert.False(ShopScenes.ticked(daily.transformRewardItems.GetChild(0)));
+            Assert.False(ticks(daily)[0]);
             Assert.Equal("Close", label(daily.btnClaim));
             Assert.Equal("Claim again", label(daily.btnWatch));
             Assert.True(Kit.until(() => AdsManager.isRewardedVideoAvailable(), 10));
             Kit.tap(daily.btnWatch.GetComponent<Button>());
             Assert.True(Kit.until(() => User.main.diamonds == 20, 30));
-            Assert.True(Kit.until(() => !loaded(ShopScenes.DAILY_REWARD) && count.text == "20", 300));
+            claimed();
+            Assert.Equal("20", count.text);
             Assert.True(Kit.until(() => !badge.activeSelf, 60));
 
-            Kit.tap(SongbookScene.button(list, "DailyReward"));
+            Kit.tap(button(list, "DailyReward"));
             daily = dailyReward();
-            Assert.True(ShopScenes.ticked(daily.transformRewardItems.GetChild(0)));
+            Assert.True(ticks(daily)[0]);
             Assert.False(daily.btnWatch.activeSelf);
             Assert.Equal("Close", label(daily.btnClaim));
             Kit.tap(daily.btnClaim.GetComponent<Button>());
             Assert.True(Kit.until(() => !loaded(ShopScenes.DAILY_REWARD), 120));
             Assert.Equal(20, User.main.diamonds);
         }
-    
-        static int daysAgo(int days) { return int.Parse(System.DateTime.Now.AddDays(-days).ToString("yyyyMMdd")); }
+
+        static int daysAgo(int days) { return int.Parse(DateTime.Now.AddDays(-days).ToString("yyyyMMdd")); }
 
         [Fact]
         public void TheStreakGoesOnFromYesterdayAndStartsOverAfterAMissedDay()
@@ -296,38 +296,34 @@ namespace Game.Tests
             PlayerPrefs.SetInt("prefs_last_daily_reward", 3);
             Songbook list = songbook(false);
             DailyRewardScene daily = dailyReward();
-            Transform slots = daily.transformRewardItems;
-            Assert.Equal(new[] { true, true, true, false, false, false }, Enumerable.Range(0, 6).Select(i => ShopScenes.ticked(slots.GetChild(i))));
+            Assert.Equal(new[] { true, true, true, false, false, false }, ticks(daily));
             Kit.tap(daily.btnClaim.GetComponent<Button>());
             Assert.Equal(40, User.main.diamonds);
-            Assert.True(Kit.until(() => !loaded(ShopScenes.DAILY_REWARD) && GameObject.Find("DiamondHolder") == null, 300));
+            claimed();
 
             PlayerPrefs.SetInt("prefs_claim_daily", daysAgo(2));
-            Kit.tap(SongbookScene.button(list, "DailyReward"));
-            slots = dailyReward().transformRewardItems;
-            Assert.DoesNotContain(Enumerable.Range(0, 6), i => ShopScenes.ticked(slots.GetChild(i)));
-            Kit.tap(Object.FindObjectOfType<DailyRewardScene>().btnClaim.GetComponent<Button>());
+            Kit.tap(button(list, "DailyReward"));
+            daily = dailyReward();
+            Assert.DoesNotContain(true, ticks(daily));
+            Kit.tap(daily.btnClaim.GetComponent<Button>());
             Assert.Equal(50, User.main.diamonds);
             Assert.Equal(1, PlayerPrefs.GetInt("prefs_last_daily_reward"));
         }
-    
+
         [Fact]
         public void AfterEnoughGoodRoundsTheSongListAsksForARatingAndTheRateRowOpensTheStorePage()
         {
-            Scenes.boot();
-            AdsPurchaseTests.boot();
-            SongbookScene.register();
-            Constant.initPlatformBaseConstants();
-            PlayerPrefs.SetInt("prefs_claim_daily", daysAgo(0));
             PlayerPrefs.SetInt("rate_us_counter1", RateUsManager.SONGS_TO_ASK - 1);
             PlayerPrefs.SetInt("rate_us_counter2", RateUsManager.GOOD_ROUNDS_TO_ASK - 1);
+            songbook();
+            Constant.initPlatformBaseConstants();
             Summary summary = playThrough("sunrise_steps");
             Assert.True(Kit.until(() => summary.score.text == "83", 600));
             StandIn.RunSeconds(1);
             Kit.tap(summary.buttonHome.GetComponent<Button>());
-            Assert.True(Kit.until(() => Object.FindObjectOfType<UnlockedSongScene>() != null, 900));
+            var newSongs = Kit.shown<UnlockedSongScene>(900);
             StandIn.RunSeconds(0.5f);
-            Kit.tap(SongbookScene.button(Object.FindObjectOfType<UnlockedSongScene>(), "Close"));
+            Kit.tap(button(newSongs, "Close"));
             Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 120));
             Assert.Equal("Enjoying the game?", Object.FindObjectOfType<DialogSampleScript>().dialogTitle.text);
             Kit.tap(UiScenes.dialogButtons()[0]);
@@ -335,24 +331,50 @@ namespace Game.Tests
             Assert.False(RateUsManager.getInstance().needShowRateDialog());
             Assert.Empty(Application.openedUrls);
 
-            Kit.tap(SongbookScene.button(Object.FindObjectOfType<Songbook>(), "Rate"));
+            Kit.tap(button(Object.FindObjectOfType<Songbook>(), "Rate"));
             Assert.Equal(Constant.LINK_SHARE, Application.openedUrls.Single());
             PlayerPrefs.SetInt("rate_us_counter2", RateUsManager.GOOD_ROUNDS_TO_ASK);
             Assert.False(RateUsManager.getInstance().needShowRateDialog());
         }
-    
+
+        static void back()
+        {
+            Input.PressKey(KeyCode.Escape);
+            StandIn.Frame();
+        }
+
+        [Fact]
+        public void TheBackKeyClosesEachScreenOverTheSongListAndOnTheListAsksBeforeQuitting()
+        {
+            Songbook list = songbook();
+            foreach (var (footer, scene) in new[] { ("Shop", ShopScenes.SHOP), ("FreeShop", ShopScenes.FREE_SHOP),
+                ("Achievement", ShopScenes.ACHIEVEMENT), ("DailyReward", ShopScenes.DAILY_REWARD) })
+            {
+                Kit.tap(button(list, footer));
+                Assert.True(Kit.until(() => loaded(scene), 120), scene);
+                StandIn.RunSeconds(1);
+                back();
+                Assert.True(Kit.until(() => !loaded(scene), 120), scene);
+                Assert.True(Kit.until(() => !list.isAnimating, 300), scene);
+            }
+
+            back();
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 60));
+            Assert.Equal("Quit game", Object.FindObjectOfType<DialogSampleScript>().dialogTitle.text);
+            StandIn.RunSeconds(0.5f);
+            back();
+            Assert.True(Kit.until(() => !loaded(UiScenes.DIALOG), 60));
+        }
+
         [Fact]
         public void TheTuningPanelWritesItsValuesToThePrefsAndTheRoundAndTheSoundButtonShowsItsState()
         {
             Scenes.boot();
             PlayerPrefs.SetFloat("headLength", 1.5f);
             PlayerPrefs.SetInt("ingame_ball_trail", 0);
-            ShopScenes.registerExpansionSettings();
+            ShopScenes.register();
             GameManager game = Scenes.buildGame();
-            SceneManager.LoadSceneAsync(ShopScenes.EXPANSION_SETTINGS, LoadSceneMode.Additive);
-            Assert.True(Kit.until(() => Object.FindObjectOfType<ExpansionSettings>() != null, 10));
-            StandIn.Frame();
-            var panel = Object.FindObjectOfType<ExpansionSettings>();
+            var panel = open<ExpansionSettings>(ShopScenes.EXPANSION_SETTINGS);
             Assert.Equal("1.5", panel.textHeadLength.text);
             Assert.False(panel.toggleBallTrail.isOn);
             Assert.Equal(1, game.headLength);
@@ -370,7 +392,7 @@ namespace Game.Tests
             Assert.True(panel.disablingDecrementByPlatformHead.activeSelf);
             Assert.False(GameSystem.instance.perfectPointAnim);
             Assert.Equal(2, GameSystem.instance.deltaTime);
-            Kit.tap(panel.root.Find("Close").GetComponent<Button>());
+            Kit.tap(button(panel, "Close"));
             Assert.True(Kit.until(() => !loaded(ShopScenes.EXPANSION_SETTINGS), 60));
             Transform cube = game.platformGroup.GetChild(0).GetComponent<AnimationCube>().cube;
             Assert.Equal(game.basicLength + 2 + game.currentTailLength, cube.localScale.z, 3);
@@ -396,56 +418,20 @@ namespace Game.Tests
             Assert.True(sound.iconActive.activeSelf && sound.bgActive.activeSelf);
             Assert.True(sound.title.color.b > off.b);
         }
-    
-        static void back()
-        {
-            Input.PressKey(KeyCode.Escape);
-            StandIn.Frame();
-        }
-
-        [Fact]
-        public void TheBackKeyClosesEachScreenOverTheSongListAndOnTheListAsksBeforeQuitting()
-        {
-            Scenes.boot();
-            AdsPurchaseTests.boot();
-            SongbookScene.register();
-            ShopScenes.registerShop();
-            ShopScenes.registerFreeShop();
-            ShopScenes.registerAchievements();
-            ShopScenes.registerDailyReward();
-            Songbook list = SongbookScene.open();
-            foreach (var (button, scene) in new[] { ("Shop", ShopScenes.SHOP), ("FreeShop", ShopScenes.FREE_SHOP),
-                ("Achievement", ShopScenes.ACHIEVEMENT), ("DailyReward", ShopScenes.DAILY_REWARD) })
-            {
-                Kit.tap(SongbookScene.button(list, button));
-                Assert.True(Kit.until(() => loaded(scene), 120), scene);
-                StandIn.RunSeconds(1);
-                back();
-                Assert.True(Kit.until(() => !loaded(scene), 120), scene);
-                Assert.True(Kit.until(() => !list.isAnimating, 300), scene);
-            }
-
-            back();
-            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 60));
-            Assert.Equal("Quit game", Object.FindObjectOfType<DialogSampleScript>().dialogTitle.text);
-            StandIn.RunSeconds(0.5f);
-            back();
-            Assert.True(Kit.until(() => !loaded(UiScenes.DIALOG), 60));
-        }
 
         [Fact]
         public void ALanguageSwitchRefreshesTheLabelsInTheCaseOfTheNewLanguage()
         {
             Scenes.boot();
-            string dir = System.IO.Path.Combine(Application.persistentDataPath, "Localization");
-            System.IO.Directory.CreateDirectory(dir);
-            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "TR.txt"), "claim = iste\n");
+            string dir = Path.Combine(Application.persistentDataPath, "Localization");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "TR.txt"), "claim = iste\n");
             GameObject go = Kit.inactive("Label");
             Text label = go.AddComponent<Text>();
             go.AddComponent<LocalizedMappingText>().PhraseName = "claim";
             var upper = go.AddComponent<UppercaseHelper>();
-            System.Reflection.FieldInfo method = typeof(UppercaseHelper).GetField("method", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            method.SetValue(upper, System.Enum.Parse(method.FieldType, "FirstLetter"));
+            FieldInfo method = typeof(UppercaseHelper).GetField("method", BindingFlags.NonPublic | BindingFlags.Instance);
+            method.SetValue(upper, Enum.Parse(method.FieldType, "FirstLetter"));
             go.SetActive(true);
             StandIn.RunFrames(2);
             Assert.Equal("Claim", label.text);

@@ -46,7 +46,7 @@ namespace Game.Tests
         }
 
         /// <summary>A ball row: its card (child 0) with the name, the icon and the four buttons.</summary>
-        public static GameObject ballRow()
+        static GameObject ballRow()
         {
             return StandIn.Prefab("ItemBall", go =>
             {
@@ -63,20 +63,29 @@ namespace Game.Tests
             });
         }
 
-        /// <summary>The row of the ball with this name, and its button.</summary>
+        /// <summary>The row of the ball with this name.</summary>
         public static ItemBallSingleScript ball(string name)
         {
             return Object.FindObjectsOfType<ItemBallSingleScript>().FirstOrDefault(b => b.ballName.text == name);
         }
 
-        public static Button button(ItemBallSingleScript row, string name) { return row.transform.GetChild(0).Find(name).GetComponent<Button>(); }
+        /// <summary>Registers every screen here: the shop and its dialogs, the diamond store, the
+        /// free shop, the achievements, the daily reward and the tuning panel.</summary>
+        public static void register()
+        {
+            registerShop();
+            registerFreeShop();
+            registerAchievements();
+            registerDailyReward();
+            registerExpansionSettings();
+        }
 
         /// <summary>
         /// Registers the shop (the remove-ads row, the ball and egg grids under their headers, the
         /// back and buy-more-diamonds buttons), the confirm-buy and ball-rewarded dialogs, and the
         /// diamond store.
         /// </summary>
-        public static void registerShop()
+        static void registerShop()
         {
             registerStore();
             GameObject row = ballRow();
@@ -164,7 +173,7 @@ namespace Game.Tests
         /// Title, the connect button), the Facebook and Twitter share rows, and the rows made from
         /// its prefab: a claim button whose fill is the button and whose label turns to "Claim".
         /// </summary>
-        public static void registerAchievements()
+        static void registerAchievements()
         {
             GameObject row = StandIn.Prefab("AchievementItem", go =>
             {
@@ -226,7 +235,7 @@ namespace Game.Tests
     
         /// <summary>Registers the free shop: the back button and the fading top, the list (under its
         /// list view) with the ball grid and the song rows made from their prefabs.</summary>
-        public static void registerFreeShop()
+        static void registerFreeShop()
         {
             GameObject ballItem = ballRow(), songItem = StandIn.Prefab("ItemSong", SongbookScene.songRow);
             StandIn.RegisterScene(FREE_SHOP, () =>
@@ -249,7 +258,7 @@ namespace Game.Tests
         /// carries the claimed card over the song list (the root "DiamondHolder" with "TouchBlock",
         /// kept while the scene unloads).
         /// </summary>
-        public static void registerDailyReward()
+        static void registerDailyReward()
         {
             GameObject tick = StandIn.Prefab("Tick", g => g.AddComponent<Image>());
             StandIn.RegisterScene(DAILY_REWARD, () =>
@@ -288,7 +297,7 @@ namespace Game.Tests
         /// value, a toggle for each effect and expansion mode, the delta-time dropdown, the close
         /// button; each control calls its handler with itself, as the scene's inspector wires them.
         /// </summary>
-        public static void registerExpansionSettings()
+        static void registerExpansionSettings()
         {
             StandIn.RegisterScene(EXPANSION_SETTINGS, () =>
             {
