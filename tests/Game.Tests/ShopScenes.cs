@@ -7,8 +7,10 @@ using UnityEngine.UI;
 namespace Game.Tests
 {
     /// <summary>
-    /// The ball shop, its dialogs, the diamond store, the achievements, the daily reward and the
-    /// settings screens as their scenes hold them, and the diamond counter of the screen under them.
+    /// The ball shop, its dialogs, the diamond store, the free shop, the achievements, the daily
+    /// reward and the tuning panel as their scenes hold them, and the diamond counter of the screen
+    /// under them. Use: Scenes.boot(); ShopScenes.register(); then load a scene (SHOP, ...) as its
+    /// opener does, or tap the song list's footer (SongbookScene); registerStore() alone for the store.
     /// </summary>
     public static class ShopScenes
     {
