@@ -32,7 +32,7 @@ namespace Game.Tests
         {
             Scenes.boot();
             AdsPurchaseTests.boot();
-            AdsPurchaseTests.registerStore();
+            ShopScenes.registerStore();
             SongbookScene.register();
             return SongbookScene.open();
         }

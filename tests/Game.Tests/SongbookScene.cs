@@ -115,9 +115,9 @@ namespace Game.Tests
             return b;
         }
 
-        /// <summary>A song row (the list's rows and the new-songs popup's): locked as built;
-        /// its buttons wired to the row's handlers, as the prefab's inspector wires them.</summary>
-        static void songRow(GameObject g)
+        /// <summary>A song row (the list's rows, the new-songs popup's and the free shop's): locked
+        /// as built; its buttons wired to the row's handlers, as the prefab's inspector wires them.</summary>
+        public static void songRow(GameObject g)
         {
             Transform t = g.transform;
             var h = g.AddComponent<SongHolder>();
@@ -158,7 +158,8 @@ namespace Game.Tests
         /// <summary>
         /// The scene: the list view (logIn, challenge, the first song row, the endless row, rate
         /// and the bottom marker) and the menu ("Menu Songbook": top gradient, the player's avatar,
-        /// name and stars, the diamonds with the collecting effect's holder, the footer buttons,
+        /// name and stars, the diamonds with the collecting effect's holder, the footer buttons (with the
+        /// achievements' and the daily reward's badges),
         /// the next-song item, the gift box button).
         /// </summary>
         static Songbook build(GameObject row)
@@ -202,8 +203,8 @@ namespace Game.Tests
             Transform footer = Kit.obj("Content", s.footerGroup.transform).transform;
             button("FreeShop", footer, s.openFreeShop);
             button("Shop", footer, s.openShop);
-            button("Achievement", footer, s.openAchievementScene);
-            button("DailyReward", footer, s.openDailyReward);
+            Kit.text("Count", Kit.obj("Badge", button("Achievement", footer, s.openAchievementScene).transform, typeof(AchievementNotification)).transform);
+            Kit.text("Count", Kit.obj("Badge", button("DailyReward", footer, s.openDailyReward).transform, typeof(DailyRewardNotification)).transform);
             button("Settings", footer, s.openSettingScene);
             s.itemNextSong = nextSong(menu);
             s.giftBoxButton = Kit.obj("GiftBox", menu, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
