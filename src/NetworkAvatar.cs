@@ -61,7 +61,9 @@ public class NetworkAvatar : MonoBehaviour {
 		yield return www;
 
 		Texture2D texture = null;
-		texture = www.texture;
+		if (www.error == null) {
+			texture = www.texture;
+		}
 
 		if (onComplete != null) {
 			onComplete (texture);
@@ -153,7 +155,7 @@ public class NetworkAvatar : MonoBehaviour {
             QuaroNor.DelegateAction delegateAction = new QuaroNor.DelegateAction().delegateStart ((Action onComplete) => {
 				
 				onDownloadComplete = onComplete;
-				if (data.fromGoogle) {
+				if (this.data.fromGoogle) {
                     // Coroutines cannot start on an inactive object, so the helper behaviour
                     // stands in when this one is inactive.
                     MonoBehaviour mono = this;
@@ -163,7 +165,7 @@ public class NetworkAvatar : MonoBehaviour {
                         mono = this.monoBehaviour;
                     }
 
-                    mono.StartCoroutine (fetchAvatarUrl (data.url, (realUrl) => {
+                    mono.StartCoroutine (fetchAvatarUrl (this.data.url, (realUrl) => {
 						if (realUrl != null) {
 							downloadAvatarFromNetwork (realUrl);
 						} else {
@@ -173,7 +175,7 @@ public class NetworkAvatar : MonoBehaviour {
 						}
 					}));
 				} else {
-					downloadAvatarFromNetwork (data.url);
+					downloadAvatarFromNetwork (this.data.url);
 				}
 			});
 			downloadQueue.enqueue (delegateAction);

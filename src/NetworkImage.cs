@@ -32,7 +32,9 @@ public class NetworkImage : MonoBehaviour {
 		yield return www;
 
 		Texture2D texture = null;
-		texture = www.texture;
+		if (www.error == null) {
+			texture = www.texture;
+		}
 
 		if (onComplete != null) {
 			onComplete (texture);
@@ -71,7 +73,7 @@ public class NetworkImage : MonoBehaviour {
 			QuaroNor.DelegateAction delegateAction = new QuaroNor.DelegateAction().delegateStart ((Action onComplete) => {
 				
 				onDownloadComplete = onComplete;
-				downloadAvatarFromNetwork (data.url);
+				downloadAvatarFromNetwork (this.data.url);
 			});
 			downloadQueue.enqueue (delegateAction);
 		}
