@@ -151,8 +151,9 @@ public class LoginHelper
         ParseClient.signup(values, delegate (int code)
         {
             GameSystem.showIndicator(false, true);
-            // Only 201 leads to the first-login gem scene. 140 also signs out of the provider. Any
-            // other code hides the indicator but leaves the listener set.
+            // Only 201 leads to the first-login gem scene; 200 and 250 join an existing account. 140
+            // also signs out of the provider. Any other code hides the indicator but leaves the
+            // listener set.
             switch (code)
             {
                 case 201:
@@ -160,6 +161,7 @@ public class LoginHelper
                     invokeCallback();
                     GameSystem.instance.StartCoroutine(showRewardForFirstLogin());
                     break;
+                case 200:
                 case 250:
                     Songbook.reloadSongList();
                     invokeCallback();
@@ -172,6 +174,7 @@ public class LoginHelper
                     else if ("Facebook".Equals(providerId))
                     {
                         FB.LogOut();
+                        PlayerPrefs.DeleteKey("prefs_logged_in_fb");
                     }
                     invokeCallback();
                     break;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Facebook.Unity;
 using QuaroNor;
 using QuaroNor.Parse;
 using QuaroNor.UI;
@@ -15,6 +16,89 @@ namespace Game.Tests
     public class AccountChallengeTests : EngineTest
     {
         static T image<T>(string name) where T : Component { return Kit.obj(name, null, typeof(Image), typeof(T)).GetComponent<T>(); }
+
+        static T find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
+
+        /// <summary>Taps the song list's log-in item and waits for the log-in dialog.</summary>
+        static void openLogIn(Songbook songbook)
+        {
+            Kit.tap(SongbookScene.button(songbook.itemLogin.transform, "Login"));
+            Assert.True(Kit.until(() => find<DialogLoginScript>() != null, 60));
+            StandIn.RunSeconds(0.5f);
+        }
+
+        [Fact]
+        public void AFacebookLogInFromTheSongListCreatesTheAccountWithTheLocalDataAndOpensTheReward()
+        {
+            ChallengeScenes.boot();
+            Score.checkToSaveScore("Songs/sunrise_steps", 60);
+            Score.saveBestStars("Songs/sunrise_steps", 2);
+            BallHelper.setActiveInLocal(new List<int> { 5 });
+            SongHelper.unlockAdSongsInLocal(new List<string> { "tidal_echo" });
+            CloudOnce.Achievements.get_5_perfects_in_a_row.Unlock();
+            ChallengeScenes.cached("avatars/7001_avatars.jpg");
+            FacebookStandIn.Account = "7001|Fay Lin|7001@example.com";
+            Songbook songbook = SongbookScene.open();
+            openLogIn(songbook);
+
+            ChallengeScenes.tapped("Facebook");
+            Assert.True(Kit.until(() => find<LoginRewardScene>() != null && find<DialogLoginScript>() == null, 600));
+            Assert.False(songbook.itemLogin.activeSelf);
+            Assert.Equal("Fay Lin", songbook.userInfo.displayNameDirector.textObject.text);
+            Assert.True(Kit.until(() => StandIn.PendingWebRequests == 0, 600));
+            var stored = ChallengeScenes.player("Facebook", "7001", "Fay Lin");
+            Assert.Equal(User.main.id, (string)stored["objectId"]);
+            Assert.Contains(5, stored["purchasedBalls"].ToObject<List<int>>());
+            Assert.Equal(new[] { "tidal_echo" }, stored["unlockedSongs"].ToObject<string[]>());
+            Assert.Equal(1, (int)stored["achievements"]["perfect_5"]["p"]);
+            var record = ChallengeScenes.call("getSongRecords", new { uid = User.main.id }).Single();
+            Assert.Equal(60, (int)record["score"]);
+        }
+
+        [Fact]
+        public void AGoogleLogInFromTheSongListJoinsTheAccountOfAnotherDeviceAndACancelledOneChangesNothing()
+        {
+            ChallengeScenes.boot();
+            string uid = (string)ChallengeScenes.player("Google", "g-77", "Gia")["objectId"];
+            ChallengeScenes.call("updateNewSongRecord", new { uid, songId = "Songs/sunrise_steps", score = 90, stars = 3 });
+            ChallengeScenes.call("setUserPurchasedBalls", new { uid, ballIds = new[] { 7 } });
+            Songbook songbook = SongbookScene.open();
+            openLogIn(songbook);
+
+            ChallengeScenes.tapped("Google");
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 1 && find<DialogLoginScript>() == null, 120));
+            Assert.False(User.isSignedIn());
+            Assert.True(songbook.itemLogin.activeSelf);
+            Kit.tap(UiScenes.dialogButtons()[0]);
+
+            Google.GoogleSignInStandIn.Account = "g-77|Gia|g-77@example.com";
+            openLogIn(songbook);
+            ChallengeScenes.tapped("Google");
+            Assert.True(Kit.until(() => find<DialogLoginScript>() == null && StandIn.PendingWebRequests == 0, 600));
+            Assert.Equal(uid, User.main.id);
+            Assert.False(songbook.itemLogin.activeSelf);
+            Assert.Equal(90, Score.loadBestScore("Songs/sunrise_steps"));
+            Assert.True(BallHelper.ballList.Single(b => b.id == 7).isActive);
+        }
+
+        [Fact]
+        public void AFacebookLogInDeclinedOverLocalDataKeepsItAndLeavesFacebookLoggedOut()
+        {
+            ChallengeScenes.boot();
+            ChallengeScenes.player("Facebook", "7002", "Finn");
+            User.main.diamonds = 25;
+            FacebookStandIn.Account = "7002|Finn|7002@example.com";
+            Songbook songbook = SongbookScene.open();
+            openLogIn(songbook);
+
+            ChallengeScenes.tapped("Facebook");
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 600));
+            Kit.tap(UiScenes.dialogButtons()[0]);
+            Assert.True(Kit.until(() => find<DialogLoginScript>() == null, 120));
+            Assert.False(User.isSignedIn());
+            Assert.Equal(25, User.main.diamonds);
+            Assert.False(FacebookHelper.isLoggedIn());
+        }
 
         static void load(Component c, string url, string folder, string file)
         {
