@@ -100,6 +100,72 @@ namespace Game.Tests
             Assert.False(FacebookHelper.isLoggedIn());
         }
 
+        /// <summary>A podium slot or row as the player reads it: "name score".</summary>
+        static string shown(Component item)
+        {
+            return Kit.get<UserInfoGroupDirector>(item, "userInfo").displayNameDirector.textObject.text + " " + Kit.get<Text>(item, "textScore").text;
+        }
+
+        static LeaderboardScene openLeaderboard(string songId)
+        {
+            Kit.tap(SongbookScene.button(SongbookScene.row(songId), "Leaderboard"));
+            Assert.True(Kit.until(() => find<LeaderboardScene>() != null, 120));
+            StandIn.RunSeconds(0.6f);
+            return find<LeaderboardScene>();
+        }
+
+        [Fact]
+        public void ASongsLeaderboardShowsItsTabsKeepsItsCacheWhileValidAndConnectsAndInvitesFacebookFriends()
+        {
+            ChallengeScenes.boot();
+            ChallengeScenes.registerLeaderboard();
+            PlayerPrefs.SetString("region_country_code", "VN");
+            PlayerPrefs.SetString("region_country_name", "Vietnam");
+            ChallengeScenes.cached("flag_VN.gif");
+            ChallengeScenes.cached("avatars/7003_avatars.jpg");
+            const string song = "encrypted/morning_run";
+            foreach (var p in new[] { ("Google", "g-1", "Sam", "US", 800), ("Google", "g-2", "Vy", "VN", 500), ("Facebook", "8001", "Fox", "US", 300), ("Google", "g-3", "Ann", "VN", 200) })
+                ChallengeScenes.call("updateNewSongRecord", new { uid = (string)ChallengeScenes.player(p.Item1, p.Item2, p.Item3, p.Item4)["objectId"], songId = song, score = p.Item5, stars = 1 });
+            Score.checkToSaveScore(song, 100);
+            FacebookStandIn.Account = "7003|Mia|7003@example.com|8001:Fox";
+            ParseClient.getSongListFromServer();
+            Assert.True(Kit.until(() => PlayerPrefs.HasKey("song_list_from_server"), 600));
+            SongbookScene.open();
+            LeaderboardScene board = openLeaderboard("morning_run");
+
+            // Friends first: signed out of Facebook, the local best as "Me" and the connect button.
+            Assert.Equal("Morning Run", board.sceneTitle.text);
+            Assert.Equal("Me 100", shown(board.top1));
+            Assert.True(board.FBConnectGroup.activeSelf);
+            Kit.tap(board.buttonWorld.button);
+            Assert.True(Kit.until(() => shown(board.top1) == "Sam 800", 600));
+            Assert.Equal(new[] { "Vy 500", "Fox 300" }, new[] { shown(board.top2), shown(board.top3) });
+            LeaderboardItem fourth = board.verticalLayout.GetComponentsInChildren<LeaderboardItem>().Single();
+            Assert.Equal("4 Ann 200", fourth.textRank.text + " " + shown(fourth));
+            Assert.Equal("VIETNAM", board.buttonCountry.textLabel.text);
+            Kit.tap(board.buttonCountry.button);
+            Assert.True(Kit.until(() => shown(board.top1) == "Vy 500", 600));
+            Assert.Equal("Ann 200", shown(board.top2));
+            Assert.True(board.textMoreComming.activeSelf);
+
+            // Connect logs in with Facebook (a new account); the friends' records follow.
+            Kit.tap(board.buttonFriend.button);
+            ChallengeScenes.tapped("Connect");
+            Assert.True(Kit.until(() => shown(board.top1) == "Fox 300", 600));
+            Assert.False(board.FBConnectGroup.activeSelf);
+            ChallengeScenes.tapped("InviteFriends");
+            Assert.Equal("app_non_users", FacebookStandIn.AppRequests.Single().filters.Single());
+
+            // Back and in again: while the cache is valid, a record made meanwhile is not fetched.
+            ChallengeScenes.call("updateNewSongRecord", new { uid = (string)ChallengeScenes.player("Google", "g-4", "Zed")["objectId"], songId = song, score = 900, stars = 3 });
+            ChallengeScenes.tapped("Back");
+            Assert.True(Kit.until(() => find<LeaderboardScene>() == null, 120));
+            board = openLeaderboard("morning_run");
+            Kit.tap(board.buttonWorld.button);
+            StandIn.RunSeconds(1);
+            Assert.Equal("Sam 800", shown(board.top1));
+        }
+
         static void load(Component c, string url, string folder, string file)
         {
             if (c is NetworkAvatar a) a.load(new AvatarUIData { url = url, folder = folder, filename = file, alternativeImagePath = "avatar_default" });

@@ -41,6 +41,88 @@ namespace Game.Tests
             });
         }
 
+        public const string LEADERBOARD = "TwistTheBall-PlatformJumper/Scene/Leaderboard";
+
+        static GameObject wired(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+        {
+            Button b = Kit.button(name, parent);
+            b.onClick.AddListener(onClick);
+            return b.gameObject;
+        }
+
+        /// <summary>A podium slot (TopPlayerItem, ChallengeTopLeaderboardItem): avatar and name,
+        /// score, crown and the states' objects; the no-rank frame's button taps `onFrame`.</summary>
+        public static T podium<T>(int rank, Transform parent, UnityEngine.Events.UnityAction onFrame = null) where T : Component
+        {
+            Transform t = Kit.obj("Top" + rank, parent).transform;
+            T item = t.gameObject.AddComponent<T>();
+            Kit.set(item, "rank", rank);
+            Kit.set(item, "userInfo", Scenes.userInfo(t));
+            Kit.set(item, "textScore", Kit.text("Score", t));
+            Kit.set(item, "frameNoRank", onFrame == null ? Kit.button("FrameNoRank", t).gameObject : wired("FrameNoRank", t, onFrame));
+            foreach (string field in new[] { "crown", "defaultAvatar", "iconInvite", "textInvite", "avatarMask", "frameRank", "textRankNoRecord" })
+                if (typeof(T).GetField(field) != null) Kit.set(item, field, Kit.obj(field, t));
+            if (typeof(T).GetField("flag") != null) Kit.set(item, "flag", Kit.obj("Flag", t, typeof(Image), typeof(NetworkImage)).GetComponent<NetworkImage>());
+            return item;
+        }
+
+        /// <summary>A list row prefab (LeaderboardItem, ChallengeLeaderboardItem): avatar and name,
+        /// score, rank, the own-row highlight (hidden) and, if it has one, the country flag.</summary>
+        public static T row<T>() where T : Component
+        {
+            return StandIn.Prefab(typeof(T).Name, g =>
+            {
+                T item = g.AddComponent<T>();
+                Kit.set(item, "userInfo", Scenes.userInfo(g.transform));
+                Kit.set(item, "textScore", Kit.text("Score", g.transform));
+                Kit.set(item, "textRank", Kit.text("Rank", g.transform));
+                Kit.set(item, "focusBg", Kit.inactive("Focus", g.transform));
+                if (typeof(T).GetField("countryFlag") != null) Kit.set(item, "countryFlag", Kit.obj("Flag", g.transform, typeof(Image), typeof(NetworkImage)).GetComponent<NetworkImage>());
+            }).GetComponent<T>();
+        }
+
+        static LeaderboardButton tab(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+        {
+            var tab = wired(name, parent, onClick).AddComponent<LeaderboardButton>();
+            tab.button = tab.GetComponent<Button>();
+            tab.selected = Kit.obj("Selected", tab.transform);
+            tab.textLabel = Kit.text("Label", tab.transform);
+            return tab;
+        }
+
+        /// <summary>The song leaderboard: title and country flag, the three tabs, the podium, the
+        /// list (with the invite row), loading / more-coming texts, Facebook connect and invite
+        /// buttons, back; buttons wired to the scene's handlers.</summary>
+        public static void registerLeaderboard()
+        {
+            StandIn.RegisterScene(LEADERBOARD, () =>
+            {
+                GameObject root = Kit.inactive("Leaderboard");
+                var s = root.AddComponent<LeaderboardScene>();
+                s.fadeGroup = Kit.obj("Content", root.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+                Transform t = s.fadeGroup.transform;
+                s.sceneTitle = Kit.text("Title", t);
+                s.countryFlag = Kit.obj("Flag", t, typeof(Image), typeof(NetworkImage)).GetComponent<NetworkImage>();
+                s.buttonFriend = tab("Friends", t, s.onSelectTabFriend);
+                s.buttonCountry = tab("Country", t, s.onSelectTabCountry);
+                s.buttonWorld = tab("World", t, s.onSelectTabWorld);
+                s.top1 = podium<TopPlayerItem>(1, t, s.onClickButtonInvite);
+                s.top2 = podium<TopPlayerItem>(2, t, s.onClickButtonInvite);
+                s.top3 = podium<TopPlayerItem>(3, t, s.onClickButtonInvite);
+                s.verticalLayout = Kit.obj("List", t).transform;
+                s.itemInvite = Kit.obj("ItemInvite", s.verticalLayout);
+                wired("Invite", s.itemInvite.transform, s.onClickButtonInvite);
+                s.itemPrefab = row<LeaderboardItem>();
+                s.textLoading = Kit.obj("Loading", t);
+                s.textMoreComming = Kit.obj("MoreComing", t);
+                s.FBConnectGroup = Kit.obj("FBConnectGroup", t);
+                wired("Connect", s.FBConnectGroup.transform, s.onClickButtonConnect);
+                s.buttonInvite = wired("InviteFriends", t, s.onClickButtonInvite);
+                wired("Back", t, s.onClickButtonBack);
+                root.SetActive(true);
+            });
+        }
+
         /// <summary>Calls a cloud function of the server stand-in as another device would; answers
         /// its "result".</summary>
         public static JToken call(string function, object body)
