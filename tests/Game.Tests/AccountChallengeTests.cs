@@ -5,6 +5,7 @@ using System.Text;
 using Facebook.Unity;
 using QuaroNor;
 using QuaroNor.Parse;
+using QuaroNor.TwistTheBall;
 using QuaroNor.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -164,6 +165,110 @@ namespace Game.Tests
             Kit.tap(board.buttonWorld.button);
             StandIn.RunSeconds(1);
             Assert.Equal("Sam 800", shown(board.top1));
+        }
+
+        static Button button(GameObject go) { return go.GetComponent<Button>(); }
+
+        /// <summary>Taps the song list's challenge item and waits for the challenge screen.</summary>
+        static ChallengeScene enterChallenge(Songbook songbook)
+        {
+            Kit.tap(SongbookScene.button(songbook.itemChallenge.activeSelf ? songbook.itemChallenge.transform : songbook.itemChallengeTop.transform, "Challenge"));
+            Assert.True(Kit.until(() => find<ChallengeScene>() != null, 600));
+            StandIn.RunSeconds(1);
+            return find<ChallengeScene>();
+        }
+
+        [Fact]
+        public void TheWeeklyChallengePlaysItsFirstSongAfterALogInAndTheRecordReachesItsLeaderboard()
+        {
+            ChallengeScenes.boot();
+            ChallengeScenes.registerChallenge();
+            ChallengeScenes.cached("avatars/g-80_avatars.jpg");
+            Google.GoogleSignInStandIn.Account = "g-80|Gia|g-80@example.com";
+            ChallengeScene challenge = enterChallenge(SongbookScene.open());
+
+            var songs = new[] { challenge.itemSongUnfinished1, challenge.itemSongUnfinished2, challenge.itemSongUnfinished3 };
+            Assert.Equal(new[] { "City Lights", "Blue Horizon", "Quiet River" }, songs.Select(song => song.title.text));
+            Assert.Equal(new[] { true, false, false }, songs.Select(song => song.buttonPlay.activeSelf));
+            Assert.True(challenge.itemSongUnfinished2.textDescription.gameObject.activeSelf);
+            Assert.Equal("7d : 0h", challenge.remainingValue.text);
+            Assert.Equal("--", challenge.textRank.text);
+
+            // Signed out, play asks for a log-in first; the song then downloads and plays.
+            Kit.tap(button(challenge.itemSongUnfinished1.buttonPlay));
+            Assert.True(Kit.until(() => find<DialogLoginScript>() != null, 60));
+            StandIn.RunSeconds(0.5f);
+            ChallengeScenes.tapped("Google");
+            Assert.True(Kit.until(() => find<GameManager>() != null, 3000));
+            GameManager game = find<GameManager>();
+            StandIn.RunSeconds(1);
+            Scenes.touch(0);
+            Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
+            Assert.True(Kit.until(() => find<Summary>() != null && find<Summary>().btnNoThanks.activeInHierarchy, 600));
+            int score = game.canvasManager.getPoint();
+            Kit.tap(button(find<Summary>().btnNoThanks));
+
+            Assert.True(Kit.until(() => find<ChallengeScene>() != null && StandIn.PendingWebRequests == 0, 600));
+            StandIn.RunSeconds(1);
+            challenge = find<ChallengeScene>();
+            Assert.Equal("1", challenge.textRank.text);
+            Assert.Equal(score.ToString(), challenge.textTotalScores.text);
+            Assert.Equal("100%", challenge.itemSongUnfinished1.textProgress.text);
+            Assert.True(challenge.itemSongUnfinished2.buttonPlay.activeSelf);
+            ChallengeScenes.tapped("ChallengeLeaderboard");
+            Assert.True(Kit.until(() => find<ChallengeLeaderboardScene>() != null, 120));
+            StandIn.RunSeconds(1);
+            var board = find<ChallengeLeaderboardScene>();
+            Assert.Equal("Leaderboard season 2", board.sceneTitle.text);
+            Assert.Equal("Gia " + score, shown(board.top1));
+        }
+
+        [Fact]
+        public void TheChallengeCountsDownToItsEndThenItsRewardIsClaimedWithTheDiamondsAndTheSpinnersBall()
+        {
+            ChallengeScenes.boot(ChallengeScenes.seedEndingIn(2));
+            ChallengeScenes.registerChallenge();
+            var started = System.Diagnostics.Stopwatch.StartNew();
+            ChallengeScenes.cached("avatars/g-81_avatars.jpg");
+            Google.GoogleSignInStandIn.Account = "g-81|Kai|g-81@example.com";
+            LoginHelper.signInGoogle();
+            Assert.True(Kit.until(() => User.isSignedIn() && StandIn.PendingWebRequests == 0, 600), "signed in " + User.isSignedIn() + " pending " + StandIn.PendingWebRequests + string.Join("\n", Debug.messages.TakeLast(15)));
+            ChallengeScenes.call("updateChallengeRecord_v2", new { uid = User.main.id, challengeId = 2, score1 = 500, score2 = 0, score3 = 0, completion = 40 });
+            int balls = BallHelper.getListBallData().Count(b => b.ballClass == 1 && b.isActive);
+            ChallengeScene challenge = enterChallenge(SongbookScene.open());
+
+            Assert.Equal("1", challenge.textRank.text);
+            Assert.Equal("500", challenge.textTotalScores.text);
+            Assert.Matches("^0m : [23][0-9]s$", challenge.remainingValue.text);
+            Assert.False(challenge.itemSongUnfinished1.buttonPlay.activeSelf);
+
+            // At the end the screen shows the ended challenge and its reward for the rank.
+            System.Threading.Thread.Sleep(System.Math.Max(0, 2100 - (int)started.ElapsedMilliseconds));
+            StandIn.RunSeconds(33);
+            Assert.True(Kit.until(() => challenge.rewardClaimUI.gameObject.activeSelf && StandIn.PendingWebRequests == 0, 600));
+            Assert.True(challenge.itemSongFinished1.gameObject.activeSelf);
+            Assert.Equal("500", challenge.itemSongFinished1.textScore.text);
+            Assert.Equal("challenge_finished_at", challenge.remainingLabel.GetComponent<Lean.Localization.LeanLocalizedText>().PhraseName);
+            Assert.Equal("Reward for the champion", challenge.rewardClaimUI.textTitle.text);
+            Assert.Equal("Platinum Box", challenge.rewardClaimUI.textValue.text);
+
+            // The claim shows the box's diamonds, then the spinner lands on a ball of its class.
+            ChallengeScenes.tapped("Claim");
+            Assert.True(Kit.until(() => find<DialogDiamondRewarded2>() != null, 600));
+            StandIn.RunSeconds(0.5f);
+            Assert.Equal("Platinum Box", find<DialogDiamondRewarded2>().textTitle.text);
+            Assert.InRange(int.Parse(find<DialogDiamondRewarded2>().rewardValue.text), 350, 500);
+            Assert.True(challenge.itemSongUnfinished1.gameObject.activeSelf);
+            Assert.Equal("Quiet River", challenge.itemSongUnfinished1.title.text);
+            ChallengeScenes.tapped("Close");
+            Assert.True(Kit.until(() => find<DialogBallRewarded2>() != null, 1200));
+            Assert.Equal(balls + 1, BallHelper.getListBallData().Count(b => b.ballClass == 1 && b.isActive));
+            BallData won = BallHelper.getListBallData().Single(b => b.ballName == find<DialogBallRewarded2>().ballName.text);
+            Assert.True(won.isActive && won.ballClass == 1);
+            Assert.True(Kit.until(() => find<DialogSpinner>() == null, 300));
+            ChallengeScenes.tapped("Close");
+            Assert.True(Kit.until(() => find<DialogBallRewarded2>() == null && StandIn.PendingWebRequests == 0, 300));
+            Assert.Contains(won.id, ChallengeScenes.player("Google", "g-81", "Kai")["purchasedBalls"].ToObject<List<int>>());
         }
 
         static void load(Component c, string url, string folder, string file)

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using QuaroNor;
 using QuaroNor.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,9 +23,9 @@ namespace Game.Tests
         /// <summary>What a test of these screens needs: the server stand-in, the boot's state,
         /// Facebook initialised, and the song list, log-in, first-log-in reward and message dialog
         /// scenes registered.</summary>
-        public static void boot()
+        public static void boot(string seed = null)
         {
-            Kit.startServer();
+            Kit.startServer(seed);
             Scenes.boot();
             Facebook.Unity.FB.Init();
             SongbookScene.register();
@@ -121,6 +122,199 @@ namespace Game.Tests
                 wired("Back", t, s.onClickButtonBack);
                 root.SetActive(true);
             });
+        }
+
+        const string SCENE = "TwistTheBall-PlatformJumper/Scene/";
+        public const string CHALLENGE = SCENE + "ChallengeScene";
+        public const string CHALLENGE_LEADERBOARD = SCENE + "ChallengeLeaderboard";
+        public const string DIAMONDS_REWARDED = SCENE + "DialogDiamondRewarded2";
+        public const string SPINNER = SCENE + "RewardSpinner";
+        public const string BALL_REWARDED = SCENE + "DialogBallRewarded2";
+        public const string GIFTBOX_REWARDED = SCENE + "DialogGiftBoxRewarded";
+        public const string GIFTBOX_DETAIL = SCENE + "GiftBoxDetailScene";
+
+        static T swipePanel<T>(string name, Transform parent) where T : Component
+        {
+            GameObject go = Kit.inactive(name, parent);
+            go.AddComponent<CanvasGroup>();
+            var swipe = go.AddComponent<SwipeDetector>();
+            swipe.dragListener = go.AddComponent<UIDragNDropListener>();
+            T panel = go.AddComponent<T>();
+            Kit.set(panel, "swipeDetector", swipe);
+            return panel;
+        }
+
+        /// <summary>A challenge song row: title, score, progress, the locked description and the
+        /// play / watch-ad / diamond-replay buttons wired to the row.</summary>
+        static ChallengeSongItem challengeSong(string name, Transform parent)
+        {
+            Transform t = Kit.obj(name, parent).transform;
+            var item = t.gameObject.AddComponent<ChallengeSongItem>();
+            item.title = Kit.text("Title", t);
+            item.textScore = Kit.text("Score", t);
+            item.textDescription = Kit.text("Description", t);
+            item.textProgress = Kit.text("Progress", t);
+            item.buttonPlay = wired("Play", t, item.onClickButtonPlay);
+            item.buttonWatchAds = wired("WatchAds", t, item.onClickButtonWatchAds);
+            item.buttonReplay = wired("Replay", t, item.onClickButtonReplayByDiamond);
+            item.textDiamondPrice = Kit.text("Price", item.buttonReplay.transform);
+            item.previewProgress = Kit.inactive("PreviewProgress", t);
+            item.discRotateOverTime = Kit.obj("Disc", t).AddComponent<RotateOverTime>();
+            item.iconNew = Kit.inactive("New", t);
+            return item;
+        }
+
+        /// <summary>The weekly challenge's screens: the challenge scene (title, time left with its
+        /// countdown, rank and total, the three songs for a running and for an ended challenge, the
+        /// rewards panel with its five tiers (the three boxes open their details), the claim panel,
+        /// the diamonds, back, leaderboard), its leaderboard, the gift box details and the reward
+        /// dialogs and spinner.</summary>
+        public static void registerChallenge()
+        {
+            StandIn.RegisterScene(CHALLENGE, () =>
+            {
+                GameObject root = Kit.inactive("ChallengeScene");
+                var s = root.AddComponent<ChallengeScene>();
+                Transform t = root.transform;
+                s.sceneTitle = Kit.text("Title", t);
+                s.remainingLabel = Kit.text("RemainingLabel", t);
+                s.remainingLabel.gameObject.AddComponent<Lean.Localization.LeanLocalizedText>();
+                s.remainingValue = Kit.text("RemainingValue", t);
+                s.remainingValue.gameObject.AddComponent<ChallengeCountDown>().textCountDown = s.remainingValue;
+                s.textRank = Kit.text("Rank", t);
+                s.textTotalScores = Kit.text("TotalScores", t);
+                s.itemSongUnfinished1 = challengeSong("Song1", t);
+                s.itemSongUnfinished2 = challengeSong("Song2", t);
+                s.itemSongUnfinished3 = challengeSong("Song3", t);
+                s.itemSongFinished1 = challengeSong("Finished1", t);
+                s.itemSongFinished2 = challengeSong("Finished2", t);
+                s.itemSongFinished3 = challengeSong("Finished3", t);
+                s.challengeRewardUI = swipePanel<ChallengeRewardUI>("Rewards", t);
+                Transform rewards = s.challengeRewardUI.transform;
+                s.challengeRewardUI.iconDropdown = Kit.obj("Dropdown", rewards).transform;
+                s.challengeRewardUI.listItem = Kit.obj("List", rewards).transform;
+                wired("Nav", rewards, s.challengeRewardUI.onClickNavButton);
+                for (int i = 0; i < 5; i++)
+                {
+                    Transform tier = Kit.obj("Tier" + i, s.challengeRewardUI.listItem).transform;
+                    var item = tier.gameObject.AddComponent<ChallengeRewardItem>();
+                    item.rank = Kit.text("Rank", tier);
+                    item.rewardValue = Kit.text("Value", tier);
+                    item.diamondIcon = Kit.obj("Diamond", tier);
+                    item.giftboxIcon = Kit.obj("Giftbox", tier);
+                    int box = i;
+                    if (i < 3) wired("Details", tier, () => s.showGiftboxDetails(box));
+                }
+                s.challengeRewardUI.gameObject.SetActive(true);
+                s.rewardClaimUI = swipePanel<RewardClaimUI>("Claim", t);
+                Transform claim = s.rewardClaimUI.transform;
+                s.rewardClaimUI.itemContainer = Kit.obj("Items", claim).transform;
+                s.rewardClaimUI.textTitle = Kit.text("ClaimTitle", claim);
+                s.rewardClaimUI.textValue = Kit.text("ClaimValue", claim);
+                s.rewardClaimUI.listRewardIcon = new System.Collections.Generic.List<GameObject>();
+                s.rewardClaimUI.listTextValueColor = new System.Collections.Generic.List<Color>();
+                for (int i = 0; i < 5; i++)
+                {
+                    s.rewardClaimUI.listRewardIcon.Add(Kit.obj("Icon" + i, claim));
+                    s.rewardClaimUI.listTextValueColor.Add(Color.white);
+                }
+                wired("Claim", claim, s.onClickButtonClaim);
+                s.rewardClaimUI.gameObject.SetActive(true);
+                s.startupAnimController = Kit.obj("Anim", t).AddComponent<StartupAnimController>();
+                s.startupAnimController.firstStartupAnim = new System.Collections.Generic.List<StartupBaseAnim> { rewards.gameObject.AddComponent<StartupFadeAnim>() };
+                s.diamondAnimLayer = Kit.inactive("DiamondAnimLayer", t).transform;
+                SongbookScene.counter<QuaroNor.UI.DiamondUIDirector>("Diamonds", t);
+                wired("BuyMore", t, s.onClickButtonBuyMoreDiamond);
+                wired("Back", t, s.onClickButtonBack);
+                wired("ChallengeLeaderboard", t, s.onClickButtonLeaderboard);
+                root.SetActive(true);
+            });
+            StandIn.RegisterScene(CHALLENGE_LEADERBOARD, () =>
+            {
+                GameObject root = Kit.inactive("ChallengeLeaderboard");
+                var s = root.AddComponent<ChallengeLeaderboardScene>();
+                s.fadeGroup = Kit.obj("Content", root.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+                Transform t = s.fadeGroup.transform;
+                s.sceneTitle = Kit.text("Title", t);
+                s.top1 = podium<ChallengeTopLeaderboardItem>(1, t);
+                s.top2 = podium<ChallengeTopLeaderboardItem>(2, t);
+                s.top3 = podium<ChallengeTopLeaderboardItem>(3, t);
+                s.verticalLayout = Kit.obj("List", t).transform;
+                s.textMoreComming = Kit.obj("MoreComing", s.verticalLayout);
+                s.textLoading = Kit.obj("Loading", t);
+                s.itemPrefab = row<ChallengeLeaderboardItem>();
+                wired("Back", t, s.onClickButtonBack);
+                root.SetActive(true);
+            });
+            StandIn.RegisterScene(GIFTBOX_DETAIL, () =>
+            {
+                GameObject root = Kit.inactive("GiftBoxDetail");
+                var s = root.AddComponent<GiftBoxDetailScene>();
+                Transform t = root.transform;
+                s.title = Kit.text("Title", t);
+                s.diamondReward = Kit.text("Diamonds", t);
+                s.boxDescription = Kit.text("Description", t);
+                s.box = Kit.obj("Box", t, typeof(Image)).GetComponent<Image>();
+                s.listBalls = Kit.obj("Balls", t).transform;
+                s.ballPrefab = StandIn.Prefab("Ball", g => g.AddComponent<Image>());
+                s.startupAnimController = Kit.obj("Anim", t).AddComponent<StartupAnimController>();
+                wired("Back", t, s.onClickButtonBack);
+                root.SetActive(true);
+            });
+            StandIn.RegisterScene(DIAMONDS_REWARDED, () =>
+            {
+                var d = UiScenes.dialog<DialogDiamondRewarded2>("DialogDiamondRewarded2");
+                Transform panel = d.transform.GetChild(0);
+                d.textTitle = Kit.text("Title", panel);
+                d.rewardValue = Kit.text("Value", panel);
+                d.diamondGroup = Kit.obj("DiamondGroup", panel).transform;
+                wired("Close", panel, d.onClickButtonClose);
+            });
+            StandIn.RegisterScene(BALL_REWARDED, () =>
+            {
+                var d = UiScenes.dialog<DialogBallRewarded2>("DialogBallRewarded2");
+                d.ballImage = Kit.obj("Ball", d.transform.GetChild(0), typeof(Image)).GetComponent<Image>();
+                d.ballName = Kit.text("Name", d.transform.GetChild(0));
+                wired("Close", d.transform.GetChild(0), d.onClickButtonClose);
+            });
+            StandIn.RegisterScene(SPINNER, () =>
+            {
+                var d = UiScenes.dialog<DialogSpinner>("RewardSpinner");
+                Transform panel = d.transform.GetChild(0);
+                d.spinnerItems = new System.Collections.Generic.List<SpinnerItem>();
+                for (int i = 0; i < 6; i++)
+                {
+                    var item = Kit.obj("Item" + i, panel, typeof(AudioSource)).AddComponent<SpinnerItem>();
+                    Kit.obj("Reward", item.transform);
+                    item.imageGlow = Kit.obj("Glow", item.transform, typeof(Image)).GetComponent<Image>();
+                    item.title = Kit.text("Title", item.transform);
+                    item.value = Kit.text("Value", item.transform);
+                    item.itemBall = Kit.obj("Ball", item.transform, typeof(Image));
+                    d.spinnerItems.Add(item);
+                }
+            });
+            StandIn.RegisterScene(GIFTBOX_REWARDED, () =>
+            {
+                var d = UiScenes.dialog<DialogGiftboxRewarded>("DialogGiftBoxRewarded");
+                Transform panel = d.transform.GetChild(0);
+                d.dialogTitle = Kit.text("Title", panel).gameObject.AddComponent<LocalizedMappingText>();
+                d.dialogTitle.PhraseName = "you_have_giftboxes";
+                d.textActionButton = Kit.text("Label", wired("Action", panel, d.onClickActionButton).transform);
+                d.textActionButton.gameObject.AddComponent<Lean.Localization.LeanLocalizedText>();
+                d.textRewardValue = Kit.text("Value", panel);
+                d.giftBox = Kit.obj("GiftBox", panel);
+                d.diamondGroup = Kit.obj("DiamondGroup", panel);
+            });
+        }
+
+        /// <summary>The server's seed with the current challenge (2) ending `seconds` after the
+        /// server starts and a next one (3) after it.</summary>
+        public static string seedEndingIn(int seconds)
+        {
+            string seed = Path.Combine(Path.GetTempPath(), "seed-ending-" + Environment.ProcessId + ".json");
+            File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")).Replace("\"endsAfterSeconds\": 604800 }",
+                "\"endsAfterSeconds\": " + seconds + " }, { \"challengeId\": 3, \"index\": 3, \"songIds\": [\"quiet_river\", \"morning_run\", \"city_lights\"], \"endsAfterSeconds\": 604800 }"));
+            return seed;
         }
 
         /// <summary>Calls a cloud function of the server stand-in as another device would; answers
