@@ -30,7 +30,7 @@ public class ChallengeLeaderboardItem : MonoBehaviour
         if (!string.IsNullOrEmpty(language) && !language.Equals("xx"))
         {
             string imageName = "flag_" + language + ".gif";
-            countryFlag.load(new NetworkImageData("http://flagpedia.net/data/flags/small/" + language + ".png", imageName, "language_icon", null));
+            countryFlag.load(new NetworkImageData("http://flagpedia.net/data/flags/small/" + language + ".png", imageName, "language_icon/", null));
         }
     }
 

@@ -87,7 +87,7 @@ public class ChallengeRewardUI : MonoBehaviour
         }
         else
         {
-            RubyAnalytics.logEventCount("click_view_rewards ");
+            RubyAnalytics.logEventCount("click_view_rewards");
             animShow();
         }
     }

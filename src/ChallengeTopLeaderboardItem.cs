@@ -59,7 +59,7 @@ public class ChallengeTopLeaderboardItem : MonoBehaviour
         if (!string.IsNullOrEmpty(country) && !country.Equals("xx"))
         {
             string cacheName = "flag_" + country + ".gif";
-            flag.load(new NetworkImageData("http://flagpedia.net/data/flags/small/" + country + ".png", cacheName, "language_icon"));
+            flag.load(new NetworkImageData("http://flagpedia.net/data/flags/small/" + country + ".png", cacheName, "language_icon/"));
         }
     }
 

@@ -184,8 +184,14 @@ namespace Game.Tests
             ChallengeScenes.boot();
             ChallengeScenes.registerChallenge();
             ChallengeScenes.cached("avatars/g-80_avatars.jpg");
+            ChallengeScenes.cached("language_icon/flag_VN.gif");
+            foreach (var (uid, name, points) in new[] { ("g-91", "Lu", 3), ("g-92", "Ly", 2), ("g-93", "Le", 1) })
+                ChallengeScenes.call("updateChallengeRecord_v2", new { uid = (string)ChallengeScenes.player("Google", uid, name, "VN")["objectId"], challengeId = 2, score1 = points, score2 = 0, score3 = 0, completion = 5 });
             Google.GoogleSignInStandIn.Account = "g-80|Gia|g-80@example.com";
             ChallengeScene challenge = enterChallenge(SongbookScene.open());
+            StandIn.RunSeconds(3); // the rewards panel's first-visit hint shows and hides it
+            ChallengeScenes.tapped("Nav");
+            Assert.Contains(Firebase.Analytics.FirebaseAnalytics.loggedEvents, e => e.name == "click_view_rewards");
 
             var songs = new[] { challenge.itemSongUnfinished1, challenge.itemSongUnfinished2, challenge.itemSongUnfinished3 };
             Assert.Equal(new[] { "City Lights", "Blue Horizon", "Quiet River" }, songs.Select(song => song.title.text));
@@ -221,6 +227,10 @@ namespace Game.Tests
             var board = find<ChallengeLeaderboardScene>();
             Assert.Equal("Leaderboard season 2", board.sceneTitle.text);
             Assert.Equal("Gia " + score, shown(board.top1));
+            Assert.Equal("Lu 3", shown(board.top2));
+            var fourth = board.verticalLayout.GetComponentInChildren<ChallengeLeaderboardItem>();
+            Assert.Equal("4 Le 1", fourth.textRank.text + " " + shown(fourth));
+            Assert.Equal(new[] { 8, 8 }, new[] { ChallengeScenes.width(board.top2.flag), ChallengeScenes.width(fourth.countryFlag) });
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace Game.Tests
         {
             Kit.startServer(seed);
             Scenes.boot();
+            RubyAnalytics.init();
             Facebook.Unity.FB.Init();
             SongbookScene.register();
             ServerTests.registerRewardScene();
