@@ -169,6 +169,21 @@ namespace Game.Tests
 
         static Button button(GameObject go) { return go.GetComponent<Button>(); }
 
+        /// <summary>The song list's challenge item as the scene holds it (its notification flag,
+        /// remaining-time group and glow background).</summary>
+        static ItemChallengeSB challengeItem(Songbook songbook)
+        {
+            GameObject item = songbook.itemChallenge.activeSelf ? songbook.itemChallenge : songbook.itemChallengeTop;
+            item.SetActive(false);
+            var sb = item.AddComponent<ItemChallengeSB>();
+            sb.imageNotification = Kit.inactive("Notification", item.transform);
+            sb.textRemainingGroup = (RectTransform)Kit.obj("Remaining", item.transform).transform;
+            sb.bgEffect = (RectTransform)Kit.obj("Glow", item.transform).transform;
+            item.SetActive(true);
+            StandIn.Frame();
+            return sb;
+        }
+
         /// <summary>Taps the song list's challenge item and waits for the challenge screen.</summary>
         static ChallengeScene enterChallenge(Songbook songbook)
         {
@@ -188,7 +203,9 @@ namespace Game.Tests
             foreach (var (uid, name, points) in new[] { ("g-91", "Lu", 3), ("g-92", "Ly", 2), ("g-93", "Le", 1) })
                 ChallengeScenes.call("updateChallengeRecord_v2", new { uid = (string)ChallengeScenes.player("Google", uid, name, "VN")["objectId"], challengeId = 2, score1 = points, score2 = 0, score3 = 0, completion = 5 });
             Google.GoogleSignInStandIn.Account = "g-80|Gia|g-80@example.com";
-            ChallengeScene challenge = enterChallenge(SongbookScene.open());
+            Songbook songbook = SongbookScene.open();
+            Assert.True(challengeItem(songbook).imageNotification.activeSelf);
+            ChallengeScene challenge = enterChallenge(songbook);
             StandIn.RunSeconds(3); // the rewards panel's first-visit hint shows and hides it
             ChallengeScenes.tapped("Nav");
             Assert.Contains(Firebase.Analytics.FirebaseAnalytics.loggedEvents, e => e.name == "click_view_rewards");
@@ -231,6 +248,14 @@ namespace Game.Tests
             var fourth = board.verticalLayout.GetComponentInChildren<ChallengeLeaderboardItem>();
             Assert.Equal("4 Le 1", fourth.textRank.text + " " + shown(fourth));
             Assert.Equal(new[] { 8, 8 }, new[] { ChallengeScenes.width(board.top2.flag), ChallengeScenes.width(fourth.countryFlag) });
+
+            // Back in the song list, the challenge item no longer calls for the player.
+            Kit.tap(SongbookScene.button(board, "Back"));
+            Assert.True(Kit.until(() => find<ChallengeLeaderboardScene>() == null, 120));
+            Kit.tap(SongbookScene.button(challenge, "Back"));
+            Assert.True(Kit.until(() => find<Songbook>() != null, 120));
+            StandIn.RunSeconds(1);
+            Assert.False(challengeItem(find<Songbook>()).imageNotification.activeSelf);
         }
 
         [Fact]
@@ -279,6 +304,64 @@ namespace Game.Tests
             ChallengeScenes.tapped("Close");
             Assert.True(Kit.until(() => find<DialogBallRewarded2>() == null && StandIn.PendingWebRequests == 0, 300));
             Assert.Contains(won.id, ChallengeScenes.player("Google", "g-81", "Kai")["purchasedBalls"].ToObject<List<int>>());
+        }
+
+        [Fact]
+        public void AReplayPaidWithDiamondsCostsTheChallengesPriceAndPlaysTheSong()
+        {
+            ChallengeScenes.boot();
+            ChallengeScenes.registerChallenge();
+            ChallengeScenes.cached("avatars/g-82_avatars.jpg");
+            Google.GoogleSignInStandIn.Account = "g-82|Rae|g-82@example.com";
+            User.main.diamonds = 30;
+            LoginHelper.signInGoogle();
+            Assert.True(Kit.until(() => User.isSignedIn() && StandIn.PendingWebRequests == 0, 600));
+            // The free play and the one paid with an ad were played before.
+            PlayerPrefs.SetInt("challenge_play_count2city_lights", 2);
+            ChallengeScene challenge = enterChallenge(SongbookScene.open());
+
+            ChallengeSongItem first = challenge.itemSongUnfinished1;
+            Assert.False(first.buttonPlay.activeSelf || first.buttonWatchAds.activeSelf);
+            Assert.Equal("-10", first.textDiamondPrice.text);
+            Kit.tap(button(first.buttonReplay));
+            Assert.True(Kit.until(() => find<GameManager>() != null && StandIn.PendingWebRequests == 0, 3000));
+            Assert.Equal(20, User.main.diamonds);
+            Assert.Equal(20, (int)ChallengeScenes.player("Google", "g-82", "Rae")["diamonds"]);
+            Assert.Equal(3, PlayerPrefs.GetInt("challenge_play_count2city_lights"));
+        }
+
+        [Fact]
+        public void TheGiftBoxButtonOpensItsDialogAndTheChallengesBoxesShowTheirDetails()
+        {
+            ChallengeScenes.boot();
+            ChallengeScenes.registerChallenge();
+            User.main.giftboxes = 2;
+            Songbook songbook = SongbookScene.open();
+            songbook.giftBoxButton.gameObject.SetActive(false);
+            var count = songbook.giftBoxButton.gameObject.AddComponent<GiftBoxButton>();
+            count.textGiftBox = Kit.text("Count", songbook.giftBoxButton.transform);
+            songbook.giftBoxButton.gameObject.SetActive(true);
+            Assert.Equal("x2", count.textGiftBox.text);
+
+            Kit.tap(SongbookScene.button(songbook.giftBoxButton, "Open"));
+            Assert.True(Kit.until(() => find<DialogGiftboxRewarded>() != null, 60));
+            StandIn.RunSeconds(0.5f);
+            var dialog = find<DialogGiftboxRewarded>();
+            Assert.True(dialog.giftBox.activeSelf && !dialog.diamondGroup.activeSelf);
+            Assert.Equal("x2", dialog.textRewardValue.text);
+            Assert.Equal("open_now", dialog.textActionButton.GetComponent<Lean.Localization.LeanLocalizedText>().PhraseName);
+            ChallengeScenes.tapped("Action");
+            Assert.True(Kit.until(() => find<DialogSpinner>() != null && find<DialogGiftboxRewarded>() == null, 120));
+
+            ChallengeScene challenge = enterChallenge(songbook);
+            Kit.tap(SongbookScene.button(challenge.challengeRewardUI.listItem.GetChild(1), "Details"));
+            Assert.True(Kit.until(() => find<GiftBoxDetailScene>() != null, 120));
+            var details = find<GiftBoxDetailScene>();
+            Assert.Equal("GOLDEN BOX", details.title.text);
+            Assert.Equal("200 - 300", details.diamondReward.text);
+            Assert.Equal(BallHelper.getListBallData().Count(b => b.ballClass == 2), details.listBalls.childCount);
+            Kit.tap(SongbookScene.button(details, "Back"));
+            Assert.True(Kit.until(() => find<GiftBoxDetailScene>() == null, 120));
         }
 
         static void load(Component c, string url, string folder, string file)

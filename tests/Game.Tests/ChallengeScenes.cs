@@ -1,28 +1,33 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
+using Lean.Localization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using QuaroNor;
 using QuaroNor.UI;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// The account, leaderboard and weekly-challenge screens as their scenes hold them, and what
-    /// they download.
+    /// The log-in dialog, the song leaderboard and the weekly challenge's scenes as they hold them;
+    /// other players on the server stand-in; images in the disk cache.
+    /// Use: boot() (then registerLeaderboard() / registerChallenge()), SongbookScene.open(), and
+    /// tap the buttons, named as the fields they stand for ("Back", "Claim", "Facebook", ...).
     /// </summary>
     public static class ChallengeScenes
     {
-        public const string LOGIN = "TwistTheBall-PlatformJumper/Scene/DialogLogin";
+        const string SCENE = "TwistTheBall-PlatformJumper/Scene/";
+        public const string LOGIN = SCENE + "DialogLogin", LEADERBOARD = SCENE + "Leaderboard", CHALLENGE = SCENE + "ChallengeScene";
 
-        /// <summary>What a test of these screens needs: the server stand-in, the boot's state,
-        /// Facebook initialised, and the song list, log-in, first-log-in reward and message dialog
-        /// scenes registered.</summary>
+        /// <summary>The server stand-in, the boot's state (with analytics and Facebook), and the
+        /// song list, log-in, first-log-in reward and message dialog scenes.</summary>
         public static void boot(string seed = null)
         {
             Kit.startServer(seed);
@@ -34,90 +39,85 @@ namespace Game.Tests
             UiScenes.registerDialog();
             StandIn.RegisterScene(LOGIN, () =>
             {
-                var dialog = UiScenes.dialog<DialogLoginScript>("DialogLogin");
-                Transform panel = dialog.transform.GetChild(0);
-                Transform buttons = Kit.obj("LoginButtons", panel).transform;
-                Kit.button("Facebook", buttons).onClick.AddListener(dialog.signInFacebook);
-                Kit.button("Google", buttons).onClick.AddListener(dialog.signInGoogle);
-                Kit.button("Close", panel).onClick.AddListener(dialog.onClickButtonClose);
+                var d = UiScenes.dialog<DialogLoginScript>("DialogLogin");
+                Transform buttons = Kit.obj("LoginButtons", d.transform.GetChild(0)).transform;
+                wired("Facebook", buttons, d.signInFacebook);
+                wired("Google", buttons, d.signInGoogle);
+                wired("Close", buttons.parent, d.onClickButtonClose);
             });
         }
 
-        public const string LEADERBOARD = "TwistTheBall-PlatformJumper/Scene/Leaderboard";
-
-        static GameObject wired(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+        static GameObject wired(string name, Transform parent, UnityAction onClick)
         {
             Button b = Kit.button(name, parent);
             b.onClick.AddListener(onClick);
             return b.gameObject;
         }
 
-        /// <summary>A podium slot (TopPlayerItem, ChallengeTopLeaderboardItem): avatar and name,
-        /// score, crown and the states' objects; the no-rank frame's button taps `onFrame`.</summary>
-        public static T podium<T>(int rank, Transform parent, UnityEngine.Events.UnityAction onFrame = null) where T : Component
+        /// <summary>Gives each named field of the component a child of that name holding what the
+        /// field is: a GameObject, a Transform or a component (a Text, an image loader, ...).</summary>
+        static T fill<T>(T c, params string[] fields) where T : Component
         {
-            Transform t = Kit.obj("Top" + rank, parent).transform;
-            T item = t.gameObject.AddComponent<T>();
+            foreach (string name in fields)
+            {
+                Type type = c.GetType().GetField(name).FieldType;
+                GameObject go = Kit.obj(name, c.transform);
+                Kit.set(c, name, type == typeof(GameObject) ? go : type == typeof(Transform) ? go.transform : (object)go.AddComponent(type));
+            }
+            return c;
+        }
+
+        /// <summary>A podium slot (TopPlayerItem, ChallengeTopLeaderboardItem): avatar and name,
+        /// score, crown, flag and the states' objects; the no-rank frame's button taps `onFrame`.</summary>
+        static T podium<T>(int rank, Transform parent, UnityAction onFrame = null) where T : Component
+        {
+            T item = Kit.obj("Top" + rank, parent).AddComponent<T>();
             Kit.set(item, "rank", rank);
-            Kit.set(item, "userInfo", Scenes.userInfo(t));
-            Kit.set(item, "textScore", Kit.text("Score", t));
-            Kit.set(item, "frameNoRank", onFrame == null ? Kit.button("FrameNoRank", t).gameObject : wired("FrameNoRank", t, onFrame));
-            foreach (string field in new[] { "crown", "defaultAvatar", "iconInvite", "textInvite", "avatarMask", "frameRank", "textRankNoRecord" })
-                if (typeof(T).GetField(field) != null) Kit.set(item, field, Kit.obj(field, t));
-            if (typeof(T).GetField("flag") != null) Kit.set(item, "flag", Kit.obj("Flag", t, typeof(Image), typeof(NetworkImage)).GetComponent<NetworkImage>());
+            Kit.set(item, "userInfo", Scenes.userInfo(item.transform));
+            Kit.set(item, "frameNoRank", wired("FrameNoRank", item.transform, onFrame ?? delegate { }));
+            foreach (string field in new[] { "textScore", "crown", "defaultAvatar", "iconInvite", "textInvite", "avatarMask", "frameRank", "textRankNoRecord", "flag" })
+                if (typeof(T).GetField(field) != null) fill(item, field);
             return item;
         }
 
         /// <summary>A list row prefab (LeaderboardItem, ChallengeLeaderboardItem): avatar and name,
-        /// score, rank, the own-row highlight (hidden) and, if it has one, the country flag.</summary>
-        public static T row<T>() where T : Component
+        /// score, rank, the own-row highlight (hidden) and the country flag if it has one.</summary>
+        static T row<T>() where T : Component
         {
             return StandIn.Prefab(typeof(T).Name, g =>
             {
-                T item = g.AddComponent<T>();
+                T item = fill(g.AddComponent<T>(), "textScore", "textRank", "focusBg");
+                Kit.get<GameObject>(item, "focusBg").SetActive(false);
                 Kit.set(item, "userInfo", Scenes.userInfo(g.transform));
-                Kit.set(item, "textScore", Kit.text("Score", g.transform));
-                Kit.set(item, "textRank", Kit.text("Rank", g.transform));
-                Kit.set(item, "focusBg", Kit.inactive("Focus", g.transform));
-                if (typeof(T).GetField("countryFlag") != null) Kit.set(item, "countryFlag", Kit.obj("Flag", g.transform, typeof(Image), typeof(NetworkImage)).GetComponent<NetworkImage>());
+                if (typeof(T).GetField("countryFlag") != null) fill(item, "countryFlag");
             }).GetComponent<T>();
         }
 
-        static LeaderboardButton tab(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+        static LeaderboardButton tab(string name, Transform parent, UnityAction onClick)
         {
-            var tab = wired(name, parent, onClick).AddComponent<LeaderboardButton>();
+            var tab = fill(wired(name, parent, onClick).AddComponent<LeaderboardButton>(), "selected", "textLabel");
             tab.button = tab.GetComponent<Button>();
-            tab.selected = Kit.obj("Selected", tab.transform);
-            tab.textLabel = Kit.text("Label", tab.transform);
             return tab;
         }
 
-        /// <summary>The song leaderboard: title and country flag, the three tabs, the podium, the
-        /// list (with the invite row), loading / more-coming texts, Facebook connect and invite
-        /// buttons, back; buttons wired to the scene's handlers.</summary>
+        /// <summary>The song leaderboard: title, country flag, the three tabs, the podium, the list
+        /// (with the invite row), loading and more-coming texts, Facebook connect and invite, back.</summary>
         public static void registerLeaderboard()
         {
             StandIn.RegisterScene(LEADERBOARD, () =>
             {
                 GameObject root = Kit.inactive("Leaderboard");
                 var s = root.AddComponent<LeaderboardScene>();
-                s.fadeGroup = Kit.obj("Content", root.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
-                Transform t = s.fadeGroup.transform;
-                s.sceneTitle = Kit.text("Title", t);
-                s.countryFlag = Kit.obj("Flag", t, typeof(Image), typeof(NetworkImage)).GetComponent<NetworkImage>();
+                fill(s, "fadeGroup", "sceneTitle", "countryFlag", "verticalLayout", "textLoading", "textMoreComming", "FBConnectGroup");
+                Transform t = root.transform;
                 s.buttonFriend = tab("Friends", t, s.onSelectTabFriend);
                 s.buttonCountry = tab("Country", t, s.onSelectTabCountry);
                 s.buttonWorld = tab("World", t, s.onSelectTabWorld);
                 s.top1 = podium<TopPlayerItem>(1, t, s.onClickButtonInvite);
                 s.top2 = podium<TopPlayerItem>(2, t, s.onClickButtonInvite);
                 s.top3 = podium<TopPlayerItem>(3, t, s.onClickButtonInvite);
-                s.verticalLayout = Kit.obj("List", t).transform;
-                s.itemInvite = Kit.obj("ItemInvite", s.verticalLayout);
-                wired("Invite", s.itemInvite.transform, s.onClickButtonInvite);
+                s.itemInvite = wired("Invite", s.verticalLayout, s.onClickButtonInvite);
                 s.itemPrefab = row<LeaderboardItem>();
-                s.textLoading = Kit.obj("Loading", t);
-                s.textMoreComming = Kit.obj("MoreComing", t);
-                s.FBConnectGroup = Kit.obj("FBConnectGroup", t);
                 wired("Connect", s.FBConnectGroup.transform, s.onClickButtonConnect);
                 s.buttonInvite = wired("InviteFriends", t, s.onClickButtonInvite);
                 wired("Back", t, s.onClickButtonBack);
@@ -125,191 +125,128 @@ namespace Game.Tests
             });
         }
 
-        const string SCENE = "TwistTheBall-PlatformJumper/Scene/";
-        public const string CHALLENGE = SCENE + "ChallengeScene";
-        public const string CHALLENGE_LEADERBOARD = SCENE + "ChallengeLeaderboard";
-        public const string DIAMONDS_REWARDED = SCENE + "DialogDiamondRewarded2";
-        public const string SPINNER = SCENE + "RewardSpinner";
-        public const string BALL_REWARDED = SCENE + "DialogBallRewarded2";
-        public const string GIFTBOX_REWARDED = SCENE + "DialogGiftBoxRewarded";
-        public const string GIFTBOX_DETAIL = SCENE + "GiftBoxDetailScene";
-
+        /// <summary>A panel that slides on swipes (the rewards and claim panels).</summary>
         static T swipePanel<T>(string name, Transform parent) where T : Component
         {
             GameObject go = Kit.inactive(name, parent);
-            go.AddComponent<CanvasGroup>();
             var swipe = go.AddComponent<SwipeDetector>();
             swipe.dragListener = go.AddComponent<UIDragNDropListener>();
+            go.AddComponent<CanvasGroup>();
             T panel = go.AddComponent<T>();
             Kit.set(panel, "swipeDetector", swipe);
             return panel;
         }
 
         /// <summary>A challenge song row: title, score, progress, the locked description and the
-        /// play / watch-ad / diamond-replay buttons wired to the row.</summary>
+        /// play, watch-ad and diamond-replay buttons.</summary>
         static ChallengeSongItem challengeSong(string name, Transform parent)
         {
-            Transform t = Kit.obj(name, parent).transform;
-            var item = t.gameObject.AddComponent<ChallengeSongItem>();
-            item.title = Kit.text("Title", t);
-            item.textScore = Kit.text("Score", t);
-            item.textDescription = Kit.text("Description", t);
-            item.textProgress = Kit.text("Progress", t);
-            item.buttonPlay = wired("Play", t, item.onClickButtonPlay);
-            item.buttonWatchAds = wired("WatchAds", t, item.onClickButtonWatchAds);
-            item.buttonReplay = wired("Replay", t, item.onClickButtonReplayByDiamond);
+            var item = fill(Kit.obj(name, parent).AddComponent<ChallengeSongItem>(), "title", "textScore", "textDescription", "textProgress", "previewProgress", "discRotateOverTime", "iconNew");
+            item.buttonPlay = wired("Play", item.transform, item.onClickButtonPlay);
+            item.buttonWatchAds = wired("WatchAds", item.transform, item.onClickButtonWatchAds);
+            item.buttonReplay = wired("Replay", item.transform, item.onClickButtonReplayByDiamond);
             item.textDiamondPrice = Kit.text("Price", item.buttonReplay.transform);
-            item.previewProgress = Kit.inactive("PreviewProgress", t);
-            item.discRotateOverTime = Kit.obj("Disc", t).AddComponent<RotateOverTime>();
-            item.iconNew = Kit.inactive("New", t);
             return item;
         }
 
-        /// <summary>The weekly challenge's screens: the challenge scene (title, time left with its
-        /// countdown, rank and total, the three songs for a running and for an ended challenge, the
-        /// rewards panel with its five tiers (the three boxes open their details), the claim panel,
-        /// the diamonds, back, leaderboard), its leaderboard, the gift box details and the reward
-        /// dialogs and spinner.</summary>
+        static void dialog<T>(string scene, UnityAction<T> build, bool closable = true) where T : Dialog
+        {
+            StandIn.RegisterScene(SCENE + scene, () =>
+            {
+                var d = UiScenes.dialog<T>(scene);
+                build(d);
+                if (closable) wired("Close", d.transform.GetChild(0), d.onClickButtonClose);
+            });
+        }
+
+        /// <summary>The weekly challenge: its scene (time left with the countdown, rank and total,
+        /// the songs of a running and of an ended challenge, the rewards panel with five tiers whose
+        /// boxes open their details, the claim panel, the diamonds, back, leaderboard), its
+        /// leaderboard, the gift box details, and the reward dialogs and spinner.</summary>
         public static void registerChallenge()
         {
             StandIn.RegisterScene(CHALLENGE, () =>
             {
                 GameObject root = Kit.inactive("ChallengeScene");
-                var s = root.AddComponent<ChallengeScene>();
                 Transform t = root.transform;
-                s.sceneTitle = Kit.text("Title", t);
-                s.remainingLabel = Kit.text("RemainingLabel", t);
-                s.remainingLabel.gameObject.AddComponent<Lean.Localization.LeanLocalizedText>();
-                s.remainingValue = Kit.text("RemainingValue", t);
+                var s = fill(root.AddComponent<ChallengeScene>(), "sceneTitle", "remainingLabel", "remainingValue", "textRank", "textTotalScores", "startupAnimController");
+                s.remainingLabel.gameObject.AddComponent<LeanLocalizedText>();
                 s.remainingValue.gameObject.AddComponent<ChallengeCountDown>().textCountDown = s.remainingValue;
-                s.textRank = Kit.text("Rank", t);
-                s.textTotalScores = Kit.text("TotalScores", t);
                 s.itemSongUnfinished1 = challengeSong("Song1", t);
                 s.itemSongUnfinished2 = challengeSong("Song2", t);
                 s.itemSongUnfinished3 = challengeSong("Song3", t);
                 s.itemSongFinished1 = challengeSong("Finished1", t);
                 s.itemSongFinished2 = challengeSong("Finished2", t);
                 s.itemSongFinished3 = challengeSong("Finished3", t);
-                s.challengeRewardUI = swipePanel<ChallengeRewardUI>("Rewards", t);
-                Transform rewards = s.challengeRewardUI.transform;
-                s.challengeRewardUI.iconDropdown = Kit.obj("Dropdown", rewards).transform;
-                s.challengeRewardUI.listItem = Kit.obj("List", rewards).transform;
-                wired("Nav", rewards, s.challengeRewardUI.onClickNavButton);
+                var rewards = s.challengeRewardUI = fill(swipePanel<ChallengeRewardUI>("Rewards", t), "iconDropdown", "listItem");
+                wired("Nav", rewards.transform, rewards.onClickNavButton);
                 for (int i = 0; i < 5; i++)
                 {
-                    Transform tier = Kit.obj("Tier" + i, s.challengeRewardUI.listItem).transform;
-                    var item = tier.gameObject.AddComponent<ChallengeRewardItem>();
-                    item.rank = Kit.text("Rank", tier);
-                    item.rewardValue = Kit.text("Value", tier);
-                    item.diamondIcon = Kit.obj("Diamond", tier);
-                    item.giftboxIcon = Kit.obj("Giftbox", tier);
                     int box = i;
-                    if (i < 3) wired("Details", tier, () => s.showGiftboxDetails(box));
+                    var tier = fill(Kit.obj("Tier" + i, rewards.listItem).AddComponent<ChallengeRewardItem>(), "rank", "rewardValue", "diamondIcon", "giftboxIcon");
+                    if (i < 3) wired("Details", tier.transform, () => s.showGiftboxDetails(box));
                 }
-                s.challengeRewardUI.gameObject.SetActive(true);
-                s.rewardClaimUI = swipePanel<RewardClaimUI>("Claim", t);
-                Transform claim = s.rewardClaimUI.transform;
-                s.rewardClaimUI.itemContainer = Kit.obj("Items", claim).transform;
-                s.rewardClaimUI.textTitle = Kit.text("ClaimTitle", claim);
-                s.rewardClaimUI.textValue = Kit.text("ClaimValue", claim);
-                s.rewardClaimUI.listRewardIcon = new System.Collections.Generic.List<GameObject>();
-                s.rewardClaimUI.listTextValueColor = new System.Collections.Generic.List<Color>();
+                s.startupAnimController.firstStartupAnim = new List<StartupBaseAnim> { rewards.gameObject.AddComponent<StartupFadeAnim>() };
+                var claim = s.rewardClaimUI = fill(swipePanel<RewardClaimUI>("ClaimPanel", t), "itemContainer", "textTitle", "textValue");
+                claim.listRewardIcon = new List<GameObject>();
+                claim.listTextValueColor = new List<Color>();
                 for (int i = 0; i < 5; i++)
                 {
-                    s.rewardClaimUI.listRewardIcon.Add(Kit.obj("Icon" + i, claim));
-                    s.rewardClaimUI.listTextValueColor.Add(Color.white);
+                    claim.listRewardIcon.Add(Kit.obj("Icon" + i, claim.transform));
+                    claim.listTextValueColor.Add(Color.white);
                 }
-                wired("Claim", claim, s.onClickButtonClaim);
-                s.rewardClaimUI.gameObject.SetActive(true);
-                s.startupAnimController = Kit.obj("Anim", t).AddComponent<StartupAnimController>();
-                s.startupAnimController.firstStartupAnim = new System.Collections.Generic.List<StartupBaseAnim> { rewards.gameObject.AddComponent<StartupFadeAnim>() };
+                wired("Claim", claim.transform, s.onClickButtonClaim);
+                foreach (GameObject panel in new[] { rewards.gameObject, claim.gameObject }) panel.SetActive(true);
                 s.diamondAnimLayer = Kit.inactive("DiamondAnimLayer", t).transform;
-                SongbookScene.counter<QuaroNor.UI.DiamondUIDirector>("Diamonds", t);
+                SongbookScene.counter<DiamondUIDirector>("Diamonds", t);
                 wired("BuyMore", t, s.onClickButtonBuyMoreDiamond);
                 wired("Back", t, s.onClickButtonBack);
                 wired("ChallengeLeaderboard", t, s.onClickButtonLeaderboard);
                 root.SetActive(true);
             });
-            StandIn.RegisterScene(CHALLENGE_LEADERBOARD, () =>
+            StandIn.RegisterScene(SCENE + "ChallengeLeaderboard", () =>
             {
                 GameObject root = Kit.inactive("ChallengeLeaderboard");
-                var s = root.AddComponent<ChallengeLeaderboardScene>();
-                s.fadeGroup = Kit.obj("Content", root.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
-                Transform t = s.fadeGroup.transform;
-                s.sceneTitle = Kit.text("Title", t);
-                s.top1 = podium<ChallengeTopLeaderboardItem>(1, t);
-                s.top2 = podium<ChallengeTopLeaderboardItem>(2, t);
-                s.top3 = podium<ChallengeTopLeaderboardItem>(3, t);
-                s.verticalLayout = Kit.obj("List", t).transform;
+                var s = fill(root.AddComponent<ChallengeLeaderboardScene>(), "fadeGroup", "sceneTitle", "verticalLayout", "textLoading");
+                s.top1 = podium<ChallengeTopLeaderboardItem>(1, root.transform);
+                s.top2 = podium<ChallengeTopLeaderboardItem>(2, root.transform);
+                s.top3 = podium<ChallengeTopLeaderboardItem>(3, root.transform);
                 s.textMoreComming = Kit.obj("MoreComing", s.verticalLayout);
-                s.textLoading = Kit.obj("Loading", t);
                 s.itemPrefab = row<ChallengeLeaderboardItem>();
-                wired("Back", t, s.onClickButtonBack);
+                wired("Back", root.transform, s.onClickButtonBack);
                 root.SetActive(true);
             });
-            StandIn.RegisterScene(GIFTBOX_DETAIL, () =>
+            StandIn.RegisterScene(SCENE + "GiftBoxDetailScene", () =>
             {
                 GameObject root = Kit.inactive("GiftBoxDetail");
-                var s = root.AddComponent<GiftBoxDetailScene>();
-                Transform t = root.transform;
-                s.title = Kit.text("Title", t);
-                s.diamondReward = Kit.text("Diamonds", t);
-                s.boxDescription = Kit.text("Description", t);
-                s.box = Kit.obj("Box", t, typeof(Image)).GetComponent<Image>();
-                s.listBalls = Kit.obj("Balls", t).transform;
+                var s = fill(root.AddComponent<GiftBoxDetailScene>(), "title", "diamondReward", "boxDescription", "box", "listBalls", "startupAnimController");
                 s.ballPrefab = StandIn.Prefab("Ball", g => g.AddComponent<Image>());
-                s.startupAnimController = Kit.obj("Anim", t).AddComponent<StartupAnimController>();
-                wired("Back", t, s.onClickButtonBack);
+                wired("Back", root.transform, s.onClickButtonBack);
                 root.SetActive(true);
             });
-            StandIn.RegisterScene(DIAMONDS_REWARDED, () =>
+            dialog<DialogDiamondRewarded2>("DialogDiamondRewarded2", d => fill(d, "textTitle", "rewardValue", "diamondGroup"));
+            dialog<DialogBallRewarded2>("DialogBallRewarded2", d => fill(d, "ballImage", "ballName"));
+            dialog<DialogGiftboxRewarded>("DialogGiftBoxRewarded", d =>
             {
-                var d = UiScenes.dialog<DialogDiamondRewarded2>("DialogDiamondRewarded2");
-                Transform panel = d.transform.GetChild(0);
-                d.textTitle = Kit.text("Title", panel);
-                d.rewardValue = Kit.text("Value", panel);
-                d.diamondGroup = Kit.obj("DiamondGroup", panel).transform;
-                wired("Close", panel, d.onClickButtonClose);
+                fill(d, "dialogTitle", "textRewardValue", "giftBox", "diamondGroup").dialogTitle.PhraseName = "you_have_giftboxes";
+                d.textActionButton = Kit.text("Label", wired("Action", d.transform, d.onClickActionButton).transform);
+                d.textActionButton.gameObject.AddComponent<LeanLocalizedText>();
             });
-            StandIn.RegisterScene(BALL_REWARDED, () =>
+            dialog<DialogSpinner>("RewardSpinner", d =>
             {
-                var d = UiScenes.dialog<DialogBallRewarded2>("DialogBallRewarded2");
-                d.ballImage = Kit.obj("Ball", d.transform.GetChild(0), typeof(Image)).GetComponent<Image>();
-                d.ballName = Kit.text("Name", d.transform.GetChild(0));
-                wired("Close", d.transform.GetChild(0), d.onClickButtonClose);
-            });
-            StandIn.RegisterScene(SPINNER, () =>
-            {
-                var d = UiScenes.dialog<DialogSpinner>("RewardSpinner");
-                Transform panel = d.transform.GetChild(0);
-                d.spinnerItems = new System.Collections.Generic.List<SpinnerItem>();
+                d.spinnerItems = new List<SpinnerItem>();
                 for (int i = 0; i < 6; i++)
                 {
-                    var item = Kit.obj("Item" + i, panel, typeof(AudioSource)).AddComponent<SpinnerItem>();
+                    var item = Kit.obj("Item" + i, d.transform, typeof(AudioSource)).AddComponent<SpinnerItem>();
                     Kit.obj("Reward", item.transform);
-                    item.imageGlow = Kit.obj("Glow", item.transform, typeof(Image)).GetComponent<Image>();
-                    item.title = Kit.text("Title", item.transform);
-                    item.value = Kit.text("Value", item.transform);
-                    item.itemBall = Kit.obj("Ball", item.transform, typeof(Image));
-                    d.spinnerItems.Add(item);
+                    d.spinnerItems.Add(fill(item, "imageGlow", "title", "value", "itemBall"));
+                    item.itemBall.AddComponent<Image>();
                 }
-            });
-            StandIn.RegisterScene(GIFTBOX_REWARDED, () =>
-            {
-                var d = UiScenes.dialog<DialogGiftboxRewarded>("DialogGiftBoxRewarded");
-                Transform panel = d.transform.GetChild(0);
-                d.dialogTitle = Kit.text("Title", panel).gameObject.AddComponent<LocalizedMappingText>();
-                d.dialogTitle.PhraseName = "you_have_giftboxes";
-                d.textActionButton = Kit.text("Label", wired("Action", panel, d.onClickActionButton).transform);
-                d.textActionButton.gameObject.AddComponent<Lean.Localization.LeanLocalizedText>();
-                d.textRewardValue = Kit.text("Value", panel);
-                d.giftBox = Kit.obj("GiftBox", panel);
-                d.diamondGroup = Kit.obj("DiamondGroup", panel);
-            });
+            }, false);
         }
 
         /// <summary>The server's seed with the current challenge (2) ending `seconds` after the
-        /// server starts and a next one (3) after it.</summary>
+        /// server starts, and a next one (3).</summary>
         public static string seedEndingIn(int seconds)
         {
             string seed = Path.Combine(Path.GetTempPath(), "seed-ending-" + Environment.ProcessId + ".json");
@@ -318,39 +255,39 @@ namespace Game.Tests
             return seed;
         }
 
+        static readonly HttpClient http = new HttpClient();
+
         /// <summary>Calls a cloud function of the server stand-in as another device would; answers
         /// its "result".</summary>
         public static JToken call(string function, object body)
         {
-            using (var http = new HttpClient())
-            {
-                var answer = http.PostAsync(Constant.SERVER_URL + "/functions/" + function, new StringContent(JsonConvert.SerializeObject(body))).Result;
-                return JObject.Parse(answer.Content.ReadAsStringAsync().Result)["result"];
-            }
+            var answer = http.PostAsync(Constant.SERVER_URL + "/functions/" + function, new StringContent(JsonConvert.SerializeObject(body))).Result;
+            return JObject.Parse(answer.Content.ReadAsStringAsync().Result)["result"];
         }
 
-        /// <summary>A player signed up on another device, as the game signs up (username from the
-        /// e-mail <c>uid@example.com</c>); answers the stored user. Its avatar is in the disk cache
-        /// (avatars are asked for on the provider's site, not on this machine).</summary>
+        /// <summary>A player signed up as the game signs up (username from the e-mail
+        /// <c>uid@example.com</c>): the stored user. Its avatar is put in the disk cache, as avatars
+        /// come from the providers' sites, not from this machine.</summary>
         public static JToken player(string providerId, string uid, string name, string country = null)
         {
             cached("avatars/" + uid + "_avatars.jpg");
             string email = uid + "@example.com";
             return call("signup", new { providerId, providerUid = uid, displayName = name, email, country, facebookId = providerId == "Facebook" ? uid : null,
-                username = QuaroNor.Utils.Md5Sum("ruby_u_" + email) })["user"];
+                username = Utils.Md5Sum("ruby_u_" + email) })["user"];
         }
 
-        /// <summary>The button of that name in the shown scenes.</summary>
-        public static Button tapped(string name)
+        /// <summary>Taps the shown button of that name.</summary>
+        public static void tapped(string name)
         {
             foreach (Button b in UnityEngine.Object.FindObjectsOfType<Button>())
-                if (b.name == name && b.gameObject.activeInHierarchy) { Kit.tap(b); return b; }
+                if (b.name == name && b.gameObject.activeInHierarchy) { Kit.tap(b); return; }
             throw new Xunit.Sdk.XunitException("no button " + name);
         }
+
         /// <summary>A PNG of the given size (the engine stand-in reads only its header).</summary>
         public static byte[] png(int size) { return new Texture2D(size, size).EncodeToPNG(); }
 
-        /// <summary>An image already in the disk cache (path relative to persistentDataPath).</summary>
+        /// <summary>An image already in the disk cache (path under persistentDataPath).</summary>
         public static void cached(string path, int size = 8)
         {
             string file = Path.Combine(Application.persistentDataPath, path);
@@ -358,29 +295,26 @@ namespace Game.Tests
             File.WriteAllBytes(file, png(size));
         }
 
+        /// <summary>The width of the image an Image shows (0 for none).</summary>
         public static int width(Component image)
         {
-            Sprite s = image.GetComponent<UnityEngine.UI.Image>().sprite;
+            Sprite s = image.GetComponent<Image>().sprite;
             return s == null || s.texture == null ? 0 : s.texture.width;
         }
     }
 
-    /// <summary>A loopback HTTP server for images: answers the files it was given, 404 for the rest,
-    /// and counts the requests.</summary>
+    /// <summary>A loopback HTTP server for images: answers the files it was given (a little
+    /// later, as a network does), 404 for the rest, and counts the requests.</summary>
     public sealed class ImageHost : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
-        readonly System.Collections.Generic.Dictionary<string, byte[]> files;
+        readonly Dictionary<string, byte[]> files;
         public int requests;
-        public readonly string url;
+        public readonly string url = "http://127.0.0.1:" + Kit.freePort();
 
-        public ImageHost(System.Collections.Generic.Dictionary<string, byte[]> files)
+        public ImageHost(Dictionary<string, byte[]> files)
         {
             this.files = files;
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
             listener.Prefixes.Add(url + "/");
             listener.Start();
             new Thread(serve) { IsBackground = true }.Start();
@@ -390,14 +324,17 @@ namespace Game.Tests
         {
             while (listener.IsListening)
             {
-                HttpListenerContext ctx;
-                try { ctx = listener.GetContext(); } catch (Exception) { return; }
-                Interlocked.Increment(ref requests);
-                byte[] body;
-                ctx.Response.StatusCode = files.TryGetValue(ctx.Request.Url.AbsolutePath, out body) ? 200 : 404;
-                body = body ?? System.Text.Encoding.UTF8.GetBytes("not found");
-                ctx.Response.OutputStream.Write(body, 0, body.Length);
-                ctx.Response.Close();
+                try
+                {
+                    HttpListenerContext ctx = listener.GetContext();
+                    Interlocked.Increment(ref requests);
+                    Thread.Sleep(20);
+                    byte[] body;
+                    ctx.Response.StatusCode = files.TryGetValue(ctx.Request.Url.AbsolutePath, out body) ? 200 : 404;
+                    ctx.Response.OutputStream.Write(body ?? new byte[0], 0, body == null ? 0 : body.Length);
+                    ctx.Response.Close();
+                }
+                catch (Exception) { }
             }
         }
 
