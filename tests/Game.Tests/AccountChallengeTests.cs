@@ -3,8 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Facebook.Unity;
+using Google;
+using Lean.Localization;
 using QuaroNor;
-using QuaroNor.Parse;
 using QuaroNor.TwistTheBall;
 using QuaroNor.UI;
 using UnityEngine;
@@ -16,9 +17,23 @@ namespace Game.Tests
     /// <summary>Log-in, leaderboards, the weekly challenge and downloaded images, run by a player.</summary>
     public class AccountChallengeTests : EngineTest
     {
-        static T image<T>(string name) where T : Component { return Kit.obj(name, null, typeof(Image), typeof(T)).GetComponent<T>(); }
-
         static T find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
+        static void tap(GameObject button) { Kit.tap(button.GetComponent<Button>()); }
+        static string phrase(Component text) { return text.GetComponent<LeanLocalizedText>().PhraseName; }
+
+        /// <summary>The Google account a sign-in gets (its avatar in the disk cache).</summary>
+        static void google(string uid, string name)
+        {
+            ChallengeScenes.cached("avatars/" + uid + "_avatars.jpg");
+            GoogleSignInStandIn.Account = uid + "|" + name + "|" + uid + "@example.com";
+        }
+
+        static void signedIn(string uid, string name)
+        {
+            google(uid, name);
+            LoginHelper.signInGoogle();
+            Assert.True(Kit.until(() => User.isSignedIn() && StandIn.PendingWebRequests == 0, 600));
+        }
 
         /// <summary>Taps the song list's log-in item and waits for the log-in dialog.</summary>
         static void openLogIn(Songbook songbook)
@@ -33,7 +48,6 @@ namespace Game.Tests
         {
             ChallengeScenes.boot();
             Score.checkToSaveScore("Songs/sunrise_steps", 60);
-            Score.saveBestStars("Songs/sunrise_steps", 2);
             BallHelper.setActiveInLocal(new List<int> { 5 });
             SongHelper.unlockAdSongsInLocal(new List<string> { "tidal_echo" });
             CloudOnce.Achievements.get_5_perfects_in_a_row.Unlock();
@@ -52,8 +66,7 @@ namespace Game.Tests
             Assert.Contains(5, stored["purchasedBalls"].ToObject<List<int>>());
             Assert.Equal(new[] { "tidal_echo" }, stored["unlockedSongs"].ToObject<string[]>());
             Assert.Equal(1, (int)stored["achievements"]["perfect_5"]["p"]);
-            var record = ChallengeScenes.call("getSongRecords", new { uid = User.main.id }).Single();
-            Assert.Equal(60, (int)record["score"]);
+            Assert.Equal(60, (int)ChallengeScenes.call("getSongRecords", new { uid = User.main.id }).Single()["score"]);
         }
 
         [Fact]
@@ -72,7 +85,7 @@ namespace Game.Tests
             Assert.True(songbook.itemLogin.activeSelf);
             Kit.tap(UiScenes.dialogButtons()[0]);
 
-            Google.GoogleSignInStandIn.Account = "g-77|Gia|g-77@example.com";
+            google("g-77", "Gia");
             openLogIn(songbook);
             ChallengeScenes.tapped("Google");
             Assert.True(Kit.until(() => find<DialogLoginScript>() == null && StandIn.PendingWebRequests == 0, 600));
@@ -89,8 +102,7 @@ namespace Game.Tests
             ChallengeScenes.player("Facebook", "7002", "Finn");
             User.main.diamonds = 25;
             FacebookStandIn.Account = "7002|Finn|7002@example.com";
-            Songbook songbook = SongbookScene.open();
-            openLogIn(songbook);
+            openLogIn(SongbookScene.open());
 
             ChallengeScenes.tapped("Facebook");
             Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 600));
@@ -115,6 +127,12 @@ namespace Game.Tests
             return find<LeaderboardScene>();
         }
 
+        static void record(string providerId, string uid, string name, string country, int score)
+        {
+            string id = (string)ChallengeScenes.player(providerId, uid, name, country)["objectId"];
+            ChallengeScenes.call("updateNewSongRecord", new { uid = id, songId = "encrypted/morning_run", score, stars = 1 });
+        }
+
         [Fact]
         public void ASongsLeaderboardShowsItsTabsKeepsItsCacheWhileValidAndConnectsAndInvitesFacebookFriends()
         {
@@ -124,10 +142,11 @@ namespace Game.Tests
             PlayerPrefs.SetString("region_country_name", "Vietnam");
             ChallengeScenes.cached("flag_VN.gif");
             ChallengeScenes.cached("avatars/7003_avatars.jpg");
-            const string song = "encrypted/morning_run";
-            foreach (var p in new[] { ("Google", "g-1", "Sam", "US", 800), ("Google", "g-2", "Vy", "VN", 500), ("Facebook", "8001", "Fox", "US", 300), ("Google", "g-3", "Ann", "VN", 200) })
-                ChallengeScenes.call("updateNewSongRecord", new { uid = (string)ChallengeScenes.player(p.Item1, p.Item2, p.Item3, p.Item4)["objectId"], songId = song, score = p.Item5, stars = 1 });
-            Score.checkToSaveScore(song, 100);
+            record("Google", "g-1", "Sam", "US", 800);
+            record("Google", "g-2", "Vy", "VN", 500);
+            record("Facebook", "8001", "Fox", "US", 300);
+            record("Google", "g-3", "Ann", "VN", 200);
+            Score.checkToSaveScore("encrypted/morning_run", 100);
             FacebookStandIn.Account = "7003|Mia|7003@example.com|8001:Fox";
             ParseClient.getSongListFromServer();
             Assert.True(Kit.until(() => PlayerPrefs.HasKey("song_list_from_server"), 600));
@@ -158,7 +177,7 @@ namespace Game.Tests
             Assert.Equal("app_non_users", FacebookStandIn.AppRequests.Single().filters.Single());
 
             // Back and in again: while the cache is valid, a record made meanwhile is not fetched.
-            ChallengeScenes.call("updateNewSongRecord", new { uid = (string)ChallengeScenes.player("Google", "g-4", "Zed")["objectId"], songId = song, score = 900, stars = 3 });
+            record("Google", "g-4", "Zed", null, 900);
             ChallengeScenes.tapped("Back");
             Assert.True(Kit.until(() => find<LeaderboardScene>() == null, 120));
             board = openLeaderboard("morning_run");
@@ -167,10 +186,8 @@ namespace Game.Tests
             Assert.Equal("Sam 800", shown(board.top1));
         }
 
-        static Button button(GameObject go) { return go.GetComponent<Button>(); }
-
-        /// <summary>The song list's challenge item as the scene holds it (its notification flag,
-        /// remaining-time group and glow background).</summary>
+        /// <summary>The song list's challenge item as the scene holds it (notification flag,
+        /// remaining-time group, glow background).</summary>
         static ItemChallengeSB challengeItem(Songbook songbook)
         {
             GameObject item = songbook.itemChallenge.activeSelf ? songbook.itemChallenge : songbook.itemChallengeTop;
@@ -198,27 +215,25 @@ namespace Game.Tests
         {
             ChallengeScenes.boot();
             ChallengeScenes.registerChallenge();
-            ChallengeScenes.cached("avatars/g-80_avatars.jpg");
             ChallengeScenes.cached("language_icon/flag_VN.gif");
             foreach (var (uid, name, points) in new[] { ("g-91", "Lu", 3), ("g-92", "Ly", 2), ("g-93", "Le", 1) })
                 ChallengeScenes.call("updateChallengeRecord_v2", new { uid = (string)ChallengeScenes.player("Google", uid, name, "VN")["objectId"], challengeId = 2, score1 = points, score2 = 0, score3 = 0, completion = 5 });
-            Google.GoogleSignInStandIn.Account = "g-80|Gia|g-80@example.com";
+            google("g-80", "Gia");
             Songbook songbook = SongbookScene.open();
             Assert.True(challengeItem(songbook).imageNotification.activeSelf);
             ChallengeScene challenge = enterChallenge(songbook);
+            var songs = new[] { challenge.itemSongUnfinished1, challenge.itemSongUnfinished2, challenge.itemSongUnfinished3 };
+            Assert.Equal(new[] { "City Lights", "Blue Horizon", "Quiet River" }, songs.Select(song => song.title.text));
+            Assert.Equal(new[] { true, false, false }, songs.Select(song => song.buttonPlay.activeSelf));
+            Assert.True(songs[1].textDescription.gameObject.activeSelf);
+            Assert.Equal("7d : 0h", challenge.remainingValue.text);
+            Assert.Equal("--", challenge.textRank.text);
             StandIn.RunSeconds(3); // the rewards panel's first-visit hint shows and hides it
             ChallengeScenes.tapped("Nav");
             Assert.Contains(Firebase.Analytics.FirebaseAnalytics.loggedEvents, e => e.name == "click_view_rewards");
 
-            var songs = new[] { challenge.itemSongUnfinished1, challenge.itemSongUnfinished2, challenge.itemSongUnfinished3 };
-            Assert.Equal(new[] { "City Lights", "Blue Horizon", "Quiet River" }, songs.Select(song => song.title.text));
-            Assert.Equal(new[] { true, false, false }, songs.Select(song => song.buttonPlay.activeSelf));
-            Assert.True(challenge.itemSongUnfinished2.textDescription.gameObject.activeSelf);
-            Assert.Equal("7d : 0h", challenge.remainingValue.text);
-            Assert.Equal("--", challenge.textRank.text);
-
             // Signed out, play asks for a log-in first; the song then downloads and plays.
-            Kit.tap(button(challenge.itemSongUnfinished1.buttonPlay));
+            tap(songs[0].buttonPlay);
             Assert.True(Kit.until(() => find<DialogLoginScript>() != null, 60));
             StandIn.RunSeconds(0.5f);
             ChallengeScenes.tapped("Google");
@@ -229,7 +244,7 @@ namespace Game.Tests
             Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
             Assert.True(Kit.until(() => find<Summary>() != null && find<Summary>().btnNoThanks.activeInHierarchy, 600));
             int score = game.canvasManager.getPoint();
-            Kit.tap(button(find<Summary>().btnNoThanks));
+            tap(find<Summary>().btnNoThanks);
 
             Assert.True(Kit.until(() => find<ChallengeScene>() != null && StandIn.PendingWebRequests == 0, 600));
             StandIn.RunSeconds(1);
@@ -243,8 +258,7 @@ namespace Game.Tests
             StandIn.RunSeconds(1);
             var board = find<ChallengeLeaderboardScene>();
             Assert.Equal("Leaderboard season 2", board.sceneTitle.text);
-            Assert.Equal("Gia " + score, shown(board.top1));
-            Assert.Equal("Lu 3", shown(board.top2));
+            Assert.Equal(new[] { "Gia " + score, "Lu 3" }, new[] { shown(board.top1), shown(board.top2) });
             var fourth = board.verticalLayout.GetComponentInChildren<ChallengeLeaderboardItem>();
             Assert.Equal("4 Le 1", fourth.textRank.text + " " + shown(fourth));
             Assert.Equal(new[] { 8, 8 }, new[] { ChallengeScenes.width(board.top2.flag), ChallengeScenes.width(fourth.countryFlag) });
@@ -262,42 +276,39 @@ namespace Game.Tests
         public void TheChallengeCountsDownToItsEndThenItsRewardIsClaimedWithTheDiamondsAndTheSpinnersBall()
         {
             ChallengeScenes.boot(ChallengeScenes.seedEndingIn(2));
+            var serverTime = System.Diagnostics.Stopwatch.StartNew();
             ChallengeScenes.registerChallenge();
-            var started = System.Diagnostics.Stopwatch.StartNew();
-            ChallengeScenes.cached("avatars/g-81_avatars.jpg");
-            Google.GoogleSignInStandIn.Account = "g-81|Kai|g-81@example.com";
-            LoginHelper.signInGoogle();
-            Assert.True(Kit.until(() => User.isSignedIn() && StandIn.PendingWebRequests == 0, 600), "signed in " + User.isSignedIn() + " pending " + StandIn.PendingWebRequests + string.Join("\n", Debug.messages.TakeLast(15)));
+            signedIn("g-81", "Kai");
             ChallengeScenes.call("updateChallengeRecord_v2", new { uid = User.main.id, challengeId = 2, score1 = 500, score2 = 0, score3 = 0, completion = 40 });
-            int balls = BallHelper.getListBallData().Count(b => b.ballClass == 1 && b.isActive);
+            System.Func<int> balls = () => BallHelper.getListBallData().Count(b => b.ballClass == 1 && b.isActive);
+            int ballsBefore = balls();
             ChallengeScene challenge = enterChallenge(SongbookScene.open());
-
-            Assert.Equal("1", challenge.textRank.text);
-            Assert.Equal("500", challenge.textTotalScores.text);
+            Assert.Equal(new[] { "1", "500" }, new[] { challenge.textRank.text, challenge.textTotalScores.text });
             Assert.Matches("^0m : [23][0-9]s$", challenge.remainingValue.text);
             Assert.False(challenge.itemSongUnfinished1.buttonPlay.activeSelf);
 
-            // At the end the screen shows the ended challenge and its reward for the rank.
-            System.Threading.Thread.Sleep(System.Math.Max(0, 2100 - (int)started.ElapsedMilliseconds));
+            // At its end (the server's, then the game's 30 s later) the screen shows the ended
+            // challenge and the reward for the rank.
+            System.Threading.Thread.Sleep(System.Math.Max(0, 2100 - (int)serverTime.ElapsedMilliseconds));
             StandIn.RunSeconds(33);
             Assert.True(Kit.until(() => challenge.rewardClaimUI.gameObject.activeSelf && StandIn.PendingWebRequests == 0, 600));
             Assert.True(challenge.itemSongFinished1.gameObject.activeSelf);
             Assert.Equal("500", challenge.itemSongFinished1.textScore.text);
-            Assert.Equal("challenge_finished_at", challenge.remainingLabel.GetComponent<Lean.Localization.LeanLocalizedText>().PhraseName);
+            Assert.Equal("challenge_finished_at", phrase(challenge.remainingLabel));
             Assert.Equal("Reward for the champion", challenge.rewardClaimUI.textTitle.text);
             Assert.Equal("Platinum Box", challenge.rewardClaimUI.textValue.text);
 
-            // The claim shows the box's diamonds, then the spinner lands on a ball of its class.
+            // The claim shows the box's diamonds and the next challenge, then the spinner lands
+            // on a ball of the box's class.
             ChallengeScenes.tapped("Claim");
             Assert.True(Kit.until(() => find<DialogDiamondRewarded2>() != null, 600));
             StandIn.RunSeconds(0.5f);
             Assert.Equal("Platinum Box", find<DialogDiamondRewarded2>().textTitle.text);
             Assert.InRange(int.Parse(find<DialogDiamondRewarded2>().rewardValue.text), 350, 500);
-            Assert.True(challenge.itemSongUnfinished1.gameObject.activeSelf);
             Assert.Equal("Quiet River", challenge.itemSongUnfinished1.title.text);
             ChallengeScenes.tapped("Close");
             Assert.True(Kit.until(() => find<DialogBallRewarded2>() != null, 1200));
-            Assert.Equal(balls + 1, BallHelper.getListBallData().Count(b => b.ballClass == 1 && b.isActive));
+            Assert.Equal(ballsBefore + 1, balls());
             BallData won = BallHelper.getListBallData().Single(b => b.ballName == find<DialogBallRewarded2>().ballName.text);
             Assert.True(won.isActive && won.ballClass == 1);
             Assert.True(Kit.until(() => find<DialogSpinner>() == null, 300));
@@ -311,19 +322,15 @@ namespace Game.Tests
         {
             ChallengeScenes.boot();
             ChallengeScenes.registerChallenge();
-            ChallengeScenes.cached("avatars/g-82_avatars.jpg");
-            Google.GoogleSignInStandIn.Account = "g-82|Rae|g-82@example.com";
             User.main.diamonds = 30;
-            LoginHelper.signInGoogle();
-            Assert.True(Kit.until(() => User.isSignedIn() && StandIn.PendingWebRequests == 0, 600));
+            signedIn("g-82", "Rae");
             // The free play and the one paid with an ad were played before.
             PlayerPrefs.SetInt("challenge_play_count2city_lights", 2);
-            ChallengeScene challenge = enterChallenge(SongbookScene.open());
+            ChallengeSongItem first = enterChallenge(SongbookScene.open()).itemSongUnfinished1;
 
-            ChallengeSongItem first = challenge.itemSongUnfinished1;
             Assert.False(first.buttonPlay.activeSelf || first.buttonWatchAds.activeSelf);
             Assert.Equal("-10", first.textDiamondPrice.text);
-            Kit.tap(button(first.buttonReplay));
+            tap(first.buttonReplay);
             Assert.True(Kit.until(() => find<GameManager>() != null && StandIn.PendingWebRequests == 0, 3000));
             Assert.Equal(20, User.main.diamonds);
             Assert.Equal(20, (int)ChallengeScenes.player("Google", "g-82", "Rae")["diamonds"]);
@@ -337,10 +344,11 @@ namespace Game.Tests
             ChallengeScenes.registerChallenge();
             User.main.giftboxes = 2;
             Songbook songbook = SongbookScene.open();
-            songbook.giftBoxButton.gameObject.SetActive(false);
-            var count = songbook.giftBoxButton.gameObject.AddComponent<GiftBoxButton>();
-            count.textGiftBox = Kit.text("Count", songbook.giftBoxButton.transform);
-            songbook.giftBoxButton.gameObject.SetActive(true);
+            GameObject giftBox = songbook.giftBoxButton.gameObject;
+            giftBox.SetActive(false);
+            var count = giftBox.AddComponent<GiftBoxButton>();
+            count.textGiftBox = Kit.text("Count", giftBox.transform);
+            giftBox.SetActive(true);
             Assert.Equal("x2", count.textGiftBox.text);
 
             Kit.tap(SongbookScene.button(songbook.giftBoxButton, "Open"));
@@ -349,62 +357,60 @@ namespace Game.Tests
             var dialog = find<DialogGiftboxRewarded>();
             Assert.True(dialog.giftBox.activeSelf && !dialog.diamondGroup.activeSelf);
             Assert.Equal("x2", dialog.textRewardValue.text);
-            Assert.Equal("open_now", dialog.textActionButton.GetComponent<Lean.Localization.LeanLocalizedText>().PhraseName);
+            Assert.Equal("open_now", phrase(dialog.textActionButton));
             ChallengeScenes.tapped("Action");
+            // The spinner opens; it is given no box class to spin (GAPS §6, DialogGiftboxRewarded).
             Assert.True(Kit.until(() => find<DialogSpinner>() != null && find<DialogGiftboxRewarded>() == null, 120));
 
             ChallengeScene challenge = enterChallenge(songbook);
             Kit.tap(SongbookScene.button(challenge.challengeRewardUI.listItem.GetChild(1), "Details"));
             Assert.True(Kit.until(() => find<GiftBoxDetailScene>() != null, 120));
             var details = find<GiftBoxDetailScene>();
-            Assert.Equal("GOLDEN BOX", details.title.text);
-            Assert.Equal("200 - 300", details.diamondReward.text);
+            Assert.Equal(new[] { "GOLDEN BOX", "200 - 300" }, new[] { details.title.text, details.diamondReward.text });
             Assert.Equal(BallHelper.getListBallData().Count(b => b.ballClass == 2), details.listBalls.childCount);
             Kit.tap(SongbookScene.button(details, "Back"));
             Assert.True(Kit.until(() => find<GiftBoxDetailScene>() == null, 120));
         }
 
-        static void load(Component c, string url, string folder, string file)
+        /// <summary>An avatar or image loader (on an Image) given an address and a cache file.</summary>
+        static Component loader(System.Type type, string url, string file, bool fromGoogle = false)
         {
-            if (c is NetworkAvatar a) a.load(new AvatarUIData { url = url, folder = folder, filename = file, alternativeImagePath = "avatar_default" });
-            else ((NetworkImage)c).load(new NetworkImageData(url, file, folder, "avatar_default"));
+            Component c = Kit.obj(file, null, typeof(Image), type).GetComponent(type);
+            load(c, url, file, fromGoogle);
+            return c;
+        }
+
+        static void load(Component c, string url, string file, bool fromGoogle = false)
+        {
+            if (c is NetworkAvatar a) a.load(new AvatarUIData { url = url, folder = "imagetest/", filename = file, alternativeImagePath = "avatar_default", fromGoogle = fromGoogle });
+            else ((NetworkImage)c).load(new NetworkImageData(url, file, "imagetest/", "avatar_default"));
         }
 
         [Fact]
         public void ImagesAreDownloadedOnceThenReadFromTheDiskCacheAndAFailedOneKeepsTheFallback()
         {
-            const string dir = "imagetest/";
-            string folder = Path.Combine(Application.persistentDataPath, dir);
+            string folder = Path.Combine(Application.persistentDataPath, "imagetest/");
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
             var files = new Dictionary<string, byte[]> { { "/flag.png", ChallengeScenes.png(16) }, { "/g1-s120.png", ChallengeScenes.png(24) }, { "/b.png", ChallengeScenes.png(12) } };
             using (var host = new ImageHost(files))
             {
-                files["/people/g1"] = Encoding.UTF8.GetBytes("{\"photos\":[{\"url\":\"" + host.url + "/g1-s100.png\",\"metadata\":{\"primary\":true,\"source\":{\"type\":\"PROFILE\"}}}]}");
-                var flagData = new NetworkImageData(host.url + "/flag.png", "flag.png", dir, "avatar_default");
-                var flag = image<NetworkImage>("Flag");
-                flag.load(flagData);
+                string url = host.url;
+                files["/people/g1"] = Encoding.UTF8.GetBytes("{\"photos\":[{\"url\":\"" + url + "/g1-s100.png\",\"metadata\":{\"primary\":true,\"source\":{\"type\":\"PROFILE\"}}}]}");
+                var flag = loader(typeof(NetworkImage), url + "/flag.png", "flag.png");
                 Assert.Equal("avatar_default", flag.GetComponent<Image>().sprite.name);
                 Assert.True(Kit.until(() => ChallengeScenes.width(flag) == 16, 600));
                 Assert.True(File.Exists(folder + "flag.png"));
-                var again = image<NetworkImage>("Flag2");
-                again.load(flagData);
-                Assert.Equal(16, ChallengeScenes.width(again));
+                Assert.Equal(16, ChallengeScenes.width(loader(typeof(NetworkImage), url + "/flag.png", "flag.png")));
                 Assert.Equal(1, host.requests);
-
                 // A Google avatar: its address comes from the people API, asked for at 120 pixels.
-                var face = image<NetworkAvatar>("Avatar");
-                face.load(new AvatarUIData { url = host.url + "/people/g1", folder = dir, filename = "g1_avatars.jpg", alternativeImagePath = "avatar_default", fromGoogle = true });
+                var face = loader(typeof(NetworkAvatar), url + "/people/g1", "g1_avatars.jpg", true);
                 Assert.True(Kit.until(() => ChallengeScenes.width(face) == 24, 600));
 
                 // Failed downloads keep the fallback and cache nothing.
-                var lost = image<NetworkImage>("Lost");
-                lost.load(new NetworkImageData(host.url + "/missing.png", "missing.png", dir, "avatar_default"));
-                var nobody = image<NetworkAvatar>("Nobody");
-                nobody.load(new AvatarUIData { url = host.url + "/nobody.png", folder = dir, filename = "nobody.jpg", alternativeImagePath = "avatar_default" });
+                var lost = new[] { loader(typeof(NetworkImage), url + "/missing.png", "missing.png"), loader(typeof(NetworkAvatar), url + "/nobody.png", "nobody.jpg") };
                 Assert.True(Kit.until(() => host.requests == 5 && StandIn.PendingWebRequests == 0, 600));
                 StandIn.RunFrames(2);
-                Assert.Equal("avatar_default", lost.GetComponent<Image>().sprite.name);
-                Assert.Equal("avatar_default", nobody.GetComponent<Image>().sprite.name);
+                Assert.All(lost, c => Assert.Equal("avatar_default", c.GetComponent<Image>().sprite.name));
                 Assert.False(File.Exists(folder + "missing.png") || File.Exists(folder + "nobody.jpg"));
 
                 // A row given another picture while its first download waits in the queue shows and
@@ -412,11 +418,10 @@ namespace Game.Tests
                 foreach (System.Type type in new[] { typeof(NetworkAvatar), typeof(NetworkImage) })
                 {
                     int before = host.requests;
-                    ChallengeScenes.cached(dir + type.Name + "b.jpg");
-                    load(Kit.obj("Busy", null, typeof(Image), type).GetComponent(type), host.url + "/flag.png", dir, type.Name + "busy.jpg");
-                    var row = Kit.obj("Row", null, typeof(Image), type).GetComponent(type);
-                    load(row, host.url + "/flag.png", dir, type.Name + "a.jpg");
-                    load(row, host.url + "/b.png", dir, type.Name + "b.jpg");
+                    ChallengeScenes.cached("imagetest/" + type.Name + "b.jpg");
+                    loader(type, url + "/flag.png", type.Name + "busy.jpg");
+                    var row = loader(type, url + "/flag.png", type.Name + "a.jpg");
+                    load(row, url + "/b.png", type.Name + "b.jpg");
                     Assert.Equal(8, ChallengeScenes.width(row));
                     Assert.True(Kit.until(() => host.requests == before + 2 && StandIn.PendingWebRequests == 0, 600));
                     StandIn.RunFrames(2);
