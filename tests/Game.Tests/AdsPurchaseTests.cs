@@ -21,7 +21,7 @@ namespace Game.Tests
 
         /// <summary>What the boot leaves: the ads object (LoadingScene.initAds), the main user and
         /// the server's product list with the ad-free product (ParseClient.getIAPProducts).</summary>
-        static AdsManager boot()
+        internal static AdsManager boot()
         {
             var ads = Kit.obj("AdsManager").AddComponent<AdsManager>();
             Object.DontDestroyOnLoad(ads.gameObject);
@@ -36,12 +36,8 @@ namespace Game.Tests
         /// <summary>The screen under the store: the diamond counter and the collecting effect's holder.</summary>
         static Text counter()
         {
-            var group = Kit.obj("Diamond Group");
-            Kit.obj("Icon", group.transform, typeof(Image));
-            var count = Kit.text("Count", group.transform);
-            group.AddComponent<DiamondUIDirector>();
             Kit.obj("Diamond Holder");
-            return count;
+            return Scenes.counter<DiamondUIDirector>("Diamond Group", null);
         }
 
         static GameObject diamonds(string name, Transform parent, int count)
@@ -51,7 +47,7 @@ namespace Game.Tests
             return group;
         }
 
-        static void registerStore()
+        internal static void registerStore()
         {
             GameObject row = StandIn.Prefab("ItemBuyDiamond", go =>
             {
@@ -87,7 +83,7 @@ namespace Game.Tests
             });
         }
 
-        static void registerDiamondRewarded()
+        internal static void registerDiamondRewarded()
         {
             StandIn.RegisterScene(REWARDED, () =>
             {
@@ -188,11 +184,7 @@ namespace Game.Tests
         {
             Scenes.boot();
             Kit.obj("AdsManager").AddComponent<AdsManager>().requestInterstitial();
-            GameManager.songData = SongData.songList.First(s => s.songId == "sunrise_steps");
-            SceneManager.LoadSceneAsync(Scenes.THEME1);
-            StandIn.RunSeconds(1);
-            Scenes.touch(0);
-            GameManager game = Object.FindObjectOfType<GameManager>();
+            GameManager game = Scenes.startRound("sunrise_steps");
             Scenes.touch(1 - game.mainTrack.notes[1].side);
 
             Assert.True(Kit.until(() => IronSourceStandIn.bannerState == "shown", 300));
