@@ -39,7 +39,7 @@ namespace Game.Tests
         static void openLogIn(Songbook songbook)
         {
             Kit.tap(SongbookScene.button(songbook.itemLogin.transform, "Login"));
-            Assert.True(Kit.until(() => find<DialogLoginScript>() != null, 60));
+            Kit.shown<DialogLoginScript>(60);
             StandIn.RunSeconds(0.5f);
         }
 
@@ -122,9 +122,9 @@ namespace Game.Tests
         static LeaderboardScene openLeaderboard(string songId)
         {
             Kit.tap(SongbookScene.button(SongbookScene.row(songId), "Leaderboard"));
-            Assert.True(Kit.until(() => find<LeaderboardScene>() != null, 120));
+            var shownScene = Kit.shown<LeaderboardScene>(120);
             StandIn.RunSeconds(0.6f);
-            return find<LeaderboardScene>();
+            return shownScene;
         }
 
         static void record(string providerId, string uid, string name, string country, int score)
@@ -205,9 +205,9 @@ namespace Game.Tests
         static ChallengeScene enterChallenge(Songbook songbook)
         {
             Kit.tap(SongbookScene.button(songbook.itemChallenge.activeSelf ? songbook.itemChallenge.transform : songbook.itemChallengeTop.transform, "Challenge"));
-            Assert.True(Kit.until(() => find<ChallengeScene>() != null, 600));
+            var shownScene = Kit.shown<ChallengeScene>(600);
             StandIn.RunSeconds(1);
-            return find<ChallengeScene>();
+            return shownScene;
         }
 
         [Fact]
@@ -234,11 +234,10 @@ namespace Game.Tests
 
             // Signed out, play asks for a log-in first; the song then downloads and plays.
             tap(songs[0].buttonPlay);
-            Assert.True(Kit.until(() => find<DialogLoginScript>() != null, 60));
+            Kit.shown<DialogLoginScript>(60);
             StandIn.RunSeconds(0.5f);
             ChallengeScenes.tapped("Google");
-            Assert.True(Kit.until(() => find<GameManager>() != null, 3000));
-            GameManager game = find<GameManager>();
+            GameManager game = Kit.shown<GameManager>(3000);
             StandIn.RunSeconds(1);
             Scenes.touch(0);
             Scenes.playNotes(game, 0, game.mainTrack.notes.Count);
@@ -254,9 +253,8 @@ namespace Game.Tests
             Assert.Equal("100%", challenge.itemSongUnfinished1.textProgress.text);
             Assert.True(challenge.itemSongUnfinished2.buttonPlay.activeSelf);
             ChallengeScenes.tapped("ChallengeLeaderboard");
-            Assert.True(Kit.until(() => find<ChallengeLeaderboardScene>() != null, 120));
+            var board = Kit.shown<ChallengeLeaderboardScene>(120);
             StandIn.RunSeconds(1);
-            var board = find<ChallengeLeaderboardScene>();
             Assert.Equal("Leaderboard season 2", board.sceneTitle.text);
             Assert.Equal(new[] { "Gia " + score, "Lu 3" }, new[] { shown(board.top1), shown(board.top2) });
             var fourth = board.verticalLayout.GetComponentInChildren<ChallengeLeaderboardItem>();
@@ -267,7 +265,7 @@ namespace Game.Tests
             Kit.tap(SongbookScene.button(board, "Back"));
             Assert.True(Kit.until(() => find<ChallengeLeaderboardScene>() == null, 120));
             Kit.tap(SongbookScene.button(challenge, "Back"));
-            Assert.True(Kit.until(() => find<Songbook>() != null, 120));
+            Kit.shown<Songbook>(120);
             StandIn.RunSeconds(1);
             Assert.False(challengeItem(find<Songbook>()).imageNotification.activeSelf);
         }
@@ -301,13 +299,13 @@ namespace Game.Tests
             // The claim shows the box's diamonds and the next challenge, then the spinner lands
             // on a ball of the box's class.
             ChallengeScenes.tapped("Claim");
-            Assert.True(Kit.until(() => find<DialogDiamondRewarded2>() != null, 600));
+            Kit.shown<DialogDiamondRewarded2>(600);
             StandIn.RunSeconds(0.5f);
             Assert.Equal("Platinum Box", find<DialogDiamondRewarded2>().textTitle.text);
             Assert.InRange(int.Parse(find<DialogDiamondRewarded2>().rewardValue.text), 350, 500);
             Assert.Equal("Quiet River", challenge.itemSongUnfinished1.title.text);
             ChallengeScenes.tapped("Close");
-            Assert.True(Kit.until(() => find<DialogBallRewarded2>() != null, 1200));
+            Kit.shown<DialogBallRewarded2>(1200);
             Assert.Equal(ballsBefore + 1, balls());
             BallData won = BallHelper.getListBallData().Single(b => b.ballName == find<DialogBallRewarded2>().ballName.text);
             Assert.True(won.isActive && won.ballClass == 1);
@@ -352,9 +350,8 @@ namespace Game.Tests
             Assert.Equal("x2", count.textGiftBox.text);
 
             Kit.tap(SongbookScene.button(songbook.giftBoxButton, "Open"));
-            Assert.True(Kit.until(() => find<DialogGiftboxRewarded>() != null, 60));
+            var dialog = Kit.shown<DialogGiftboxRewarded>(60);
             StandIn.RunSeconds(0.5f);
-            var dialog = find<DialogGiftboxRewarded>();
             Assert.True(dialog.giftBox.activeSelf && !dialog.diamondGroup.activeSelf);
             Assert.Equal("x2", dialog.textRewardValue.text);
             Assert.Equal("open_now", phrase(dialog.textActionButton));
@@ -364,8 +361,7 @@ namespace Game.Tests
 
             ChallengeScene challenge = enterChallenge(songbook);
             Kit.tap(SongbookScene.button(challenge.challengeRewardUI.listItem.GetChild(1), "Details"));
-            Assert.True(Kit.until(() => find<GiftBoxDetailScene>() != null, 120));
-            var details = find<GiftBoxDetailScene>();
+            var details = Kit.shown<GiftBoxDetailScene>(120);
             Assert.Equal(new[] { "GOLDEN BOX", "200 - 300" }, new[] { details.title.text, details.diamondReward.text });
             Assert.Equal(BallHelper.getListBallData().Count(b => b.ballClass == 2), details.listBalls.childCount);
             Kit.tap(SongbookScene.button(details, "Back"));

@@ -198,7 +198,7 @@ namespace Game.Tests
                 wired("Claim", claim.transform, s.onClickButtonClaim);
                 foreach (GameObject panel in new[] { rewards.gameObject, claim.gameObject }) panel.SetActive(true);
                 s.diamondAnimLayer = Kit.inactive("DiamondAnimLayer", t).transform;
-                SongbookScene.counter<DiamondUIDirector>("Diamonds", t);
+                Scenes.counter<DiamondUIDirector>("Diamonds", t);
                 wired("BuyMore", t, s.onClickButtonBuyMoreDiamond);
                 wired("Back", t, s.onClickButtonBack);
                 wired("ChallengeLeaderboard", t, s.onClickButtonLeaderboard);
