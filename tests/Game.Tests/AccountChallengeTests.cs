@@ -47,7 +47,7 @@ namespace Game.Tests
         public void AFacebookLogInFromTheSongListCreatesTheAccountWithTheLocalDataAndOpensTheReward()
         {
             ChallengeScenes.boot();
-            Score.checkToSaveScore("Songs/sunrise_steps", 60);
+            Score.checkToSaveScore("encrypted/sunrise_steps", 60);
             BallHelper.setActiveInLocal(new List<int> { 5 });
             SongHelper.unlockAdSongsInLocal(new List<string> { "tidal_echo" });
             CloudOnce.Achievements.get_5_perfects_in_a_row.Unlock();
@@ -74,7 +74,7 @@ namespace Game.Tests
         {
             ChallengeScenes.boot();
             string uid = (string)ChallengeScenes.player("Google", "g-77", "Gia")["objectId"];
-            ChallengeScenes.call("updateNewSongRecord", new { uid, songId = "Songs/sunrise_steps", score = 90, stars = 3 });
+            ChallengeScenes.call("updateNewSongRecord", new { uid, songId = "encrypted/sunrise_steps", score = 90, stars = 3 });
             ChallengeScenes.call("setUserPurchasedBalls", new { uid, ballIds = new[] { 7 } });
             Songbook songbook = SongbookScene.open();
             openLogIn(songbook);
@@ -91,7 +91,7 @@ namespace Game.Tests
             Assert.True(Kit.until(() => find<DialogLoginScript>() == null && StandIn.PendingWebRequests == 0, 600));
             Assert.Equal(uid, User.main.id);
             Assert.False(songbook.itemLogin.activeSelf);
-            Assert.Equal(90, Score.loadBestScore("Songs/sunrise_steps"));
+            Assert.Equal(90, Score.loadBestScore("encrypted/sunrise_steps"));
             Assert.True(BallHelper.ballList.Single(b => b.id == 7).isActive);
         }
 

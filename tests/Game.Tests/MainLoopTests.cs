@@ -120,8 +120,8 @@ namespace Game.Tests
         {
             Scenes.boot();
             SongbookScene.register();
-            Score.checkToSaveScore("Songs/sunrise_steps", 60);
-            Score.saveBestStars("Songs/sunrise_steps", 2);
+            Score.checkToSaveScore("encrypted/sunrise_steps", 60);
+            Score.saveBestStars("encrypted/sunrise_steps", 2);
             SongHelper.unlockAdSongsInLocal(new List<string> { "tidal_echo" });
             User.main.countStars();
             User.main.diamonds = 30;
@@ -297,7 +297,7 @@ namespace Game.Tests
                 summary = gameOver(game, 0, 1);
             }
             Assert.Equal(new object[] { 1L, 2L }, logged("song_retry", "try_times"));
-            Assert.Equal(1, Score.loadBestStars("Songs/sunrise_steps"));
+            Assert.Equal(1, Score.loadBestStars("encrypted/sunrise_steps"));
         }
 
         [Fact]
