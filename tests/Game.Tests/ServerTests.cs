@@ -44,7 +44,7 @@ namespace Game.Tests
         }
 
         /// <summary>The reward scene: a Dialog-shaped root, the flying gem and the claim button wired to onClaimReward.</summary>
-        public static void registerRewardScene()
+        internal static void registerRewardScene()
         {
             StandIn.RegisterScene(REWARD_SCENE, () =>
             {
