@@ -301,11 +301,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AfterACompletedSongTheResultDoublesItsBonusByAnAdAndSharesAScreenshot()
+        public void AfterACompletedSongTheResultDoublesItsBonusByAnAdSharesAScreenshotAndOpensItsLeaderboard()
         {
+            Kit.startServer();
             Scenes.boot();
             AdsPurchaseTests.boot();
             AdsPurchaseTests.registerDiamondRewarded();
+            ChallengeScenes.registerLeaderboard();
             Summary summary = playToTheResult(Scenes.startRound("sunrise_steps"));
             Assert.True(Kit.until(() => summary.btnDoubleBonus.activeInHierarchy, 900));
             Assert.Equal(17, User.main.diamonds);
@@ -319,6 +321,13 @@ namespace Game.Tests
             Assert.True(Kit.until(() => NativeShare.shares.Count == 1, 60));
             Assert.True(NativeShare.shares[0].fileExists);
             Assert.EndsWith(Constant.LINK_SHARE, NativeShare.shares[0].body);
+
+            Kit.tap(summary.btnLeaderboard.GetComponent<Button>());
+            LeaderboardScene board = Kit.shown<LeaderboardScene>(120);
+            Assert.Equal("Sunrise Steps", board.sceneTitle.text);
+            Assert.Equal(0, summary.GetComponent<CanvasGroup>().alpha);
+            Kit.tap(board.GetComponentsInChildren<Button>().First(b => b.name == "Back"));
+            Assert.True(Kit.until(() => board == null && summary.GetComponent<CanvasGroup>().alpha == 1, 120));
         }
 
         [Fact]
