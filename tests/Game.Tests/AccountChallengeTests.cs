@@ -178,7 +178,7 @@ namespace Game.Tests
 
             // Back and in again: while the cache is valid, a record made meanwhile is not fetched.
             record("Google", "g-4", "Zed", null, 900);
-            ChallengeScenes.tapped("Back");
+            Kit.backKey();
             Assert.True(Kit.until(() => find<LeaderboardScene>() == null, 120));
             board = openLeaderboard("morning_run");
             Kit.tap(board.buttonWorld.button);
@@ -261,10 +261,11 @@ namespace Game.Tests
             Assert.Equal("4 Le 1", fourth.textRank.text + " " + shown(fourth));
             Assert.Equal(new[] { 8, 8 }, new[] { ChallengeScenes.width(board.top2.flag), ChallengeScenes.width(fourth.countryFlag) });
 
-            // Back in the song list, the challenge item no longer calls for the player.
-            Kit.tap(SongbookScene.button(board, "Back"));
+            // Back in the song list (by the back key), the challenge item no longer calls for the player.
+            Kit.backKey();
             Assert.True(Kit.until(() => find<ChallengeLeaderboardScene>() == null, 120));
-            Kit.tap(SongbookScene.button(challenge, "Back"));
+            StandIn.RunSeconds(0.5f);
+            Kit.backKey();
             Kit.shown<Songbook>(120);
             StandIn.RunSeconds(1);
             Assert.False(challengeItem(find<Songbook>()).imageNotification.activeSelf);
@@ -364,7 +365,7 @@ namespace Game.Tests
             var details = Kit.shown<GiftBoxDetailScene>(120);
             Assert.Equal(new[] { "GOLDEN BOX", "200 - 300" }, new[] { details.title.text, details.diamondReward.text });
             Assert.Equal(BallHelper.getListBallData().Count(b => b.ballClass == 2), details.listBalls.childCount);
-            Kit.tap(SongbookScene.button(details, "Back"));
+            Kit.backKey();
             Assert.True(Kit.until(() => find<GiftBoxDetailScene>() == null, 120));
         }
 

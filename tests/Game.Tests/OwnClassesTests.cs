@@ -98,16 +98,13 @@ namespace Game.Tests
             Screen below = new Screen(), top = new Screen { handles = false };
             BackPressHandler.addListener(below);
             BackPressHandler.addListener(top);
-            Input.PressKey(KeyCode.Escape);
-            StandIn.Frame();
+            Kit.backKey();
             Assert.Equal(1, top.presses);
             Assert.Equal(0, below.presses);
 
             top.handles = true;
-            Input.PressKey(KeyCode.Escape);
-            StandIn.Frame();
-            Input.PressKey(KeyCode.Escape);
-            StandIn.Frame();
+            Kit.backKey();
+            Kit.backKey();
             Assert.Equal(2, top.presses);
             Assert.Equal(1, below.presses);
         }

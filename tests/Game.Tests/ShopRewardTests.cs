@@ -337,12 +337,6 @@ namespace Game.Tests
             Assert.False(RateUsManager.getInstance().needShowRateDialog());
         }
 
-        static void back()
-        {
-            Input.PressKey(KeyCode.Escape);
-            StandIn.Frame();
-        }
-
         [Fact]
         public void TheBackKeyClosesEachScreenOverTheSongListAndOnTheListAsksBeforeQuitting()
         {
@@ -353,16 +347,16 @@ namespace Game.Tests
                 Kit.tap(button(list, footer));
                 Assert.True(Kit.until(() => loaded(scene), 120), scene);
                 StandIn.RunSeconds(1);
-                back();
+                Kit.backKey();
                 Assert.True(Kit.until(() => !loaded(scene), 120), scene);
                 Assert.True(Kit.until(() => !list.isAnimating, 300), scene);
             }
 
-            back();
+            Kit.backKey();
             Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 60));
             Assert.Equal("Quit game", Object.FindObjectOfType<DialogSampleScript>().dialogTitle.text);
             StandIn.RunSeconds(0.5f);
-            back();
+            Kit.backKey();
             Assert.True(Kit.until(() => !loaded(UiScenes.DIALOG), 60));
         }
 
