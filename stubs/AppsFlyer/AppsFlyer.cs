@@ -38,14 +38,4 @@ public class AppsFlyer
         log("trackRichEvent " + e);
     }
 
-    /// <summary>Test/host hook (not SDK API): sends didReceiveConversionData(json) to the object
-    /// named in loadConversionData, as the SDK does; false if there is no such object.</summary>
-    public static bool standInSendConversionData(string json)
-    {
-        GameObject target = conversionDataObject == null ? null : GameObject.Find(conversionDataObject);
-        log("conversion data -> " + (target == null ? "no object '" + conversionDataObject + "'" : conversionDataObject) + ": " + json);
-        if (target == null) return false;
-        target.SendMessage("didReceiveConversionData", json, SendMessageOptions.DontRequireReceiver);
-        return true;
-    }
 }

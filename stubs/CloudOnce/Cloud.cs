@@ -13,7 +13,6 @@ namespace CloudOnce
     {
         public T Result { get; private set; }
         public string Error { get; private set; }
-        public bool HasError { get { return Error != null; } }
         public CloudRequestResult(T result, string error = null) { Result = result; Error = error; }
     }
 

@@ -21,8 +21,6 @@ namespace Facebook.Unity
         public static readonly List<AppRequestRecord> AppRequests = new List<AppRequestRecord>();
         public static readonly List<AppEventRecord> AppEvents = new List<AppEventRecord>();
 
-        /// <summary>The id of the logged-in account, or null.</summary>
-        public static string LoggedInId { get { return loggedIn?.id; } }
 
         internal class Profile
         {

@@ -66,9 +66,6 @@ namespace Firebase.Messaging
             get { return token ?? "standin-fcm-token-" + SystemInfo.deviceUniqueIdentifier; }
         }
 
-        /// <summary>Test/host hook: a new registration token; listeners get it on a later frame.</summary>
-        public static void standInReceiveToken(string newToken) { token = newToken; ensureRunner(); }
-
         /// <summary>Test/host hook: a push message; listeners get it on a later frame.</summary>
         public static void standInReceiveMessage(string from, IDictionary<string, string> data)
         {

@@ -60,7 +60,6 @@ namespace Firebase.RemoteConfig
             Debug.Log("[FirebaseRemoteConfig] SetDefaults (" + defaults.Count + " keys)");
         }
 
-        public static Task FetchAsync() { return FetchAsync(TimeSpan.FromHours(12)); }
 
         public static Task FetchAsync(TimeSpan cacheExpiration)
         {

@@ -10,8 +10,6 @@ namespace Google
         /// <summary>The account that a sign-in gets; null or empty: sign-ins are canceled.</summary>
         public static string Account = Environment.GetEnvironmentVariable("GOOGLE_STANDIN_ACCOUNT");
 
-        /// <summary>The user id signed in (until SignOut), or null.</summary>
-        public static string SignedInUserId { get { return signedIn?.id; } }
 
         internal class Profile { public string id, name, email; }
         internal static Profile signedIn;

@@ -46,7 +46,6 @@ public class IronSourcePlacement
         this.rewardAmount = rewardAmount;
     }
 
-    public string getPlacementName() { return placementName; }
     public string getRewardName() { return rewardName; }
     public int getRewardAmount() { return rewardAmount; }
     public override string ToString() { return placementName + " : " + rewardName + " : " + rewardAmount; }
@@ -55,9 +54,6 @@ public class IronSourcePlacement
 public class IronSourceBannerSize
 {
     public static readonly IronSourceBannerSize BANNER = new IronSourceBannerSize("BANNER");
-    public static readonly IronSourceBannerSize LARGE = new IronSourceBannerSize("LARGE");
-    public static readonly IronSourceBannerSize RECTANGLE = new IronSourceBannerSize("RECTANGLE");
-    public static readonly IronSourceBannerSize SMART = new IronSourceBannerSize("SMART");
 
     public string Description { get; private set; }
 

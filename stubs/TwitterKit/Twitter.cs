@@ -68,8 +68,6 @@ namespace TwitterKit.Unity
         public class Tweet { public string id, by, text, imageUri; public string[] hashtags; }
         public static readonly List<Tweet> Tweets = new List<Tweet>();
 
-        /// <summary>The user name of the logged-in account, or null.</summary>
-        public static string LoggedInUserName { get { return loggedIn?.userName; } }
 
         internal static bool initialized;
         internal static TwitterSession loggedIn;

@@ -75,7 +75,6 @@ namespace UnityEngine
         public static int height = 1920;
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -94,7 +93,6 @@ namespace UnityEngine
         public static void LogWarning(object message) { write("Warning: ", message); }
         public static void LogError(object message) { write("Error: ", message); }
         public static void LogException(Exception e) { write("Exception: ", e); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
     }
 
     public enum KeyCode { None, Escape = 27, Space = 32, Return = 13, Mouse0 = 323 }
@@ -172,7 +170,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) { return prefs.ContainsKey(key); }
         public static void DeleteKey(string key) { if (prefs.Remove(key)) dirty = true; }
-        public static void DeleteAll() { prefs.Clear(); dirty = true; }
         public static void Save() { dirty = true; flush(); }
 
         internal static void flush()

@@ -40,7 +40,6 @@ namespace UnityEngine
             return png;
         }
 
-        public void Apply() { }
     }
 
     public class Sprite : Object
@@ -72,7 +71,6 @@ namespace UnityEngine
         public float pitch = 1;
         public bool playOnAwake = true;
         public bool loop;
-        public bool mute;
         bool playing;
         float startTime, startOffset, pausedAt = -1;
 
@@ -106,8 +104,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5;
-        public bool orthographic = true;
-        public Color backgroundColor = Color.black;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
         public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
     }
@@ -142,13 +138,11 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public Color color = Color.white;
-        public float intensity = 1;
     }
 
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
     }
 
     public static class ScreenCapture

@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public virtual string name { get { return objectName; } set { objectName = value; } }
 
-        public int GetInstanceID() { return instanceId; }
 
         // A destroyed object compares equal to null, as in Unity.
         public static bool operator ==(Object a, Object b)
@@ -52,7 +51,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Destroy(obj, 0); }
         public static void Destroy(Object obj, float t) { if (obj != null) StandIn.destroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (obj != null) StandIn.destroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {

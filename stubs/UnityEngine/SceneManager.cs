@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public float progress { get { return isDone ? 1 : 0; } }
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
 
         internal void finish()
@@ -41,7 +40,6 @@ namespace UnityEngine.SceneManagement
         public string name { get { return data == null ? null : data.name; } }
         public string path { get { return name; } }
         public bool isLoaded { get { return data != null && data.isLoaded; } }
-        public bool IsValid() { return data != null; }
         public int handle { get { return data == null ? 0 : data.handle; } }
 
         public GameObject[] GetRootGameObjects()
@@ -73,10 +71,7 @@ namespace UnityEngine.SceneManagement
 
         static SceneManager() { reset(); }
 
-        public static int sceneCount { get { return loaded.Count; } }
-        public static Scene GetActiveScene() { return new Scene(activeScene); }
         public static Scene GetSceneByName(string name) { return new Scene(loaded.FirstOrDefault(s => s.name == name)); }
-        public static Scene GetSceneAt(int index) { return new Scene(loaded[index]); }
 
         public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
         public static void LoadScene(string name, LoadSceneMode mode) { load(name, mode); }

@@ -113,7 +113,6 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string n) { return Find(n); }
 
         public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
@@ -127,13 +126,6 @@ namespace UnityEngine
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
 
-        public void DetachChildren() { foreach (Transform c in new List<Transform>(children)) c.SetParent(null); }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentTransform) if (ReferenceEquals(t, p)) return true;
-            return false;
-        }
 
         public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
     }
@@ -200,14 +192,5 @@ namespace UnityEngine
                 anchoredPosition += Vector2.Scale(offset, m_Pivot);
             }
         }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 ps = parentSize;
-            if (axis == Axis.Horizontal) m_SizeDelta.x = size - (m_AnchorMax.x - m_AnchorMin.x) * ps.x;
-            else m_SizeDelta.y = size - (m_AnchorMax.y - m_AnchorMin.y) * ps.y;
-        }
-
-        public enum Axis { Horizontal, Vertical }
     }
 }

@@ -84,8 +84,6 @@ namespace UnityEngine.EventSystems
     {
         public Vector2 position;
         public Vector2 delta;
-        public Vector2 pressPosition;
-        public GameObject pointerPress;
         public PointerEventData(EventSystem eventSystem) { }
     }
 
@@ -114,7 +112,6 @@ namespace UnityEngine
     {
         public float alpha = 1;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 
     public static class RectTransformUtility
@@ -146,7 +143,6 @@ namespace UnityEngine.UI
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
         public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
         public float preferredWidth { get { return m_Text.Length * m_FontSize * 0.5f; } }
-        public float preferredHeight { get { return m_FontSize * 1.2f * (1 + m_Text.Count(c => c == '\n')); } }
     }
 
     public class Image : MaskableGraphic
@@ -167,7 +163,7 @@ namespace UnityEngine.UI
 
     public struct SpriteState
     {
-        public Sprite highlightedSprite, pressedSprite, disabledSprite;
+        public Sprite pressedSprite;
     }
 
     public class Selectable : UIBehaviour
@@ -176,7 +172,6 @@ namespace UnityEngine.UI
         public SpriteState m_SpriteState;
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
-        public Graphic targetGraphic;
         public Image image { get { return GetComponent<Image>(); } }
     }
 
@@ -192,7 +187,6 @@ namespace UnityEngine.UI
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
         public bool m_IsOn;
-        public ToggleGroup group;
 
         public bool isOn
         {
@@ -208,18 +202,15 @@ namespace UnityEngine.UI
         public void SetIsOnWithoutNotify(bool value) { m_IsOn = value; }
     }
 
-    public class ToggleGroup : UIBehaviour { public bool allowSwitchOff; }
 
     public class Slider : Selectable
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged = new SliderEvent();
         public float m_MinValue, m_MaxValue = 1, m_Value;
-        public bool m_WholeNumbers;
 
         public float minValue { get { return m_MinValue; } set { m_MinValue = value; } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; } }
 
         public float value
         {
@@ -227,18 +218,12 @@ namespace UnityEngine.UI
             set
             {
                 float v = Mathf.Clamp(value, m_MinValue, m_MaxValue);
-                if (m_WholeNumbers) v = Mathf.Round(v);
                 if (v == m_Value) return;
                 m_Value = v;
                 onValueChanged.Invoke(v);
             }
         }
 
-        public float normalizedValue
-        {
-            get { return m_MaxValue == m_MinValue ? 0 : (m_Value - m_MinValue) / (m_MaxValue - m_MinValue); }
-            set { this.value = m_MinValue + (m_MaxValue - m_MinValue) * value; }
-        }
     }
 
     public class Dropdown : Selectable
@@ -255,31 +240,7 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-        public RectTransform content;
         public Vector2 velocity;
-        public Vector2 m_NormalizedPosition = new Vector2(0, 1);
-        public bool horizontal = true, vertical = true;
-
-        public Vector2 normalizedPosition
-        {
-            get { return m_NormalizedPosition; }
-            set { m_NormalizedPosition = value; onValueChanged.Invoke(value); }
-        }
-
-        public float verticalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.y; }
-            set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
-        }
-
         public void StopMovement() { velocity = Vector2.zero; }
     }
 
@@ -296,16 +257,11 @@ namespace UnityEngine.UI
 
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit, verticalFit;
     }
 
-    public class Shadow : UIBehaviour { public Color effectColor = Color.black; public Vector2 effectDistance = new Vector2(1, -1); }
-    public class Outline : Shadow { }
 
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 }

@@ -93,7 +93,6 @@ namespace UnityEngine.Networking
         public string method;
         public UploadHandler uploadHandler;
         public DownloadHandler downloadHandler;
-        public int timeout;
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         Task<WebResult> task;
         WebResult result;
@@ -126,8 +125,6 @@ namespace UnityEngine.Networking
         public bool isNetworkError { get { return result != null && result.networkError; } }
         public bool isHttpError { get { return result != null && !result.networkError && result.status >= 400; } }
         public string error { get { return result == null ? null : result.error; } }
-        public long responseCode { get { return result == null ? 0 : result.status; } }
-        public float downloadProgress { get { return isDone ? 1 : 0; } }
         public void Dispose() { }
     }
 
