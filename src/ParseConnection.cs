@@ -43,20 +43,6 @@ public static class ParseConnection
         request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");
         yield return request.SendWebRequest();
-        if (request.isNetworkError || request.isHttpError)
-        {
-            if (response.onError != null)
-            {
-                response.onError(request.error, request.downloadHandler.text);
-            }
-            if (response.DLG_OnError != null)
-            {
-                response.DLG_OnError();
-            }
-        }
-        else if (response.onSuccess != null)
-        {
-            response.onSuccess(request.downloadHandler.text);
-        }
+        NetworkRequest.answer(request, response);
     }
 }

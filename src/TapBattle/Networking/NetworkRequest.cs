@@ -48,6 +48,14 @@ namespace TapBattle.Networking
         {
             UnityWebRequest request = UnityWebRequest.Get(url);
             yield return request.SendWebRequest();
+            answer(request, response);
+        }
+
+        /// <summary>
+        /// Hands a finished request's answer to the response's handlers.
+        /// </summary>
+        internal static void answer(UnityWebRequest request, Response response)
+        {
             // On error, both the two-argument handler and the parameterless one fire, in that
             // order. The response body is passed along with the error text.
             if (request.isNetworkError || request.isHttpError)
