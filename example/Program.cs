@@ -1,6 +1,7 @@
 // The start: does the host's part of a device start and no more. It creates the boot scene's
-// object (LoadingScene with its progress Text), runs frames through the boot chain until the chain
-// asks for the next scene and the server calls it made have answered, then prints what was loaded.
+// object (LoadingScene with its progress Text, OneSignalInitalizer), runs frames through the boot
+// chain until the chain asks for the next scene and the server calls it made have answered, then
+// prints what was loaded.
 using System;
 using QuaroNor.UI;
 using UnityEngine;
@@ -19,6 +20,7 @@ public static class Program
         var progress = new GameObject("Progress");
         progress.transform.SetParent(boot.transform, false);
         boot.AddComponent<LoadingScene>().progress = progress.AddComponent<Text>();
+        boot.AddComponent<OneSignalInitalizer>();
 
         StandIn.RunUntil(() => loaded != null, 1200);
         StandIn.RunUntil(() => StandIn.PendingWebRequests == 0, 600);

@@ -9,5 +9,5 @@ dotnet stubs/ParseServer/bin/Debug/net10.0/ParseServer.dll "$port" > /tmp/parse-
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
 for i in $(seq 50); do grep -q listening /tmp/parse-server-$port.log 2>/dev/null && break; sleep 0.1; done
-GAME_SERVER_URL="http://127.0.0.1:$port" GAME_PERSISTENT_DATA_PATH="${GAME_PERSISTENT_DATA_PATH:-$HOME/.musicgame-example}" \
+GAME_SERVER_URL="http://127.0.0.1:$port" GAME_SONGS_URL="http://127.0.0.1:$port/files/" GAME_PERSISTENT_DATA_PATH="${GAME_PERSISTENT_DATA_PATH:-$HOME/.musicgame-example}" \
   dotnet example/bin/Debug/net10.0/Example.dll

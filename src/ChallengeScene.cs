@@ -344,6 +344,8 @@ public class ChallengeScene : MonoBehaviour, BackPressListener, EventListener<Ch
             title = LeanLocalization.GetTranslationText("you_got_reward", "You got {0} diamonds as reward");
             title = string.Format(title, reward.diamond);
         }
+        Diamond.updateUserDiamond(numDiamonds);
+        DiamondUIDirector.updateAllObjects();
         yield return SceneManager.LoadSceneAsync("TwistTheBall-PlatformJumper/Scene/DialogDiamondRewarded2", LoadSceneMode.Additive);
         DialogDiamondRewarded2 diamondRewardedDialog = FindObjectOfType<DialogDiamondRewarded2>();
         diamondRewardedDialog.setDiamondAmount(numDiamonds);
@@ -503,7 +505,7 @@ public class ChallengeScene : MonoBehaviour, BackPressListener, EventListener<Ch
     public void OnEvent(ChallengeEndingEvent newEvent)
     {
         print("onevent: challenge ending event: " + newEvent.eventType);
-        // Remain10 only changes the label. Remain2 stops new plays. Ended refetches the data so
+        // Remain5 only changes the label. Remain2 stops new plays. Ended refetches the data so
         // the screen switches to the finished layout.
         if (newEvent.eventType == ChallengeEndingEventType.Remain5)
         {

@@ -12,6 +12,12 @@ public static class Constant
     /// </summary>
     public static string SERVER_URL = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://127.0.0.1:8765";
 
+    /// <summary>
+    /// Where pushed songs' files are, from the environment variable GAME_SONGS_URL; the game
+    /// server's files on this machine by default.
+    /// </summary>
+    public static string SONGS_URL = System.Environment.GetEnvironmentVariable("GAME_SONGS_URL") ?? "http://127.0.0.1:8765/files/";
+
     public static string APP_ID;
     public static string APPFLYER_KEY = "appsflyer-dev-key";
     public static string LINK_SHARE;

@@ -98,6 +98,10 @@ public class ParseClient
 				{
 					User.main.email = userParams["email"];
 				}
+				if (userParams.ContainsKey("facebookId"))
+				{
+					User.main.facebookId = userParams["facebookId"];
+				}
 				User.main.saveUserData();
 
 				updateUserRecordsFromLocalToServer();

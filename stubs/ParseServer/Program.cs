@@ -1,7 +1,8 @@
 // Stand-in for the game's Parse cloud-function server (stubs/ParseServer): entry point, HTTP loop and file serving.
 // Usage: dotnet run --project stubs/ParseServer -- [port] [seed.json]   (port defaults to 8765; binds 127.0.0.1 only)
 // POST /functions/<name> with a JSON body -> 200 {"result": X} or 400 {"code": n, "error": ...}.
-// GET /files/tracks/<songId>.bytes (generated track JSON), /files/audio/<songId>.mp3 (blank), /files/lang/<code>.txt.
+// GET /files/tracks/<songId>.bytes (generated track JSON), /files/audio/<songId>.mp3 (blank), for any song id
+// (a pushed song's too), and /files/lang/<code>.txt.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -111,12 +112,13 @@ namespace ParseServer
                 string type = "application/octet-stream";
                 if (rel.StartsWith("tracks/") && rel.EndsWith(".bytes"))
                 {
-                    string text = store.trackFile(rel.Substring(7, rel.Length - 7 - 6));
-                    if (text != null) { data = Encoding.UTF8.GetBytes(text); type = "application/json"; }
+                    data = Encoding.UTF8.GetBytes(store.trackFile(rel.Substring(7, rel.Length - 7 - 6)));
+                    type = "application/json";
                 }
                 else if (rel.StartsWith("audio/") && rel.EndsWith(".mp3"))
                 {
-                    if (store.hasSong(rel.Substring(6, rel.Length - 6 - 4))) { data = new byte[64]; type = "audio/mpeg"; }
+                    data = new byte[64];
+                    type = "audio/mpeg";
                 }
                 else if (rel.StartsWith("lang/") && rel.EndsWith(".txt"))
                 {

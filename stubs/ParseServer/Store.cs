@@ -342,21 +342,16 @@ namespace ParseServer
             return l;
         }
 
-        public bool hasSong(string songId)
-        {
-            return findSong(songId) != null;
-        }
-
         /// <summary>
         /// The song's track: {"duration": s, "tracks": [{"notes": [{"time": s, "side": 0|1}], "checkPoints": [i, i, i]}]}.
         /// Deterministic from the song id: a note every 0.5-0.7 s from 1 s to duration - 0.5 s; the side
-        /// flips on three notes out of four; checkpoints at the notes n/3, 2n/3 and the last.
+        /// flips on three notes out of four; checkpoints at the notes n/3, 2n/3 and the last. A song
+        /// that is not in the seed (a pushed one) lasts 20 s.
         /// </summary>
         public string trackFile(string songId)
         {
             JObject song = findSong(songId);
-            if (song == null) return null;
-            double duration = (double?)song["duration"] ?? 20.0;
+            double duration = (double?)song?["duration"] ?? 20.0;
             uint h = 2166136261;
             foreach (char ch in songId) { h ^= ch; h *= 16777619; }
             var notes = new List<object>();

@@ -67,6 +67,15 @@ namespace Game.Tests
             Assert.Equal(new[] { "tidal_echo" }, stored["unlockedSongs"].ToObject<string[]>());
             Assert.Equal(1, (int)stored["achievements"]["perfect_5"]["p"]);
             Assert.Equal(60, (int)ChallengeScenes.call("getSongRecords", new { uid = User.main.id }).Single()["score"]);
+            // The player's own Facebook id stays for the friends board.
+            Assert.Equal("7001", FacebookHelper.getFacebookId());
+
+            // The reward's ten diamonds fly to the song list's counter.
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(SongbookScene.button(find<LoginRewardScene>(), "ClaimButton"));
+            Assert.Equal(10, User.main.diamonds);
+            Assert.True(Kit.until(() => find<LoginRewardScene>() == null && GameObject.Find("DiamondHolder") == null, 600));
+            Assert.Equal("10", songbook.diamondGroup.GetComponentInChildren<Text>().text);
         }
 
         [Fact]
@@ -303,7 +312,9 @@ namespace Game.Tests
             Kit.shown<DialogDiamondRewarded2>(600);
             StandIn.RunSeconds(0.5f);
             Assert.Equal("Platinum Box", find<DialogDiamondRewarded2>().textTitle.text);
-            Assert.InRange(int.Parse(find<DialogDiamondRewarded2>().rewardValue.text), 350, 500);
+            int boxDiamonds = int.Parse(find<DialogDiamondRewarded2>().rewardValue.text);
+            Assert.InRange(boxDiamonds, 350, 500);
+            Assert.Equal(boxDiamonds, User.main.diamonds);
             Assert.Equal("Quiet River", challenge.itemSongUnfinished1.title.text);
             ChallengeScenes.tapped("Close");
             Kit.shown<DialogBallRewarded2>(1200);

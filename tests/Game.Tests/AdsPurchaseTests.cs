@@ -102,23 +102,26 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BuyingRemoveAdsStopsInterstitialsAndTheBanner()
+        public void BuyingRemoveAdsInTheShopStopsInterstitialsAndTheBanner()
         {
+            Scenes.boot();
             AdsManager ads = boot();
-            var go = Kit.inactive("ItemRemoveAds");
-            var item = go.AddComponent<ItemRemoveAdsScript>();
-            item.textPrice = Kit.text("Price", go.transform);
-            item.purchasedGroup = Kit.obj("Purchased", go.transform);
-            item.buyGroup = Kit.obj("Buy Group", go.transform);
-            Button buy = Kit.button("Buy", item.buyGroup.transform);
-            buy.onClick.AddPersistentListener(item, "onClickButtonBuy");
-            go.SetActive(true);
-            Assert.True(Kit.until(() => item.textPrice.text == "$0.99" && ads.checkAllConditionsForIntersitial(), 30));
+            SongbookScene.register();
+            ShopScenes.register();
+            Kit.tap(SongbookScene.button(SongbookScene.open(), "Shop"));
+            ShopScript shop = Kit.shown<ShopScript>();
+            var item = shop.itemRemoveAds.GetComponent<ItemRemoveAdsScript>();
+            Assert.True(Kit.until(() => item.textPrice.text == "$0.99" && ads.checkAllConditionsForIntersitial(), 60));
+            // The diamond store opened and closed from the shop leaves the row listening.
+            Kit.tap(SongbookScene.button(shop, "BuyMoreDiamond"));
+            StandIn.RunSeconds(0.5f);
+            Kit.tap(SongbookScene.button(Kit.shown<DialogDiamondStoreScript>(), "Close"));
+            Assert.True(Kit.until(() => !SceneManager.GetSceneByName(ShopScenes.STORE).isLoaded, 120));
             SingletonMono<AdsService>.Instance.displayOrLoadBanner();
             Assert.True(Kit.until(() => IronSourceStandIn.bannerState == "shown", 10));
 
             StandInStore.succeedNextPurchase();
-            Kit.tap(buy);
+            Kit.tap(SongbookScene.button(item, "Buy"));
             Assert.True(Kit.until(() => item.purchasedGroup.activeSelf, 30));
             Assert.False(item.buyGroup.activeSelf);
             Assert.False(ads.checkAllConditionsForIntersitial());

@@ -24,6 +24,7 @@ namespace Game.Tests
         {
             var boot = new GameObject("LoadingScene");
             boot.AddComponent<LoadingScene>().progress = Kit.text("Progress", boot.transform);
+            boot.AddComponent<OneSignalInitalizer>();
         }
 
         /// <summary>The song list over what the boot leaves (ads, the server's products, the
@@ -123,6 +124,7 @@ namespace Game.Tests
             Score.checkToSaveScore("encrypted/sunrise_steps", 60);
             Score.saveBestStars("encrypted/sunrise_steps", 2);
             SongHelper.unlockAdSongsInLocal(new List<string> { "tidal_echo" });
+            Score.checkToSaveScore("encrypted/tidal_echo", 40);
             User.main.countStars();
             User.main.diamonds = 30;
             Songbook songbook = SongbookScene.open();
@@ -194,10 +196,13 @@ namespace Game.Tests
             Assert.StartsWith("29:5", lantern.textCountdown.text);
             close(Kit.shown<DialogSongRewarded>(), SongbookScene.SONG_REWARDED);
 
-            // The trial started 31 minutes ago: a later visit shows the song locked again.
-            PlayerPrefs.SetString("30mins_unlocked_paper_lantern", System.DateTime.Now.AddMinutes(-31).ToString());
+            // The trial ends while the song list is open: the song is locked again.
+            PlayerPrefs.SetString("30mins_unlocked_paper_lantern", System.DateTime.Now.AddMinutes(-30).AddSeconds(2).ToString());
             SongbookScene.open();
             lantern = SongbookScene.row("paper_lantern");
+            Assert.True(active(lantern.buttonPlay));
+            System.Threading.Thread.Sleep(2100);
+            StandIn.RunSeconds(1.1f);
             Assert.False(active(lantern.buttonPlay));
             User.main.diamonds = 60;
             Kit.tap(SongbookScene.button(lantern, "Unlock"));
@@ -296,6 +301,9 @@ namespace Game.Tests
                 Assert.True(GameManager.isPlaying);
                 summary = gameOver(game, 0, 1);
             }
+            // A round with no star skips the revive offer: no No thanks to tap.
+            Assert.True(Kit.until(() => summary.uiState2.activeSelf && summary.btnRestart.gameObject.activeInHierarchy, 600));
+            Assert.False(summary.btnNoThanks.activeInHierarchy);
             Assert.Equal(new object[] { 1L, 2L }, logged("song_retry", "try_times"));
             Assert.Equal(1, Score.loadBestStars("encrypted/sunrise_steps"));
         }
@@ -320,6 +328,7 @@ namespace Game.Tests
             Kit.tap(SongbookScene.button(summary, "Share"));
             Assert.True(Kit.until(() => NativeShare.shares.Count == 1, 60));
             Assert.True(NativeShare.shares[0].fileExists);
+            Assert.StartsWith("I scored " + summary.score.text + " on Sunrise Steps", NativeShare.shares[0].body);
             Assert.EndsWith(Constant.LINK_SHARE, NativeShare.shares[0].body);
 
             Kit.tap(summary.btnLeaderboard.GetComponent<Button>());
@@ -361,7 +370,9 @@ namespace Game.Tests
         {
             Scenes.boot();
             SongbookScene.register();
+            Score.checkToSaveScore("encrypted/endless", 42);
             Songbook songbook = SongbookScene.open();
+            Assert.Equal("42", Object.FindObjectOfType<SongHolderEndless>().textBestScore.text);
             Kit.tap(SongbookScene.button(Object.FindObjectOfType<SongHolderEndless>(), "Play"));
             played(SongData.END_LESS);
             Assert.True(Kit.until(() => songbook == null, 120));
@@ -394,6 +405,26 @@ namespace Game.Tests
             Assert.True(Kit.until(() => StandIn.PendingWebRequests == 0, 600));
             SongData.buildSongList();
             Assert.Contains(SongData.songList, s => s.songId == "night_drive");
+            close(popup, SongbookScene.NEW_SONGS);
+            Kit.tap(SongbookScene.button(row, "Play"));
+            played("night_drive");
+        }
+
+        [Fact]
+        public void AnOpenedNotificationTakesTheSongListToTheChallengeOnce()
+        {
+            Kit.startServer();
+            PlayerPrefs.SetInt("played_before", 1);
+            SongbookScene.register();
+            ChallengeScenes.registerChallenge();
+            SongbookScene.claimedDailyReward();
+            OneSignal.standInOpenNotification("The weekly challenge has started", null);
+            startBoot();
+            Kit.shown<ChallengeScene>(1200);
+            // A later visit to the song list stays there.
+            SongbookScene.open();
+            StandIn.RunSeconds(2);
+            Assert.Null(Object.FindObjectOfType<ChallengeScene>());
         }
     }
 }

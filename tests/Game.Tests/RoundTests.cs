@@ -5,6 +5,7 @@ using QuaroNor.TwistTheBall;
 using QuaroNor.UI;
 using TapBattle;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -69,12 +70,20 @@ namespace Game.Tests
             Summary summary = Object.FindObjectOfType<Summary>();
             Assert.True(Kit.until(() => summary.btnContinueDiamond.activeInHierarchy, 120));
             Assert.True(summary.uiState1.activeSelf);
-            User.main.diamonds = 50;
+            // Too few diamonds open the store; a paid pack closes it and pays the revive.
+            AdsPurchaseTests.boot();
+            ShopScenes.registerStore();
             int scoreAtCheckpoint = 3 * 1 + 4 * 2 + 1 * 3;
             Kit.tap(summary.btnContinueDiamond.GetComponent<Button>());
+            var store = Kit.shown<DialogDiamondStoreScript>();
+            Assert.True(Kit.until(() => Object.FindObjectsOfType<ItemBuyDiamond>().Length == 2, 30));
+            Assert.Equal("You need 20 more diamonds to continue", store.requireTitle.GetComponent<Text>().text);
+            StandInStore.succeedNextPurchase();
+            Kit.tap(SongbookScene.button(Object.FindObjectsOfType<ItemBuyDiamond>().Single(r => r.textValue.text == "X100"), "Buy"));
 
             Assert.True(StandIn.RunUntil(() => !SceneManager.GetSceneByName(Scenes.SUMMARY).isLoaded, 300));
-            Assert.Equal(30, User.main.diamonds);
+            Assert.True(Kit.until(() => store == null, 120));
+            Assert.Equal(80, User.main.diamonds);
             Assert.Equal(1, game.timeContinue);
             StandIn.RunSeconds(0.5f);
             Scenes.touch(0);

@@ -154,7 +154,7 @@ namespace Game.Tests
             s.transformTotalDiamonds = Kit.obj("TotalDiamonds", t).transform;
             Kit.obj("Diamond", Kit.obj("Icon", s.transformTotalDiamonds).transform);
             s.circleProgressBar = Kit.obj("Countdown", t, typeof(CircleProgressBarSmooth));
-            Transform group = Kit.obj("continueButtons", t).transform;
+            Transform group = Kit.obj("continueButtons", s.uiState1.transform).transform;
             s.btnContinueAds = button("ContinueAds", group, s.onClickBtnContinueAds);
             Kit.text("Label", s.btnContinueAds.transform);
             s.btnContinueDiamond = button("ContinueDiamond", group, s.onClickBtnContinueDiamond);

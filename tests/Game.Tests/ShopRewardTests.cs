@@ -67,7 +67,7 @@ namespace Game.Tests
             Kit.tap(button(confirm, "Buy"));
             var store = Kit.shown<DialogDiamondStoreScript>();
             StandIn.Frame();
-            Assert.Contains("30", store.requireTitle.GetComponent<Text>().text);
+            Assert.Equal("You need 30 more diamonds to buy this ball", store.requireTitle.GetComponent<Text>().text);
             Kit.tap(button(store, "Close"));
             Assert.True(Kit.until(() => !loaded(ShopScenes.STORE), 120));
 
@@ -85,11 +85,11 @@ namespace Game.Tests
         [Fact]
         public void ABallIsWonByAVideoAnotherBoughtFromItsRowAndTheSelectedOneBecomesCurrent()
         {
-            Scenes.boot();
-            Text count = ShopScenes.counter();
-            ShopScenes.register();
-            AdsPurchaseTests.boot();
-            open<ShopScript>(ShopScenes.SHOP);
+            Songbook list = songbook();
+            Text count = list.diamondGroup.GetComponentInChildren<Text>();
+            Kit.tap(button(list, "Shop"));
+            Kit.shown<ShopScript>();
+            StandIn.RunSeconds(1);
             ItemBallSingleScript grey = ShopScenes.ball("Grey Ball"), green = ShopScenes.ball("Green Ball"), candy = ShopScenes.ball("Candy Ball");
             Assert.Equal("Current", label(grey.btnSelect));
             Assert.True(lit(grey));
@@ -371,7 +371,7 @@ namespace Game.Tests
             var panel = open<ExpansionSettings>(ShopScenes.EXPANSION_SETTINGS);
             Assert.Equal("1.5", panel.textHeadLength.text);
             Assert.False(panel.toggleBallTrail.isOn);
-            Assert.Equal(1, game.headLength);
+            Assert.Equal(1.5f, game.headLength);
 
             panel.sliderHeadLength.value = 2;
             panel.sliderBallSize.value = 25;
@@ -390,10 +390,12 @@ namespace Game.Tests
             Assert.True(Kit.until(() => !loaded(ShopScenes.EXPANSION_SETTINGS), 60));
             Transform cube = game.platformGroup.GetChild(0).GetComponent<AnimationCube>().cube;
             Assert.Equal(game.basicLength + 2 + game.currentTailLength, cube.localScale.z, 3);
-            GameManagerSetting.init();
-            Assert.Equal(2, GameManagerSetting.headLength);
-            Assert.Equal(25, GameManagerSetting.ballSize);
-            Assert.False(GameManagerSetting.headExpansionDecreaseByPlatform);
+            // The next round reads the values saved last.
+            GameManager next = Scenes.buildGame();
+            StandIn.Frame();
+            Assert.Equal(2, next.headLength);
+            Assert.Equal(1.25f, next.player.ball.localScale.x, 3);
+            Assert.False(next.headExpansionDecreaseByPlatform);
             Assert.Equal(0, PlayerPrefs.GetInt("perfect_point_anim"));
 
             var sound = Kit.obj("SoundFx").AddComponent<SoundfxSettingButton>();

@@ -1,5 +1,6 @@
 using System.Linq;
 using QuaroNor;
+using QuaroNor.TwistTheBall;
 using QuaroNor.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -102,7 +103,11 @@ namespace Game.Tests
                 shop.listview = Kit.obj("Listview", go.transform).transform;
                 shop.verticleGroup = Kit.obj("Content", shop.listview, typeof(CanvasGroup)).transform;
                 shop.itemRemoveAds = Kit.inactive("ItemRemoveAds", shop.verticleGroup);
-                Kit.obj("Card", shop.itemRemoveAds.transform);
+                Transform card = Kit.obj("Card", shop.itemRemoveAds.transform).transform;
+                var removeAds = shop.itemRemoveAds.AddComponent<ItemRemoveAdsScript>();
+                removeAds.purchasedGroup = Kit.obj("Purchased", card);
+                removeAds.buyGroup = Kit.obj("BuyGroup", card);
+                removeAds.textPrice = Kit.text("Price", wired("Buy", removeAds.buyGroup.transform, removeAds, "onClickButtonBuy").transform);
                 shop.itemCategoryBall = Kit.obj("Balls", shop.verticleGroup).transform;
                 Kit.text("Header", shop.itemCategoryBall);
                 shop.gridViewItemBalls = Kit.obj("Grid", shop.itemCategoryBall).transform;

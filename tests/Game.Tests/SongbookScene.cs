@@ -158,7 +158,7 @@ namespace Game.Tests
         /// <summary>
         /// The scene: the list view (logIn, challenge, the first song row, the endless row, rate
         /// and the bottom marker) and the menu ("Menu Songbook": top gradient, the player's avatar,
-        /// name and stars, the diamonds with the collecting effect's holder, the footer buttons (with the
+        /// name and stars, the diamonds with the collecting effects' holders, the footer buttons (with the
         /// achievements' and the daily reward's badges),
         /// the next-song item, the gift box button).
         /// </summary>
@@ -179,7 +179,6 @@ namespace Game.Tests
             GameObject endless = Kit.obj("ItemEndless", s.verticleGroup);
             var endlessRow = endless.AddComponent<SongHolderEndless>();
             endlessRow.textBestScore = Kit.text("BestScore", endless.transform);
-            endlessRow.songData = SongData.songList.Single(song => song.songId == SongData.END_LESS);
             button("Play", endless.transform, endlessRow.onClickButtonPlay);
             s.itemChallenge = Kit.obj("ItemChallenge", s.verticleGroup);
             button("Challenge", s.itemChallenge.transform, s.onClickButtonChallenge);
@@ -199,6 +198,7 @@ namespace Game.Tests
             Scenes.counter<DiamondUIDirector>("Diamonds", diamonds);
             button("BuyMore", diamonds, s.onClickButtonBuyMoreDiamond);
             Kit.obj("Diamond Holder", menu);
+            Kit.obj("TouchBlock", Kit.obj("DiamondHolder", menu, typeof(CanvasGroup)).transform, typeof(Image)).GetComponent<Image>().raycastTarget = false;
             s.footerGroup = Kit.obj("FooterGroup", menu);
             Transform footer = Kit.obj("Content", s.footerGroup.transform).transform;
             button("FreeShop", footer, s.openFreeShop);

@@ -30,7 +30,7 @@ namespace QuaroNor.UI{
 					return false;
 				} else {
 					instance.gameObject.SetActive (true);
-					instance.GetComponentInChildren<Text> ().text=number+"";
+					instance.GetComponentInChildren<Text> (true).text=number+"";
 					return true;
 				}
 			}

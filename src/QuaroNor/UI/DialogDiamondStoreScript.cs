@@ -104,8 +104,7 @@ namespace QuaroNor.UI
             title.gameObject.SetActive(false);
             requireTitle.gameObject.SetActive(true);
 
-            // The key is chosen per requirement type but never passed to requireTitle. Only the
-            // remain value is updated.
+            // The key is chosen per requirement type, then filled with the remain value.
             string key = "diamond_required_to_continue";
             requirementType = type;
             requiredDiamond = diamond;
@@ -121,6 +120,7 @@ namespace QuaroNor.UI
                     break;
             }
 
+            requireTitle.PhraseName = key;
             requireTitle.updateValues(new string[] { remain.ToString()});            
         }
 
@@ -335,12 +335,12 @@ namespace QuaroNor.UI
                             Destroy(targetObject);
                             Destroy(clone.gameObject);
                             // When the balance now allows continuing, the dialog closes itself
-                            // after 0.5s.
+                            // after 0.5s, unless it is already closed.
                             if (Diamond.canContinueWithDiamond())
                             {
                                 DOVirtual.DelayedCall(0.5f, () =>
                                 {
-                                    closeDialog();
+                                    if (this != null) closeDialog();
                                 });
                             }
                             touchBlocker.raycastTarget = false;
@@ -431,12 +431,12 @@ namespace QuaroNor.UI
             DialogUtil.showDialogConfirm("Error", p.ToString(), "OK");
         }
         /// <summary>
-        /// Removes every purchase listener, not just this one, before the close animation.
+        /// Removes this purchase listener before the close animation.
         /// closeCallback runs before onComplete.
         /// </summary>
         public override void closeDialog(System.Action onComplete)
         {
-            PurchaseListener.unregisterAll();
+            PurchaseListener.unregister(this);
             base.closeDialog(() =>
             {
                 if (closeCallback != null)

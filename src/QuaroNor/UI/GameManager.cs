@@ -11,7 +11,8 @@ using UnityEngine.SceneManagement;
 namespace QuaroNor.UI
 {
     /// <summary>
-    /// The round's tuning that the settings screen (ExpansionSettings) saves, read at start-up.
+    /// The round's tuning that the settings screen (ExpansionSettings) saves, read at start-up
+    /// and again by each round.
     /// </summary>
     public static class GameManagerSetting
     {
@@ -136,6 +137,7 @@ namespace QuaroNor.UI
             isPlaying = false;
             gameSpeed = baseSpeed;
             bgCubeSpeed = IDLE_BG_CUBE_SPEED;
+            GameManagerSetting.init();
             headLength = GameManagerSetting.headLength;
             tailLength = GameManagerSetting.tailLength;
             basicLength = GameManagerSetting.basicLength;

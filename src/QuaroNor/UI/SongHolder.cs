@@ -395,7 +395,7 @@ namespace QuaroNor.UI
 			descriptionText.updateValues(new string[] { songData.starsToUnlock.ToString() });
 			bool isUnlockSongByDiamond = RemoteConfig.getInstance().getConfigUnlockSongByDiamond();
 			iconLock.SetActive(!isUnlockSongByDiamond);
-			btnUnlock.GetComponentInChildren<LeanLocalizedText>().enabled = true;
+			btnUnlock.GetComponentInChildren<LeanLocalizedText>(true).enabled = true;
 			btnUnlock.SetActive(isUnlockSongByDiamond);
            
 			starLevel.gameObject.SetActive (false);

@@ -345,6 +345,7 @@ namespace QuaroNor.UI{
 				// Clearing this cache key makes the next setupItemLoginNChallenge read a 0
 				// remaining time rather than -1.
 				PlayerPrefs.DeleteKey("challenge_remaining_time_cloud");
+				GameSystem.openFromOneSignalNotification = false;
 				// load challenge scene
 				onClickButtonChallenge();
 				return;
@@ -521,7 +522,9 @@ namespace QuaroNor.UI{
 					if(songData.songId.Equals(SongData.END_LESS)) continue;
 					if (songData.type.Equals("ads") && SongHelper.isUnlockedByWatchingAds(songData.songId)) {
 						songList.Add(songData);
-					}else if (!songData.type.Equals("ads") && songData.starsToUnlock <= User.main.stars){
+					}else if (songData.type.Equals("diamonds") && SongHelper.isUnlockedByDiamond(songData.songId)) {
+						songList.Add(songData);
+					}else if (!songData.type.Equals("ads") && !songData.type.Equals("diamonds") && songData.starsToUnlock <= User.main.stars){
 						songList.Add(songData);
 					}
 				}
@@ -548,9 +551,10 @@ namespace QuaroNor.UI{
 		private SongData findUnplayedSong(){
 			for (int i = 0; i < SongData.songList.Count; i++) {
 				SongData songData = SongData.songList[i];
-				// Ad-type songs qualify only once unlocked by watching ads, and they still need
+				// Ad-type and diamond-type songs qualify only once unlocked, and they still need
 				// starsToUnlock within the user's stars.
-				if(!songData.type.Equals("ads") || SongHelper.isUnlockedByWatchingAds(songData.songId)){
+				if((!songData.type.Equals("ads") || SongHelper.isUnlockedByWatchingAds(songData.songId))
+				   && (!songData.type.Equals("diamonds") || SongHelper.isUnlockedByDiamond(songData.songId))){
 					if(!songData.songId.Equals(SongData.END_LESS)
 					   && songData.starsToUnlock <= User.main.stars
 					   && Score.loadBestScore(songData.file) == 0){
@@ -609,7 +613,10 @@ namespace QuaroNor.UI{
 				var songData = SongData.songList[i];
 				Log("songData=" + songData);
 				Log("songId=" + songData.songId);
-				if(songData.songId.Equals(SongData.END_LESS)) continue;
+				if(songData.songId.Equals(SongData.END_LESS)) {
+					FindObjectOfType<SongHolderEndless>().setSongData(songData);
+					continue;
+				}
 
 				GameObject songHolderGo;
 				// Reuses the scene's firstItemSong only when nothing sits above the list and i is
@@ -1228,8 +1235,8 @@ namespace QuaroNor.UI{
                             if (notification.ContainsKey("song_id") && notification.ContainsKey("song_type") && notification.ContainsKey("url_audio") && notification.ContainsKey("url_track") && notification.ContainsKey("song_type") && notification.ContainsKey("star_required") && notification.ContainsKey("song_title")) {
                                 SongData songData = new SongData();
                                 songData.songId = notification["song_id"];
-                                songData.urlAudio = "https://songs-cdn.example/" + notification["url_audio"];
-                                songData.urlTrack = "https://songs-cdn.example/" + notification["url_track"];
+                                songData.urlAudio = Constant.SONGS_URL + notification["url_audio"];
+                                songData.urlTrack = Constant.SONGS_URL + notification["url_track"];
                                 songData.type = notification["song_type"];
                                 songData.starsToUnlock = System.Int32.Parse(notification["star_required"]);
                                 songData.file = "encrypted/" + songData.songId;
