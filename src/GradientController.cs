@@ -11,7 +11,6 @@ public class GradientController : MonoBehaviour
 {
     public static GradientController instance;
 
-    public static readonly SkyBackground inGameColors = new SkyBackground(new Color(0.16f, 0.05f, 0.35f), new Color(0.55f, 0.1f, 0.45f));
     public static readonly SkyBackground outGameColors = new SkyBackground(new Color(0.05f, 0.1f, 0.3f), new Color(0.1f, 0.45f, 0.6f));
 
     public Image top;

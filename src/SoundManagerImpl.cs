@@ -13,11 +13,8 @@ public interface SoundManagerImpl
     bool isPlaying();
     void unPause();
     void seekTo(float time);
-    void setVolume(float volume);
     void stop();
     void unloadSong();
-    void fadeOutMusic(int time);
-    void resetVelocity();
     void setMusicSpeed(float percent);
     float currentTime();
 }

@@ -1,4 +1,4 @@
-// Stand-in for DOTween (stubs/DOTween): DOTween.Kill/Clear, DOVirtual, and the hidden
+// Stand-in for DOTween (stubs/DOTween): DOTween.Kill, DOVirtual, and the hidden
 // DontDestroyOnLoad component whose Update plays every tween by Time.deltaTime. A tween starts on
 // the frame after it was made; a tween whose target was destroyed is killed.
 using System;
@@ -24,13 +24,6 @@ namespace DG.Tweening
             }
             return count;
         }
-
-        /// <summary>Kills every tween without calling anything; destroy also removes the driver.</summary>
-        public static void Clear(bool destroy = false) { DOTweenComponent.clear(destroy); }
-
-        /// <summary>Tweens neither completed nor killed (waiting ones included). A test can wait
-        /// with StandIn.RunUntil(() => DOTween.TotalPlayingTweens() == 0).</summary>
-        public static int TotalPlayingTweens() { return DOTweenComponent.tweens.Count; }
     }
 
     public static class DOVirtual
@@ -59,7 +52,7 @@ namespace DG.Tweening
         static DOTweenComponent driver;
         const float epsilon = 1e-4f;   // float sums of frame times must not cost a frame
 
-        static DOTweenComponent() { StandIn.onReset += () => { clear(false); driver = null; }; }
+        static DOTweenComponent() { StandIn.onReset += () => { foreach (Tween t in tweens) t.killed = true; tweens.Clear(); driver = null; }; }
 
         internal static void add(Tween t)
         {
@@ -124,13 +117,6 @@ namespace DG.Tweening
             if (t.killed) return;
             if (complete && t.loops > 0) DOTweenComponent.complete(t);
             else remove(t);
-        }
-
-        internal static void clear(bool destroy)
-        {
-            foreach (Tween t in tweens) t.killed = true;
-            tweens.Clear();
-            if (destroy && driver != null) { Destroy(driver.gameObject); driver = null; }
         }
 
         static void remove(Tween t) { t.killed = true; tweens.Remove(t); }

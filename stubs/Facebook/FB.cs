@@ -104,7 +104,6 @@ namespace Facebook.Unity
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
         {
             requireInit();
-            FacebookStandIn.AppEvents.Add(new FacebookStandIn.AppEventRecord { name = logEvent, value = valueToSum, parameters = parameters });
             Debug.Log("[Facebook] LogAppEvent " + logEvent + " " + valueToSum + " " + JsonConvert.SerializeObject(parameters));
         }
     }

@@ -15,11 +15,9 @@ namespace Facebook.Unity
 
         public class ShareRecord { public Uri link, photo; public string title, description, by; }
         public class AppRequestRecord { public string message; public List<string> to, filters; }
-        public class AppEventRecord { public string name; public float? value; public Dictionary<string, object> parameters; }
 
         public static readonly List<ShareRecord> Shares = new List<ShareRecord>();
         public static readonly List<AppRequestRecord> AppRequests = new List<AppRequestRecord>();
-        public static readonly List<AppEventRecord> AppEvents = new List<AppEventRecord>();
 
 
         internal class Profile
@@ -38,7 +36,7 @@ namespace Facebook.Unity
                 Account = Environment.GetEnvironmentVariable("FACEBOOK_STANDIN_ACCOUNT");
                 initialized = false;
                 loggedIn = null;
-                Shares.Clear(); AppRequests.Clear(); AppEvents.Clear();
+                Shares.Clear(); AppRequests.Clear();
             };
         }
 

@@ -1,7 +1,6 @@
 // Stand-in for Firebase Remote Config (stubs/Firebase): answers the defaults it was given, unless
-// a fetched value was set (by a test, FirebaseRemoteConfig.standInSetFetchedValue, or by the host,
-// environment variable FIREBASE_REMOTE_CONFIG holding a JSON object) and then fetched and
-// activated. FetchAsync returns an already completed task.
+// a fetched value was set (by the host, environment variable FIREBASE_REMOTE_CONFIG holding a
+// JSON object) and then fetched and activated. FetchAsync returns an already completed task.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,14 +32,13 @@ namespace Firebase.RemoteConfig
     public static class FirebaseRemoteConfig
     {
         static readonly Dictionary<string, string> defaults = new Dictionary<string, string>();
-        static readonly Dictionary<string, string> server = new Dictionary<string, string>();
         static readonly Dictionary<string, string> fetched = new Dictionary<string, string>();
         static readonly Dictionary<string, string> active = new Dictionary<string, string>();
         static bool fetchedPending;
 
         static FirebaseRemoteConfig()
         {
-            StandIn.onReset += () => { defaults.Clear(); server.Clear(); fetched.Clear(); active.Clear(); fetchedPending = false; };
+            StandIn.onReset += () => { defaults.Clear(); fetched.Clear(); active.Clear(); fetchedPending = false; };
         }
 
         static string text(object value)
@@ -49,9 +47,6 @@ namespace Firebase.RemoteConfig
             if (value is bool b) return b ? "true" : "false";
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
-
-        /// <summary>Test hook: the value the server holds for a key; it counts after FetchAsync and ActivateFetched.</summary>
-        public static void standInSetFetchedValue(string key, object value) { server[key] = text(value); }
 
         public static void SetDefaults(IDictionary<string, object> defaultValues)
         {
@@ -67,7 +62,6 @@ namespace Firebase.RemoteConfig
             string env = Environment.GetEnvironmentVariable("FIREBASE_REMOTE_CONFIG");
             if (!string.IsNullOrEmpty(env))
                 foreach (var p in JObject.Parse(env)) fetched[p.Key] = p.Value.Type == JTokenType.Boolean ? text((bool)p.Value) : p.Value.ToString();
-            foreach (var pair in server) fetched[pair.Key] = pair.Value;
             fetchedPending = true;
             Debug.Log("[FirebaseRemoteConfig] FetchAsync: " + fetched.Count + " values");
             return Task.CompletedTask;

@@ -40,7 +40,6 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static string version = "1.0.0";
-        public static bool quitRequested;
         public static readonly List<string> openedUrls = new List<string>();
 
         public static string persistentDataPath
@@ -54,7 +53,7 @@ namespace UnityEngine
             }
         }
 
-        public static void Quit() { quitRequested = true; Debug.Log("[Application] Quit"); }
+        public static void Quit() { Debug.Log("[Application] Quit"); }
         public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("[Application] OpenURL " + url); }
 
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback callback)

@@ -82,10 +82,7 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw(byte[] data) { bytes = data; }
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
@@ -109,7 +106,7 @@ namespace UnityEngine.Networking
         {
             if (uploadHandler != null && uploadHandler.contentType != null) headers["Content-Type"] = uploadHandler.contentType;
             task = WebClient.send(url, method, uploadHandler == null ? null : uploadHandler.bytes, headers);
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             WebPoll.waitFor(() => task.IsCompleted, () => { finish(); op.finish(); });
             return op;
         }

@@ -38,8 +38,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
-        void ConfirmPendingPurchase(Product product);
     }
 
     public class StandardPurchasingModule : IPurchasingModule
@@ -91,16 +89,14 @@ namespace UnityEngine.Purchasing
     {
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
-        public bool availableToPurchase { get; internal set; }
         public bool hasReceipt { get { return receipt != null; } }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
 
-        internal Product(ProductDefinition definition, ProductMetadata metadata, bool available)
+        internal Product(ProductDefinition definition, ProductMetadata metadata)
         {
             this.definition = definition;
             this.metadata = metadata;
-            availableToPurchase = available;
         }
 
         public override string ToString() { return definition.id; }

@@ -33,9 +33,6 @@ namespace UnityEngine.Purchasing
         /// <summary>Test hook: the next purchase is paid and goes to ProcessPurchase.</summary>
         public static void succeedNextPurchase() { succeedNext = true; }
 
-        /// <summary>Whether a non-consumable was bought (only a succeeded purchase owns it).</summary>
-        public static bool owns(string productId) { return owned.Contains(productId); }
-
         static void log(string message) { Debug.Log("[UnityIAP] " + message); }
 
         internal static void initialize(IStoreListener listener, ConfigurationBuilder builder)
@@ -54,7 +51,7 @@ namespace UnityEngine.Purchasing
         {
             decimal price;
             if (!prices.TryGetValue(d.id, out price)) price = 0.99m;
-            var p = new Product(d, new ProductMetadata("$" + price.ToString("0.00", CultureInfo.InvariantCulture), price, "USD"), true);
+            var p = new Product(d, new ProductMetadata("$" + price.ToString("0.00", CultureInfo.InvariantCulture), price, "USD"));
             if (owned.Contains(d.id)) p.receipt = receiptFor(d.id, "restored");
             return p;
         }
@@ -87,18 +84,6 @@ namespace UnityEngine.Purchasing
 
             public ProductCollection products { get { return collection; } }
 
-            public void InitiatePurchase(string productId)
-            {
-                Product p = collection.WithID(productId);
-                if (p == null)
-                {
-                    var unknown = new Product(new ProductDefinition(productId, ProductType.Consumable), new ProductMetadata("", 0, "USD"), false);
-                    later(() => answer(listener, unknown, PurchaseFailureReason.ProductUnavailable));
-                    return;
-                }
-                InitiatePurchase(p);
-            }
-
             public void InitiatePurchase(Product product)
             {
                 if (product == null) { Debug.LogError("[UnityIAP] InitiatePurchase: product is null"); return; }
@@ -124,12 +109,6 @@ namespace UnityEngine.Purchasing
                     PurchaseProcessingResult result = listener.ProcessPurchase(new PurchaseEventArgs(product));
                     if (result == PurchaseProcessingResult.Complete) pending = null;
                 });
-            }
-
-            public void ConfirmPendingPurchase(Product product)
-            {
-                log("ConfirmPendingPurchase " + (product == null ? "null" : product.definition.id));
-                if (pending != null && product != null && pending.definition.id == product.definition.id) pending = null;
             }
         }
 
