@@ -33,6 +33,8 @@ namespace Game.Tests
             google(uid, name);
             LoginHelper.signInGoogle();
             Assert.True(Kit.until(() => User.isSignedIn() && StandIn.PendingWebRequests == 0, 600));
+            Assert.True(User.main.isGoogleUser());
+            Assert.Equal(uid, User.main.providerUid);
         }
 
         /// <summary>Taps the song list's log-in item and waits for the log-in dialog.</summary>
@@ -47,6 +49,10 @@ namespace Game.Tests
         public void AFacebookLogInFromTheSongListCreatesTheAccountWithTheLocalDataAndOpensTheReward()
         {
             ChallengeScenes.boot();
+            bool? loggedIn = null;
+            FacebookHelper.login(ok => loggedIn = ok);   // no account yet: the log-in is cancelled
+            Assert.False(loggedIn);
+            Assert.False(FacebookHelper.isLoggedIn());
             Score.checkToSaveScore("encrypted/sunrise_steps", 60);
             BallHelper.setActiveInLocal(new List<int> { 5 });
             SongHelper.unlockAdSongsInLocal(new List<string> { "tidal_echo" });
@@ -67,6 +73,11 @@ namespace Game.Tests
             Assert.Equal(new[] { "tidal_echo" }, stored["unlockedSongs"].ToObject<string[]>());
             Assert.Equal(1, (int)stored["achievements"]["perfect_5"]["p"]);
             Assert.Equal(60, (int)ChallengeScenes.call("getSongRecords", new { uid = User.main.id }).Single()["score"]);
+
+            // The reward's claim credits ten diamonds.
+            Kit.obj("TouchBlock", Kit.obj("DiamondHolder").transform, typeof(Image));
+            Kit.tap(find<LoginRewardScene>().GetComponentInChildren<Button>());
+            Assert.Equal(10, User.main.diamonds);
         }
 
         [Fact]
@@ -111,6 +122,15 @@ namespace Game.Tests
             Assert.False(User.isSignedIn());
             Assert.Equal(25, User.main.diamonds);
             Assert.False(FacebookHelper.isLoggedIn());
+
+            // Agreed to, the account replaces the local data.
+            openLogIn(find<Songbook>());
+            ChallengeScenes.tapped("Facebook");
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 600));
+            Kit.tap(UiScenes.dialogButtons()[1]);
+            Assert.True(Kit.until(() => User.isSignedIn() && StandIn.PendingWebRequests == 0, 600));
+            Assert.Equal((string)ChallengeScenes.player("Facebook", "7002", "Finn")["objectId"], User.main.id);
+            Assert.Equal(0, User.main.diamonds);
         }
 
         /// <summary>A podium slot or row as the player reads it: "name score".</summary>
@@ -314,6 +334,12 @@ namespace Game.Tests
             ChallengeScenes.tapped("Close");
             Assert.True(Kit.until(() => find<DialogBallRewarded2>() == null && StandIn.PendingWebRequests == 0, 300));
             Assert.Contains(won.id, ChallengeScenes.player("Google", "g-81", "Kai")["purchasedBalls"].ToObject<List<int>>());
+
+            // A second claim of the ended challenge's reward is refused.
+            QuaroNor.Parse.ChallengeData again = null;
+            ParseClient.setClaimedToRecord(2, d => again = d);
+            Assert.True(Kit.until(() => again != null, 600));
+            Assert.True(again.isClaimedOldRecord);
         }
 
         [Fact]

@@ -107,12 +107,15 @@ namespace Game.Tests
             Assert.Equal(Scenes.THEME1, loaded[0]);
             Assert.Equal("sunrise_steps", GameManager.songData.songId);
             Assert.True(Kit.until(() => PlayerPrefs.HasKey("song_list_from_server") && StandIn.PendingWebRequests == 0, 600));
+            Assert.True(Kit.until(() => PlayerPrefs.HasKey("iap_products"), 600));
 
             startBoot();
             Assert.True(Kit.until(() => loaded.Count == 2, 600));
             Assert.Equal(SongbookScene.SONGBOOK, loaded[1]);
             Assert.Contains(SongData.songList, s => s.songId == "morning_run");
             Assert.True(Kit.until(() => StandIn.PendingWebRequests == 0, 600));
+            Assert.Equal(new[] { 100, 550, 1200, 0 }, IAPManager.products.Select(p => p.value));
+            Assert.Equal(IAPManager.AD_FREE_PRODUCT_ID, IAPManager.products.Last().productId);
         }
 
         [Fact]
@@ -270,6 +273,7 @@ namespace Game.Tests
                 Assert.Equal(game.mainTrack.notes[checkpoint].time, Scenes.songTime(), 2);
             }
             Assert.Equal(new object[] { 1L, 2L }, logged("song_revival", "revival_times"));
+            Assert.Equal(2, UserProperties.totalRewardAdViews);
 
             // Past the most revives (remote config) the result shows at once.
             Summary result = gameOver(game, checkpoint + 1, checkpoint + 3);

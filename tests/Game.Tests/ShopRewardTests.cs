@@ -358,6 +358,9 @@ namespace Game.Tests
             StandIn.RunSeconds(0.5f);
             Kit.backKey();
             Assert.True(Kit.until(() => !loaded(UiScenes.DIALOG), 60));
+            // The song list did not take the press that asked: it is asked again.
+            Kit.backKey();
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 60));
         }
 
         [Fact]
@@ -423,6 +426,7 @@ namespace Game.Tests
             GameObject go = Kit.inactive("Label");
             Text label = go.AddComponent<Text>();
             go.AddComponent<LocalizedMappingText>().PhraseName = "claim";
+            go.GetComponent<LocalizedMappingText>().deltaSize = -4;
             var upper = go.AddComponent<UppercaseHelper>();
             FieldInfo method = typeof(UppercaseHelper).GetField("method", BindingFlags.NonPublic | BindingFlags.Instance);
             method.SetValue(upper, Enum.Parse(method.FieldType, "FirstLetter"));
@@ -434,6 +438,8 @@ namespace Game.Tests
             LanguageHelper.loadLanguageFileFromLocal();
             Assert.Equal("\u0130ste", label.text);
             Assert.Equal("TR", PlayerPrefs.GetString("LeanLocalization.CurrentLanguage"));
+            Lean.Localization.LeanLocalization.CurrentLanguage = "RU";
+            Assert.Equal(14 - 4, label.fontSize);
         }
     }
 }
