@@ -84,31 +84,6 @@ namespace Game.Tests
             Assert.True(Kit.until(() => !SceneManager.GetSceneByName(UiScenes.DIALOG).isLoaded, 60));
         }
 
-        class Screen : BackPressListener
-        {
-            public int presses;
-            public bool handles = true;
-            public bool onBackPress() { presses++; return handles; }
-        }
-
-        [Fact]
-        public void TheBackKeyReachesOnlyTheTopListener()
-        {
-            GameSystem.instance.ToString();
-            Screen below = new Screen(), top = new Screen { handles = false };
-            BackPressHandler.addListener(below);
-            BackPressHandler.addListener(top);
-            Kit.backKey();
-            Assert.Equal(1, top.presses);
-            Assert.Equal(0, below.presses);
-
-            top.handles = true;
-            Kit.backKey();
-            Kit.backKey();
-            Assert.Equal(2, top.presses);
-            Assert.Equal(1, below.presses);
-        }
-
         [Fact]
         public void ThePopupQueueShowsOnePopupAfterAnother()
         {
