@@ -29,7 +29,10 @@ public class DownloadHelper
         Texture2D texture = null;
         try
         {
-            texture = www.texture;
+            if (www.error == null)
+            {
+                texture = www.texture;
+            }
             if (onComplete != null)
             {
                 onComplete(texture);
@@ -37,7 +40,8 @@ public class DownloadHelper
         }
         catch
         {
-            if (onComplete != null)
+            // Reports null only when reading the texture failed, not when the callback threw.
+            if (onComplete != null && texture == null)
             {
                 onComplete(null);
             }
@@ -61,8 +65,8 @@ public class DownloadHelper
         WWW www = new WWW(url);
 
         yield return www;
-        // The text is written even if the request failed, so an error body can end up in the file.
-        string text = www.text;
+        // A failed request writes nothing and reports null.
+        string text = www.error == null ? www.text : null;
         if (text != null)
         {
             File.WriteAllText(filePath, text);

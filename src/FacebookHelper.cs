@@ -87,9 +87,9 @@ public class FacebookHelper
 				FacebookUser facebookUser = new FacebookUser();
 				Dictionary<string, object> resultDictionary = (Dictionary<string, object>)graphResult.ResultDictionary;
 
-				// A reply without an id counts as failure: onError is invoked if given, and
-				// callback is never called.
-				if (resultDictionary.ContainsKey("id"))
+				// A reply without a dictionary or an id counts as failure: onError is invoked if
+				// given, and callback is never called.
+				if (resultDictionary != null && resultDictionary.ContainsKey("id"))
 				{
 					facebookUser.id = resultDictionary["id"].ToString();
 
@@ -147,7 +147,8 @@ public class FacebookHelper
 				// The raw JSON is deserialized straight into FacebookFriendResponse, so field
 				// names must match the Graph reply's "data", "id" and "name".
 				FacebookFriendResponse response = JsonReader.Deserialize<FacebookFriendResponse> (graphResult.RawResult);
-				List<FacebookFriend> friends = response.data;
+				// An error reply has no data list: no friends.
+				List<FacebookFriend> friends = response.data ?? new List<FacebookFriend>();
 				Log ("friend count = " + friends.Count);
 
 				callback (friends);

@@ -60,9 +60,9 @@ public class NetworkAvatar : MonoBehaviour {
 		WWW www = new WWW(url);
 		yield return www;
 
-		Texture2D texture = null;
-		if (www.error == null) {
-			texture = www.texture;
+		Texture2D texture = new Texture2D(8, 8);
+		if (www.error != null || !texture.LoadImage(www.bytes)) {
+			texture = null;
 		}
 
 		if (onComplete != null) {
@@ -183,6 +183,10 @@ public class NetworkAvatar : MonoBehaviour {
 	}
 	public void cancelLoad() {
 		StopAllCoroutines ();
+		// The stopped download no longer releases the queue, so it is released here.
+		if (onDownloadComplete != null) {
+			onDownloadComplete ();
+		}
 	}
 
 	private void downloadAvatarFromNetwork(string url) {

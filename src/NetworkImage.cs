@@ -31,9 +31,9 @@ public class NetworkImage : MonoBehaviour {
 		WWW www = new WWW(url);
 		yield return www;
 
-		Texture2D texture = null;
-		if (www.error == null) {
-			texture = www.texture;
+		Texture2D texture = new Texture2D(8, 8);
+		if (www.error != null || !texture.LoadImage(www.bytes)) {
+			texture = null;
 		}
 
 		if (onComplete != null) {
@@ -83,9 +83,9 @@ public class NetworkImage : MonoBehaviour {
 		QuaroNor.Utils.ensureFolderExists(data.folder);
 		string absolutePath = Path.Combine(Application.persistentDataPath, data.folder + data.filename);
 
-		// Unlike NetworkAvatar, this starts on itself, so the object must be active for the
-		// download to run.
-		StartCoroutine(download(url, absolutePath, (Texture2D texture)=> {
+		// Coroutines cannot start on an inactive object, so GameSystem runs the download then.
+		MonoBehaviour mono = gameObject.activeInHierarchy ? (MonoBehaviour)this : GameSystem.instance;
+		mono.StartCoroutine(download(url, absolutePath, (Texture2D texture)=> {
 			if (texture != null) {
 				print ("download finished and succeed: " + absolutePath);
 				loadFromTexture(texture);

@@ -303,6 +303,12 @@ public class ParseClient
                     Log("message = " + diError.error.message + ", diamondsFromServer = " + diError.error.current);
                     User.main.diamonds = 0;
                 }
+                else
+                {
+                    unupdatedDiamonds += amountToSend;
+                    PlayerPrefs.SetInt("ATTL_update_diamond", unupdatedDiamonds);
+                    PlayerPrefs.Save();
+                }
             }
             catch (Exception)
             {

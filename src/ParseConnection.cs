@@ -44,5 +44,6 @@ public static class ParseConnection
         request.SetRequestHeader("Content-Type", "application/json");
         yield return request.SendWebRequest();
         NetworkRequest.answer(request, response);
+        request.Dispose();
     }
 }

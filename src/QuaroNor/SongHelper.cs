@@ -149,6 +149,8 @@ namespace QuaroNor
 
 		static IEnumerator showLoadingProgress(WWW www)
 		{
+			// Any first reading differs, so the stall timer starts with each download.
+			lastProgress = -1;
 			while (!www.isDone) {
 				if (UnityEngine.Object.FindObjectOfType<LoadingProgress> () != null) {
 					UnityEngine.Object.FindObjectOfType<LoadingProgress> ().setProgress (www.progress);
@@ -182,6 +184,9 @@ namespace QuaroNor
 				});
 			}
             DialogUtil.showDialogConfirm (LeanLocalization.GetTranslationText("error"), LeanLocalization.GetTranslationText ("network_error_msg"), LeanLocalization.GetTranslationText ("ok"));
+			if (UnityEngine.Object.FindObjectOfType<Songbook> () != null) {
+				UnityEngine.Object.FindObjectOfType<Songbook> ().isAnimating = false;
+			}
         }
 
 		public static void cancelDownload() {

@@ -208,6 +208,15 @@ namespace Game.Tests
             Kit.tap(board.buttonWorld.button);
             StandIn.RunSeconds(1);
             Assert.Equal("Sam 800", shown(board.top1));
+
+            // The Facebook session has expired (the saved log-in stays): the friends board of
+            // another song still shows the player's own record.
+            ChallengeScenes.call("updateNewSongRecord", new { uid = User.main.id, songId = "encrypted/sunrise_steps", score = 70, stars = 2 });
+            FB.LogOut();
+            Kit.backKey();
+            Assert.True(Kit.until(() => find<LeaderboardScene>() == null, 120));
+            board = openLeaderboard("sunrise_steps");
+            Assert.True(Kit.until(() => shown(board.top1) == "Mia 70", 600));
         }
 
         /// <summary>The song list's challenge item as the scene holds it (notification flag,
@@ -435,12 +444,14 @@ namespace Game.Tests
                 var face = loader(typeof(NetworkAvatar), url + "/people/g1", "g1_avatars.jpg", true);
                 Assert.True(Kit.until(() => ChallengeScenes.width(face) == 24, 600));
 
-                // Failed downloads keep the fallback and cache nothing.
-                var lost = new[] { loader(typeof(NetworkImage), url + "/missing.png", "missing.png"), loader(typeof(NetworkAvatar), url + "/nobody.png", "nobody.jpg") };
-                Assert.True(Kit.until(() => host.requests == 5 && StandIn.PendingWebRequests == 0, 600));
+                // Failed downloads and a page that is no image keep the fallback and cache nothing.
+                files["/page.html"] = Encoding.UTF8.GetBytes("<html>Sign in to the network</html>");
+                var lost = new[] { loader(typeof(NetworkImage), url + "/missing.png", "missing.png"), loader(typeof(NetworkAvatar), url + "/nobody.png", "nobody.jpg"),
+                    loader(typeof(NetworkImage), url + "/page.html", "page.png"), loader(typeof(NetworkAvatar), url + "/page.html", "page.jpg") };
+                Assert.True(Kit.until(() => host.requests == 7 && StandIn.PendingWebRequests == 0, 600));
                 StandIn.RunFrames(2);
                 Assert.All(lost, c => Assert.Equal("avatar_default", c.GetComponent<Image>().sprite.name));
-                Assert.False(File.Exists(folder + "missing.png") || File.Exists(folder + "nobody.jpg"));
+                Assert.False(File.Exists(folder + "missing.png") || File.Exists(folder + "nobody.jpg") || File.Exists(folder + "page.png") || File.Exists(folder + "page.jpg"));
 
                 // A row given another picture while its first download waits in the queue shows and
                 // caches the second picture, never the first one under the second's name.

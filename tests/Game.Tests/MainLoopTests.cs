@@ -253,6 +253,16 @@ namespace Game.Tests
             StandIn.RunSeconds(1);
             Assert.False(SceneManager.GetSceneByName(Scenes.THEME1).isLoaded);
 
+            // The audio's host never answers: after ten seconds without progress the error shows.
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            row.songData.urlAudio = "http://127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port + "/morning_run.mp3";
+            Kit.tap(SongbookScene.button(row, "Play"));
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 1, 900));
+            silent.Stop();
+            Kit.tap(UiScenes.dialogButtons()[0]);
+            StandIn.RunSeconds(1);
+
             row.songData.urlAudio = audio;
             Kit.tap(SongbookScene.button(row, "Play"));
             played("morning_run");

@@ -8,6 +8,9 @@ public class SignInHelperObject : MonoBehaviour {
 
     internal static SignInHelperObject Instance {
       get {
+        if (instance != null) {
+          return instance;
+        }
         // In play mode the helper lives on a GameObject kept across scene loads; outside play mode
         // it is constructed directly.
         if (Application.isPlaying) {

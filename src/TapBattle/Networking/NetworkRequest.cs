@@ -49,6 +49,7 @@ namespace TapBattle.Networking
             UnityWebRequest request = UnityWebRequest.Get(url);
             yield return request.SendWebRequest();
             answer(request, response);
+            request.Dispose();
         }
 
         /// <summary>
