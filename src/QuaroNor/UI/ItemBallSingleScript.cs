@@ -128,10 +128,9 @@ namespace QuaroNor.UI {
 
         public void onClickButtonBuy() {
             // Diamonds are deducted before the ball is activated, then both the diamond counter
-            // and this item are refreshed. This line requires a ShopScript in the scene, whereas
-            // the ad path tolerates FreeShop instead.
+            // and this item are refreshed. The sound is the shop's, or the free shop's without one.
             if (User.main.diamonds >= ballData.diamondSpent) {
-                SoundManager.instance.playClip(FindObjectOfType<ShopScript>().audioOnPurchaseSuccess);
+                SoundManager.instance.playClip(FindObjectOfType<ShopScript>() != null ? FindObjectOfType<ShopScript>().audioOnPurchaseSuccess : FindObjectOfType<FreeShop>().audioOnPurchaseSuccess);
                 Diamond.updateUserDiamond(-ballData.diamondSpent);
                 BallHelper.setActive(ballData);
                 FindObjectOfType<DiamondUIDirector>().updateUI();
@@ -223,8 +222,8 @@ namespace QuaroNor.UI {
                         FindObjectOfType<FreeShop>().setDisappeared();
                     });
                 }
-                // This looks up ShopScript unconditionally, even on the FreeShop branch.
-                AudioClip activeBallAudio = FindObjectOfType<ShopScript>().jumpingAudioOnTryBall;
+                // The free shop has no jump sound for a tried ball.
+                AudioClip activeBallAudio = FindObjectOfType<ShopScript>() != null ? FindObjectOfType<ShopScript>().jumpingAudioOnTryBall : null;
 
                 // The one-second delay lets the additive game scene create its Player before the
                 // jump sound hook is attached.
