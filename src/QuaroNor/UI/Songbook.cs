@@ -659,13 +659,12 @@ namespace QuaroNor.UI{
 
 		public void showPopupDailyReward(){
 			DelegatePopup popup = new DelegatePopup().delegateShow(onDismiss => {
-				SceneManager.LoadSceneAsync("TwistTheBall-PlatformJumper/Scene/DailyReward", LoadSceneMode.Additive);
+				AsyncOperation load = SceneManager.LoadSceneAsync("TwistTheBall-PlatformJumper/Scene/DailyReward", LoadSceneMode.Additive);
 				
-				DOVirtual.DelayedCall(0.5f, () => {
-					// Waits 0.5 seconds for the additive scene to exist. If it has not loaded by
-					// then, FindObjectOfType returns null and the assignment throws.
+				load.completed += (op) => {
+					// Waits for the additive scene to exist, however long it takes to load.
 					FindObjectOfType<DailyRewardScene>().onDismiss = onDismiss;
-				});
+				};
 			});
             
             PopupQueue.enqueue(popup);
