@@ -24,8 +24,9 @@ namespace QuaroNor.UI
 
         private AchievementItemData data;
         /// <summary>
-        /// Rebuilds every field from the data, because updateUI calls it again after a claim. Only
-        /// some branches reset state, so the branches rely on level only increasing.
+        /// Rebuilds every field from the data, because updateUI calls it again after a claim. The
+        /// lock and the claim button are set for every level; the other branches rely on level
+        /// only increasing.
         /// </summary>
         public void setData(AchievementItemData data)
         {
@@ -36,7 +37,10 @@ namespace QuaroNor.UI
             textDiamondReward.text = data.diamondReward.ToString();
 
             int level = data.achievement.getLocalLevel();
-            // Level 0 shows the lock and hides the claim button.
+            // Level 0 shows the lock and hides the claim button; a level gained since shows them
+            // the other way round.
+            iconLock.SetActive(level == 0);
+            buttonClaim.SetActive(level != 0);
             if (level==0)
             {
                 buttonClaim.SetActive(false);
