@@ -59,14 +59,12 @@ namespace Game.Tests
         {
             boot();
             StandInStore.prices["diamond_pack_2"] = 4.99m;
-            Text count = ShopScenes.counter();
             ShopScenes.registerStore();
             SongHolder.openDiamondStore();
             Assert.True(Kit.until(() => rows().Length == 2, 30));
             ItemBuyDiamond[] shown = rows().OrderBy(r => r.transform.GetSiblingIndex()).ToArray();
             Assert.Equal(new[] { "X100", "X550" }, shown.Select(r => r.textValue.text));
             Assert.Equal(new[] { "$0.99", "$4.99" }, shown.Select(r => r.textPrice.text));
-            Assert.Equal("0", count.text);
 
             Kit.tap(button(shown[1], "Buy"));
             Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 1, 30));
@@ -74,12 +72,18 @@ namespace Game.Tests
             Kit.tap(UiScenes.dialogButtons()[0]);
             Assert.True(Kit.until(() => !SceneManager.GetSceneByName(UiScenes.DIALOG).isLoaded, 60));
             Assert.Equal(0, User.main.diamonds);
+            // With no diamond counter on the screen the store only credits, and takes taps again.
+            StandInStore.succeedNextPurchase();
+            Kit.tap(button(shown[0], "Buy"));
+            Assert.True(Kit.until(() => User.main.diamonds == 100, 30));
+            Assert.False(Object.FindObjectOfType<DialogDiamondStoreScript>().touchBlocker.raycastTarget);
 
+            Text count = ShopScenes.counter();
             StandInStore.succeedNextPurchase();
             Kit.tap(button(shown[1], "Buy"));
-            Assert.True(Kit.until(() => User.main.diamonds == 550, 30));
-            Assert.Equal("0", count.text);
-            Assert.True(Kit.until(() => count.text == "550" && count.gameObject.activeInHierarchy, 300));
+            Assert.True(Kit.until(() => User.main.diamonds == 650, 30));
+            Assert.Equal("100", count.text);
+            Assert.True(Kit.until(() => count.text == "650" && count.gameObject.activeInHierarchy, 300));
             Assert.False(Object.FindObjectOfType<DialogDiamondStoreScript>().touchBlocker.raycastTarget);
             StandIn.Frame();
             Assert.Single(Object.FindObjectsOfType<DiamondUIDirector>());

@@ -233,13 +233,13 @@ namespace QuaroNor.UI
                 }
             }
 
-            // Input stays blocked until the last icon lands (_i == 0). The first branch never
-            // clears it.
+            // Input stays blocked until the last icon lands (_i == 0).
             touchBlocker.raycastTarget = true;
             // With no gem counter in the scene there is nothing to fly to, so the requirement is
-            // only rechecked.
+            // only rechecked and input is let through again.
             if(transform == null || FindObjectOfType<DiamondUIDirector>() == null) {
                 updateRequirement();
+                touchBlocker.raycastTarget = false;
             }else if (FindObjectOfType<TwistTheBall.Summary>() != null)
             {
                 DOVirtual.DelayedCall(0.5f, () =>
