@@ -340,7 +340,15 @@ namespace Game.Tests
         [Fact]
         public void TheBackKeyClosesEachScreenOverTheSongListAndOnTheListAsksBeforeQuitting()
         {
-            Songbook list = songbook();
+            PlayerPrefs.SetInt("rate_us_counter1", RateUsManager.SONGS_TO_ASK);
+            PlayerPrefs.SetInt("rate_us_counter2", RateUsManager.GOOD_ROUNDS_TO_ASK);
+            Songbook list = songbook(false);
+            // The day's reward popup closed by the key lets the next popup show.
+            dailyReward();
+            Kit.backKey();
+            Assert.True(Kit.until(() => UiScenes.dialogButtons().Length == 2, 120));
+            Kit.tap(UiScenes.dialogButtons()[0]);
+            Assert.True(Kit.until(() => !loaded(UiScenes.DIALOG) && !loaded(ShopScenes.DAILY_REWARD), 60));
             foreach (var (footer, scene) in new[] { ("Shop", ShopScenes.SHOP), ("FreeShop", ShopScenes.FREE_SHOP),
                 ("Achievement", ShopScenes.ACHIEVEMENT), ("DailyReward", ShopScenes.DAILY_REWARD) })
             {

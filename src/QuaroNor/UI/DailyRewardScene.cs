@@ -440,6 +440,8 @@ namespace QuaroNor.UI
 			{
 				GameSystem.currentScene = "Songbook";
 				SceneManager.UnloadSceneAsync("TwistTheBall-PlatformJumper/Scene/DailyReward");
+				// Closed without a claim: the next popup may show. A claim dismisses when its card lands.
+				if (!claimed && onDismiss != null) onDismiss();
 			});
 			GetComponent<Image>().DOFade(0, 0.3f);
 		}
