@@ -16,8 +16,8 @@ namespace QuaroNor.UI{
 			gameObject.SetActive (false);
 		}
 		/// <summary>
-		/// Returns true only when the badge is showing a count; at zero it shrinks from full size
-		/// and hides when the tween finishes.
+		/// Returns true only when the badge is showing a count, at full size; at zero it shrinks
+		/// from full size and hides when the tween finishes.
 		/// </summary>
 		public static bool updateUI(){
 			if (instance != null && instance.gameObject != null) {
@@ -29,6 +29,9 @@ namespace QuaroNor.UI{
 					});
 					return false;
 				} else {
+					// A shrink still running would hide the badge, and a finished one left it tiny.
+					DOTween.Kill (instance.transform);
+					instance.transform.localScale = Vector3.one;
 					instance.gameObject.SetActive (true);
 					instance.GetComponentInChildren<Text> (true).text=number+"";
 					return true;

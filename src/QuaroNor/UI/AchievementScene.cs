@@ -81,7 +81,7 @@ namespace QuaroNor.UI
             itemHeightNPadding = itemPrefab.GetComponent<RectTransform>().sizeDelta.y + verticleGroup.GetComponent<VerticalLayoutGroup>().spacing;
             // Rows that fit in the viewport, plus 2 for partly shown rows. Example: viewport 1000,
             // row 180 and spacing 20 gives 5 + 2 = 7.
-            numItemsPerScreen = (int)(verticleGroup.GetComponentInParent<RectTransform>().rect.size.y / itemHeightNPadding) + 2;
+            numItemsPerScreen = (int)(verticleGroup.parent.GetComponent<RectTransform>().rect.size.y / itemHeightNPadding) + 2;
 
             startAppearanceEffect();
         }
@@ -239,6 +239,8 @@ namespace QuaroNor.UI
 
         #region all about share
         public void onClickButtonShareFacebook() {
+            // The button stays shown while the gems fly, so a second tap today is ignored here.
+            if (AchievementHelper.isSharedFacebook()) return;
             SoundManager.playSoundOnClick();
 
             // In the Windows editor the share is granted without contacting Facebook.
@@ -306,6 +308,7 @@ namespace QuaroNor.UI
         }
 
         public void onClickButtonShareTwitter() {
+            if (AchievementHelper.isSharedTwitter()) return;
             SoundManager.playSoundOnClick();
 
             if (Application.platform == RuntimePlatform.WindowsEditor)
