@@ -72,8 +72,8 @@ namespace QuaroNor.UI
 		}
 		
 		/// <summary>
-		/// Returns 2 while today's claim is open, 1 when the stored video index is two below the
-		/// stored slot index, otherwise 0.
+		/// Returns 2 while today's claim is open, 1 while the video claim of the slot shown (the one
+		/// before the stored slot index, slot 5 for a stored 0) is not used, otherwise 0.
 		/// </summary>
 		public static int countUnclaimedReward()
 		{
@@ -82,7 +82,7 @@ namespace QuaroNor.UI
 			if (hasDailyReward()) return 2;
 			int index = PlayerPrefs.GetInt(DailyRewardScene.PREFS_LAST_DAILY_REWARD, 0);
 			int indexWatchVideo = PlayerPrefs.GetInt(DailyRewardScene.PREFS_LAST_DAILY_REWARD_WATCH_VIDEO, -1);
-			if (index - 2 == indexWatchVideo) return 1;
+			if (indexWatchVideo != (index == 0 ? 5 : index - 1)) return 1;
 			return 0;
 		}
 
