@@ -51,6 +51,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Destroy(obj, 0); }
         public static void Destroy(Object obj, float t) { if (obj != null) StandIn.destroy(obj, t); }
+        public static void DestroyImmediate(Object obj) { if (obj != null) StandIn.destroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {

@@ -67,7 +67,7 @@ namespace QuaroNor.UI
             lastScreen = GameSystem.currentScene;
             GameSystem.currentScene = "ShopDiamond";
             // The base height is read from the first child before any items are added.
-            // initItemDiamond grows it from this value.
+            // initItemDiamond sizes the dialog from this value.
             dialogHeight = transform.GetChild(0).GetComponent<RectTransform>().sizeDelta.y;
             itemDiamondFree.gameObject.SetActive(true);
             itemDiamondFree.transform.SetAsFirstSibling();
@@ -189,10 +189,10 @@ namespace QuaroNor.UI
 
             // The prefab is sized for three rows. Each extra row adds one row height and fewer
             // rows shrink it. For example, base 1000, 5 products and a row of 150 give 1300, and
-            // the result is clamped to 800..1400. dialogHeight keeps accumulating, so a second
-            // call adds the delta again.
-            dialogHeight += (data.products.Count - 3) * prefabItemDiamond.GetComponent<RectTransform>().sizeDelta.y;
-            setBackgroundHeight(Mathf.Clamp(dialogHeight, minDialogHeight, maxDialogHeight));
+            // the result is clamped to 800..1400. dialogHeight stays the base, so a second call
+            // sizes the dialog from it again.
+            float height = dialogHeight + (data.products.Count - 3) * prefabItemDiamond.GetComponent<RectTransform>().sizeDelta.y;
+            setBackgroundHeight(Mathf.Clamp(height, minDialogHeight, maxDialogHeight));
         }
 
         public IAPManager getIAPManager()
@@ -291,9 +291,9 @@ namespace QuaroNor.UI
             Summary summary = FindObjectOfType<QuaroNor.TwistTheBall.Summary>();
             Transform targetHolder = GameObject.Find("Diamond Holder").transform;
             GameObject originTarget = summary.diamondGroup;
-            // The director is removed before cloning so the copy doesn't refresh the displayed
-            // count early. It is re-added to both objects when the animation ends.
-            Destroy(originTarget.GetComponentInChildren<DiamondUIDirector>());
+            // The director is removed at once, before cloning, so the copy doesn't refresh the
+            // displayed count early. It is re-added to both objects when the animation ends.
+            DestroyImmediate(originTarget.GetComponentInChildren<DiamondUIDirector>());
             GameObject targetObject = Instantiate(originTarget);
             Transform targetTransform = targetObject.transform;
             originTarget.SetActive(false);
