@@ -29,9 +29,12 @@ namespace QuaroNor.UI
             ));
         }
 
+        private string lastScreen;
+
         protected override void Start()
         {
             base.Start();
+            lastScreen = GameSystem.currentScene;
             GameSystem.currentScene = "Login";
         }
 
@@ -57,7 +60,7 @@ namespace QuaroNor.UI
         protected override void removeSelf()
         {
             // currentScene is restored before the additive dialog scene is unloaded.
-            GameSystem.currentScene = "Songbook";
+            GameSystem.currentScene = lastScreen;
             SceneManager.UnloadSceneAsync("TwistTheBall-PlatformJumper/Scene/DialogLogin");
         }
     }

@@ -46,12 +46,12 @@ namespace QuaroNor.UI
            
             float v1 = Random.Range(-10f, 10f);
             float v2 = Random.Range(-10f, 10f);
-            // A point in the central 10x10 square is moved by +5 on both axes so cubes do not
-            // spawn in the middle of the view.
+            // A point in the central 10x10 square is moved 5 outwards on both axes so cubes do
+            // not spawn in the middle of the view.
             if (v1 >= -5 && v1 <= 5 && v2 >= -5 && v2 <= 5)
             {
-                v2 += 5;
-                v1 += 5;
+                v2 += v2 < 0 ? -5 : 5;
+                v1 += v1 < 0 ? -5 : 5;
             }
             vector3Temp.x = v1;
             vector3Temp.y = v2;

@@ -426,11 +426,11 @@ namespace QuaroNor.UI
 
 			leaderboardScene.onFriendRankUpdated = delegate {
 				// A holder without a leaderboard button forwards the refresh to the first holder
-				// with the same song id.
+				// with the same song id that has one.
 				if (buttonLeaderboard == null) {
 					SongHolder[] songHolders = FindObjectsOfType<SongHolder>();
 					foreach (var obj in songHolders) {
-						if (obj.songData != null && obj.songData.songId.Equals(songData.songId)) {
+						if (obj.buttonLeaderboard != null && obj.songData != null && obj.songData.songId.Equals(songData.songId)) {
 							obj.updateButtonLeaderboard();
 							break;
 						}

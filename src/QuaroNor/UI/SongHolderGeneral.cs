@@ -159,7 +159,7 @@ namespace QuaroNor.UI
         private void zoomIconNew(float timeToNextNote)
         {
             // kill first tween
-            DOTween.Kill(iconNew);
+            DOTween.Kill(iconNew.transform);
 
             // Growth takes half the gap to the next note, capped at 0.3 s; a 0.4 s gap gives 0.2 s
             // up, then 0.1 s back down.

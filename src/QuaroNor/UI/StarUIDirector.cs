@@ -10,11 +10,10 @@ namespace QuaroNor.UI {
                 // Rebuilding now makes the resized count show this frame.
                 LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponent<RectTransform>());
                 if(GetComponentInParent<HorizontalLayoutGroup>() != null) {
-                    // GetComponentInParent also searches this object, so this may return its own
-                    // RectTransform rather than the layout group's.
-                    LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponentInParent<RectTransform>());
+                    // The layout group's own rect, so its other children move too.
+                    LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponentInParent<HorizontalLayoutGroup>().GetComponent<RectTransform>());
                 }
-            } catch { }
+            } catch (System.Exception e) { Debug.LogException(e); }
         }
 
         void OnEnable() {

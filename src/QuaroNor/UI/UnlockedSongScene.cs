@@ -56,7 +56,7 @@ namespace QuaroNor.UI
                 // second after setup.
                 if (i == 0 && listSong[i].isLocalSong())
                 {
-                    DOVirtual.DelayedCall(0.5f, holder.OnClickButtonPreview, true);
+                    DOVirtual.DelayedCall(0.5f, holder.OnClickButtonPreview, true).SetId(this);
                 }
 
                 // The last row hides its divider.
@@ -79,7 +79,8 @@ namespace QuaroNor.UI
 
         public override void closeDialog(System.Action onComplete)
         {
-            // Any preview is stopped before the close animation starts.
+            // Any preview, also the one still due, is stopped before the close animation starts.
+            DOTween.Kill(this);
             SongPreviewer.instance.stop();
 
             base.closeDialog(delegate
