@@ -243,9 +243,8 @@ public class BallHelper
         {
             foreach(int ballId in ballIds)
             {
-                // The pref is written even for ids found in neither list. Only ballList and
-                // eggList entries are flagged, and eggList is searched only when ballList has no
-                // match.
+                // The pref is written even for ids found in neither list. eggList is searched only
+                // when ballList has no match; ballListNewPrice entries are flagged as well.
                 PlayerPrefs.SetInt(getBallPrefKey(ballId), 1);
                 bool isBall = false;
                 foreach (BallData ball in ballList)
@@ -270,6 +269,9 @@ public class BallHelper
                         }
                     }
                 }
+
+                foreach (BallData ball in ballListNewPrice)
+                    if (ball.id == ballId) ball.isActive = true;
             }
         }
     }

@@ -91,6 +91,11 @@ namespace Game.Tests
             string uid = (string)ChallengeScenes.player("Google", "g-77", "Gia")["objectId"];
             ChallengeScenes.call("updateNewSongRecord", new { uid, songId = "encrypted/sunrise_steps", score = 90, stars = 3 });
             ChallengeScenes.call("setUserPurchasedBalls", new { uid, ballIds = new[] { 7 } });
+            // Remote config turns the new pricing on.
+            System.Environment.SetEnvironmentVariable("FIREBASE_REMOTE_CONFIG", "{\"new_pricing\": true}");
+            Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync(System.TimeSpan.Zero);
+            System.Environment.SetEnvironmentVariable("FIREBASE_REMOTE_CONFIG", null);
+            Firebase.RemoteConfig.FirebaseRemoteConfig.ActivateFetched();
             Songbook songbook = SongbookScene.open();
             openLogIn(songbook);
 
@@ -108,6 +113,7 @@ namespace Game.Tests
             Assert.False(songbook.itemLogin.activeSelf);
             Assert.Equal(90, Score.loadBestScore("encrypted/sunrise_steps"));
             Assert.True(BallHelper.ballList.Single(b => b.id == 7).isActive);
+            Assert.True(BallHelper.getListBallData().Single(b => b.id == 7).isActive);
         }
 
         [Fact]
