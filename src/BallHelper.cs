@@ -145,6 +145,7 @@ public class BallHelper
             }
         }
 
+        copyBall(ballListNewPrice[0], backupDefaultBall);
         foreach (var ball in ballListNewPrice)
         {
             if (ballId.Equals(ball.id))
