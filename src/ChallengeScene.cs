@@ -318,6 +318,8 @@ public class ChallengeScene : MonoBehaviour, BackPressListener, EventListener<Ch
 
     private IEnumerator showDialogDiamondRewarded(ChallengeReward reward)
     {
+        // Read before the claim's updateUI recomputes rewardIndex for the new challenge.
+        int claimedIndex = rewardIndex;
         int numDiamonds = 0;
         string title = string.Empty;
         // Boxes 0 to 2 give a random diamond amount in steps of 10. For example, index 0 gives 350
@@ -353,17 +355,17 @@ public class ChallengeScene : MonoBehaviour, BackPressListener, EventListener<Ch
         diamondRewardedDialog.onClosed = delegate
         {
             // Only the three box tiers go on to the spinner after the diamond dialog closes.
-            if (rewardIndex < 3)
+            if (claimedIndex < 3)
             {
-                StartCoroutine(showDialogGiftboxRewarded(reward));
+                StartCoroutine(showDialogGiftboxRewarded(reward, claimedIndex));
             }
         };
     }
 
-    private IEnumerator showDialogGiftboxRewarded(ChallengeReward reward)
+    private IEnumerator showDialogGiftboxRewarded(ChallengeReward reward, int index)
     {
         yield return SceneManager.LoadSceneAsync("TwistTheBall-PlatformJumper/Scene/RewardSpinner", LoadSceneMode.Additive);
-        FindObjectOfType<DialogSpinner>().setData(rewardIndex);
+        FindObjectOfType<DialogSpinner>().setData(index);
     }
 
     public void onClickButtonBack()

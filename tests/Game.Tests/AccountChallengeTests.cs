@@ -327,8 +327,10 @@ namespace Game.Tests
             Assert.Equal("Reward for the champion", challenge.rewardClaimUI.textTitle.text);
             Assert.Equal("Platinum Box", challenge.rewardClaimUI.textValue.text);
 
-            // The claim shows the box's diamonds and the next challenge, then the spinner lands
-            // on a ball of the box's class.
+            // The claim shows the box's diamonds and the next challenge (where the player is
+            // second), then the spinner lands on a ball of the claimed box's class.
+            ChallengeScenes.call("updateChallengeRecord_v2", new { uid = (string)ChallengeScenes.player("Google", "g-94", "Mo")["objectId"], challengeId = 3, score1 = 9, score2 = 0, score3 = 0, completion = 5 });
+            ChallengeScenes.call("updateChallengeRecord_v2", new { uid = User.main.id, challengeId = 3, score1 = 5, score2 = 0, score3 = 0, completion = 5 });
             ChallengeScenes.tapped("Claim");
             Kit.shown<DialogDiamondRewarded2>(600);
             StandIn.RunSeconds(0.5f);
