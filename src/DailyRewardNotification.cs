@@ -15,8 +15,8 @@ public class DailyRewardNotification : MonoBehaviour {
 		gameObject.SetActive (false);
 	}
 	/// <summary>
-	/// At zero the badge shrinks from full size and is hidden when done; otherwise it is shown with
-	/// the count and true is returned.
+	/// At zero the badge shrinks from full size and is hidden when done; otherwise it is shown at
+	/// full size with the count and true is returned.
 	/// </summary>
 	public static bool updateUI(){
 		if (instance != null && instance.gameObject != null) {
@@ -28,6 +28,7 @@ public class DailyRewardNotification : MonoBehaviour {
 				});
 				return false;
 			} else {
+				instance.transform.localScale = Vector3.one;
 				instance.gameObject.SetActive (true);
 				instance.GetComponentInChildren<Text> ().text=number+"";
 				return true;

@@ -285,6 +285,14 @@ namespace Game.Tests
             Kit.tap(daily.btnClaim.GetComponent<Button>());
             Assert.True(Kit.until(() => !loaded(ShopScenes.DAILY_REWARD), 120));
             Assert.Equal(20, User.main.diamonds);
+
+            // The next day's claim offers its video claim: the badge shows again, at full size.
+            PlayerPrefs.SetInt("prefs_claim_daily", daysAgo(1));
+            Kit.tap(button(list, "DailyReward"));
+            Kit.tap(dailyReward().btnClaim.GetComponent<Button>());
+            claimed();
+            Assert.True(badge.activeSelf);
+            Assert.Equal(Vector3.one, badge.transform.localScale);
         }
 
         static int daysAgo(int days) { return int.Parse(DateTime.Now.AddDays(-days).ToString("yyyyMMdd")); }
