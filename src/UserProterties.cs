@@ -246,12 +246,8 @@ public class UserProperties : MonoBehaviour
             // Stored without saving PlayerPrefs, so it waits for the next save.
             PlayerPrefs.SetString("playedSongs", JsonWriter.Serialize(listPlayedSongs));
 
-            // A first ever song returns 0 rather than 1, while later new songs return the count
-            // including themselves.
-            if (totalPlayed != 0)
-            {
-                totalPlayed+=1;
-            }
+            // A new song returns the count including itself.
+            totalPlayed+=1;
         }
 
         return totalPlayed;
