@@ -33,7 +33,7 @@ public class ChallengeCountDown : MonoBehaviour
             {
                 // Unity's overloaded null check catches a component destroyed before the callback
                 // arrives.
-                if (this.gameObject != null)
+                if (this != null)
                 {
                     if(timeMs <= 0)
                     {
@@ -70,7 +70,7 @@ public class ChallengeCountDown : MonoBehaviour
 	/// </summary>
 	IEnumerator countDown(long seconds)
 	{
-		var delay = new WaitForSeconds(1);
+		var delay = new WaitForSecondsRealtime(1);
 		float startTime = Time.realtimeSinceStartup;
         long remaining = seconds;
         

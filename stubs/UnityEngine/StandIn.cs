@@ -477,4 +477,22 @@ namespace UnityEngine
         public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting { get { return predicate(); } }
     }
+
+    /// <summary>Waits unscaled time; starts over when reused after it ended, as Unity's does.</summary>
+    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        readonly float seconds;
+        float until = -1;
+        public WaitForSecondsRealtime(float time) { seconds = time; }
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (until < 0) until = Time.realtimeSinceStartup + seconds;
+                if (Time.realtimeSinceStartup < until) return true;
+                until = -1;
+                return false;
+            }
+        }
+    }
 }
