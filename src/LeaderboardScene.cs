@@ -488,6 +488,7 @@ public class LeaderboardScene : MonoBehaviour, BackPressListener
             FacebookHelper.login(
                 isSuccess =>
                 {
+                    if (!isSuccess) return;
                     // for google user
                     if (User.main.isGoogleUser())
                     {
@@ -584,9 +585,12 @@ public class LeaderboardScene : MonoBehaviour, BackPressListener
                 }
                 else
                 {
-                    // With no ids, no request is made. The current list is redrawn as valid, so
-                    // the loading text does not show.
-                    updateUI(friendRecords, true);
+                    // With no ids, no request is made. The friend list, if shown, is redrawn as
+                    // valid, so the loading text does not show.
+                    if (currentTabId == MenuTab.Friend)
+                    {
+                        updateUI(friendRecords, true);
+                    }
                 }
             }
         );
