@@ -55,8 +55,7 @@ namespace QuaroNor
         }
 
         /// <summary>
-        /// Unlocks by catalogue id. On a match it returns before AchievementNotification.updateUI,
-        /// so the badge only refreshes when the id is not found.
+        /// Unlocks by catalogue id, then refreshes the badge through AchievementNotification.updateUI.
         /// </summary>
         public static void unlockAchievement(string id)
         {
@@ -67,7 +66,7 @@ namespace QuaroNor
                     item.achievement.Unlock();
                     // Progress 1 is sent to the backend on unlock regardless of maxLevel.
                     ParseClient.updateUserAchievement(id, 1, false);
-                    return;
+                    break;
                 }
             }
             AchievementNotification.updateUI();
@@ -75,8 +74,7 @@ namespace QuaroNor
 
         /// <summary>
         /// Unlocks through the achievement object itself. The backend update only happens when
-        /// signed in, and a match returns early, so the badge is refreshed only when signed out or
-        /// when no entry matches.
+        /// signed in; the badge is refreshed in every case.
         /// </summary>
         public static void unlockAchievement(CloudOnce.Internal.UnifiedAchievement achievement)
         {
@@ -88,7 +86,7 @@ namespace QuaroNor
                     if (achievement.Equals(item.achievement))
                     {
                         ParseClient.updateUserAchievement(item.id, 1, false);
-                        return;
+                        break;
                     }
                 }
             }
