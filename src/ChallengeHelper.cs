@@ -257,12 +257,13 @@ public class ChallengeHelper
     /// </summary>
     public static void setOldChallengeDataToFinal(bool isClaimed = false)
     {
-        // With no cached old data, a blank final record is stored so the expired state still
-        // persists; isClaimed is not set in that case.
+        // With no cached old data, a blank final record under the stored old id is stored so the
+        // expired state still persists; isClaimed is not set in that case.
         Parse.ChallengeData cachedChallengeData = getCachedOldChallengeData();
         if (cachedChallengeData == null)
         {
             cachedChallengeData = new Parse.ChallengeData();
+            cachedChallengeData.challengeId = getClientOldChallengeId();
             cachedChallengeData.isFinal = true;
         }
         else

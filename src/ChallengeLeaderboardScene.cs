@@ -60,8 +60,8 @@ public class ChallengeLeaderboardScene : MonoBehaviour, BackPressListener
             ParseClient.getChallengeRecords(ChallengeScene.challengeData.challengeId, (List<Parse.ChallengeRecord> newRecords) =>
             {
                 isCacheValid = true;
-                // A null result keeps the cached records shown; success also refreshes
-                // ChallengeScene, which must be loaded.
+                // A null result keeps the cached records, redrawn as fetched; success also
+                // refreshes ChallengeScene, which must be loaded.
                 if (newRecords != null)
                 {
                     this.records = newRecords;
@@ -69,6 +69,10 @@ public class ChallengeLeaderboardScene : MonoBehaviour, BackPressListener
 
                     ChallengeScene challengeScene = FindObjectOfType<ChallengeScene>();
                     challengeScene.updateUI();
+                }
+                else
+                {
+                    updateUI(isCacheValid);
                 }
             });
         }

@@ -55,11 +55,15 @@ public class ChallengeTopLeaderboardItem : MonoBehaviour
         textRankNoRecord.SetActive(false);
         flag.gameObject.SetActive(true);
         string country = record.user.country;
-        // "xx" and an empty country mean no flag is loaded. The flag object still stays active.
+        // "xx" and an empty country mean no flag is loaded, and the flag is hidden.
         if (!string.IsNullOrEmpty(country) && !country.Equals("xx"))
         {
             string cacheName = "flag_" + country + ".gif";
             flag.load(new NetworkImageData("http://flagpedia.net/data/flags/small/" + country + ".png", cacheName, "language_icon/"));
+        }
+        else
+        {
+            flag.gameObject.SetActive(false);
         }
     }
 

@@ -103,7 +103,7 @@ public class LocalizedMappingText : LeanLocalizedBehaviour
 			{
 				// A layout group in a parent is rebuilt at once so the new text width is applied
 				// in this frame.
-				UnityEngine.UI.LayoutRebuilder.ForceRebuildLayoutImmediate(transform.GetComponentInParent<RectTransform>());
+				UnityEngine.UI.LayoutRebuilder.ForceRebuildLayoutImmediate(gameObject.GetComponentInParent<UnityEngine.UI.HorizontalLayoutGroup>().GetComponent<RectTransform>());
 			}
 			catch(System.Exception e)
 			{
