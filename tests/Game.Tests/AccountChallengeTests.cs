@@ -91,6 +91,11 @@ namespace Game.Tests
             string uid = (string)ChallengeScenes.player("Google", "g-77", "Gia")["objectId"];
             ChallengeScenes.call("updateNewSongRecord", new { uid, songId = "encrypted/sunrise_steps", score = 90, stars = 3 });
             ChallengeScenes.call("setUserPurchasedBalls", new { uid, ballIds = new[] { 7 } });
+            // Remote config turns the new pricing on.
+            System.Environment.SetEnvironmentVariable("FIREBASE_REMOTE_CONFIG", "{\"new_pricing\": true}");
+            Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync(System.TimeSpan.Zero);
+            System.Environment.SetEnvironmentVariable("FIREBASE_REMOTE_CONFIG", null);
+            Firebase.RemoteConfig.FirebaseRemoteConfig.ActivateFetched();
             Songbook songbook = SongbookScene.open();
             openLogIn(songbook);
 
@@ -108,6 +113,7 @@ namespace Game.Tests
             Assert.False(songbook.itemLogin.activeSelf);
             Assert.Equal(90, Score.loadBestScore("encrypted/sunrise_steps"));
             Assert.True(BallHelper.ballList.Single(b => b.id == 7).isActive);
+            Assert.True(BallHelper.getListBallData().Single(b => b.id == 7).isActive);
         }
 
         [Fact]
@@ -330,8 +336,10 @@ namespace Game.Tests
             Assert.Equal("Reward for the champion", challenge.rewardClaimUI.textTitle.text);
             Assert.Equal("Platinum Box", challenge.rewardClaimUI.textValue.text);
 
-            // The claim shows the box's diamonds and the next challenge, then the spinner lands
-            // on a ball of the box's class.
+            // The claim shows the box's diamonds and the next challenge (where the player is
+            // second), then the spinner lands on a ball of the claimed box's class.
+            ChallengeScenes.call("updateChallengeRecord_v2", new { uid = (string)ChallengeScenes.player("Google", "g-94", "Mo")["objectId"], challengeId = 3, score1 = 9, score2 = 0, score3 = 0, completion = 5 });
+            ChallengeScenes.call("updateChallengeRecord_v2", new { uid = User.main.id, challengeId = 3, score1 = 5, score2 = 0, score3 = 0, completion = 5 });
             ChallengeScenes.tapped("Claim");
             Kit.shown<DialogDiamondRewarded2>(600);
             StandIn.RunSeconds(0.5f);
