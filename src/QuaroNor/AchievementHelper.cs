@@ -101,12 +101,12 @@ namespace QuaroNor
         {
             foreach (AchievementItemData item in achievementItemData)
             {
-                foreach (string productId in achievements.Keys)
+                foreach (string achievementId in achievements.Keys)
                 {
-                    if (item.id.Equals(productId))
+                    if (item.id.Equals(achievementId))
                     {
                         // maxLevel is passed as the step total for the increment.
-                        item.achievement.Increment(achievements[productId], item.maxLevel);
+                        item.achievement.Increment(achievements[achievementId], item.maxLevel);
                     }
                 }
             }
@@ -140,8 +140,8 @@ namespace QuaroNor
                     }
                     // The backend claim flag wins: true sets the local claimed key and false
                     // removes it, so a claim made only locally is undone.
-                    bool isChlaimed = achievements[item.id].s;
-                    if (isChlaimed)
+                    bool isClaimed = achievements[item.id].s;
+                    if (isClaimed)
                     {
                         PlayerPrefs.SetInt(("achievement_" + item.id), 1);
                     }
