@@ -162,7 +162,7 @@ namespace QuaroNor
             PlayerPrefs.DeleteKey("user_providerUid");
             PlayerPrefs.DeleteKey("user_email");
             PlayerPrefs.DeleteKey("user_country");
-            PlayerPrefs.DeleteKey("BEST_SCORE" + SongData.END_LESS);
+            PlayerPrefs.DeleteKey(Score.PREFS_BEST_SCORE + SongData.END_LESS);
             PlayerPrefs.DeleteKey("user_stars");
             PlayerPrefs.DeleteKey("user_diamonds");
             PlayerPrefs.DeleteKey("user_isAdmin");
@@ -175,8 +175,8 @@ namespace QuaroNor
 
             foreach (var song in SongData.songList)
             {
-                PlayerPrefs.DeleteKey("BEST_SCORE" + song.file);
-                PlayerPrefs.DeleteKey(song.file + "_prefs_numstar");
+                PlayerPrefs.DeleteKey(Score.PREFS_BEST_SCORE + song.file);
+                PlayerPrefs.DeleteKey(song.file + Score.PREFS_NUMSTAR);
             }
 
             foreach (var achievement in AchievementHelper.achievementItemData)
