@@ -166,8 +166,7 @@ namespace QuaroNor {
             saveListRecord(PREFS_FRIEND_LEADERBOARD + songFile, serializeRecord);
 
             // This rank is not written to the rank cache here.
-            int rank = records.IndexOf(userRecord) + 1;
-            return rank;
+            return records.IndexOf(userRecord) + 1;
         }
 
         public static void reorderCountryLeaderboard(string songFile, int score) {
