@@ -331,14 +331,14 @@ namespace QuaroNor.TwistTheBall {
 				this.showFirstStatePending = true;
 				return true;
 			}
-			if(GameManager.getGameMode() == 2
+			if(GameManager.getGameMode() == (int)GameMode.CHALLENGE
 				|| gameManager.endlessLap > 0 && gameManager.getCheckpoint() == 3 && gameManager.endlessModeContinueCount == 0
 				) {
 				this.showFirstStatePending = true;
 				return true;
 			}
 
-            if (GameManager.getGameMode() == 1)
+            if (GameManager.getGameMode() == (int)GameMode.ENDLESS)
             {
                 return false;
             }
@@ -373,7 +373,7 @@ namespace QuaroNor.TwistTheBall {
 			uiState1.SetActive(true);
 			uiState2.SetActive(false);
 			currentState = UIState.STATE1;
-			bool isChallengeMode = (GameManager.getGameMode() == 2);
+			bool isChallengeMode = (GameManager.getGameMode() == (int)GameMode.CHALLENGE);
 			bool showContinueAdsButton = true;
 			var reviveType = RemoteConfig.getInstance().getConfigReviveType();
 			if(isChallengeMode) {
@@ -541,7 +541,7 @@ namespace QuaroNor.TwistTheBall {
                     if(showFirstStatePending) {
                         showFirstState();
                     }else{
-                        if(GameManager.getGameMode() == 0) {
+                        if(GameManager.getGameMode() == (int)GameMode.NORMAL) {
                             this.songTitle.transform.localPosition = new Vector3(this.songTitle.transform.localPosition.x, this.songTitle.transform.localPosition.y, this.songTitle.transform.localPosition.z);
                             this.songTitle.gameObject.SetActive(true);
                             this.songTitle.transform.DOScale(0.01f, 0.3f).From();
@@ -605,7 +605,7 @@ namespace QuaroNor.TwistTheBall {
 		}
 
 		void onCountDownFinished() {
-			if(GameManager.getGameMode() == 2) {
+			if(GameManager.getGameMode() == (int)GameMode.CHALLENGE) {
 				GameManager.gobackToChallengeScene(gameManager);
 			}else if(currentState == UIState.STATE1){
 				changeUIState();
@@ -709,7 +709,7 @@ namespace QuaroNor.TwistTheBall {
 			if(gameManager.endlessLap > 0 && gameManager.getCheckpoint() == 3) {
 				RubyAnalytics.logEventValue("endless_mode_level", "level", gameManager.endlessLap);
 			}
-			if(GameManager.getGameMode() == 1 ) {
+			if(GameManager.getGameMode() == (int)GameMode.ENDLESS ) {
 				RubyAnalytics.logEventValue("endless_result", "score", point);
 			}else {
 				var completeRate = gameManager.getCompleteNotePercent();
@@ -828,7 +828,7 @@ namespace QuaroNor.TwistTheBall {
 			if(locked) return;
 			SoundManager.playSoundOnClick();
 			stopCountDown();
-			if(GameManager.getGameMode() == 2) {
+			if(GameManager.getGameMode() == (int)GameMode.CHALLENGE) {
 				GameManager.gobackToChallengeScene(gameManager);
 			}else{
 				changeUIState();
