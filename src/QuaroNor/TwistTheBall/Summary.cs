@@ -222,7 +222,7 @@ namespace QuaroNor.TwistTheBall {
             }
         }
 
-		void onBannerLoadFailed(IronSourceError obj) {
+		void onBannerLoadFailed(IronSourceError error) {
 			Log("onBannerFailed");
 		}
 
@@ -271,8 +271,8 @@ namespace QuaroNor.TwistTheBall {
 			bottomLine.SetActive(false);
 			bgSize = orginalBgSize;
 
-			Vector3 t = resultButtons[0].transform.localPosition;
-			if(t.y.Equals(btnPosition.localPosition.y)) {
+			Vector3 firstButtonPosition = resultButtons[0].transform.localPosition;
+			if(firstButtonPosition.y.Equals(btnPosition.localPosition.y)) {
 				Log("update result button position");
 				foreach(GameObject btn in resultButtons){
 					btn.transform.localPosition = new Vector3(btn.transform.localPosition.x, btnPositionWithBanner.localPosition.y, btn.transform.localPosition.z);
@@ -349,8 +349,8 @@ namespace QuaroNor.TwistTheBall {
 			}
 
 			if (RemoteConfig.getInstance().getConfigReviveAnywhere()){
-				float silceSongDuration = gameManager.getElapsedTimeOfTheSongInSeconds();
-				if (silceSongDuration >= RemoteConfig.getInstance().getConfigReviveCondition())
+				float elapsedSeconds = gameManager.getElapsedTimeOfTheSongInSeconds();
+				if (elapsedSeconds >= RemoteConfig.getInstance().getConfigReviveCondition())
 				{
 					this.showFirstStatePending = true;
 					return true;
@@ -377,17 +377,17 @@ namespace QuaroNor.TwistTheBall {
 			bool showContinueAdsButton = true;
 			var reviveType = RemoteConfig.getInstance().getConfigReviveType();
 			if(isChallengeMode) {
-				var val = PlayerPrefs.GetInt("revive_sequence_challenge", 0);
-				showContinueAdsButton =  reviveType.Equals("optimize_ads") || (reviveType.Equals("sequence") && val == 0);
+				var sequenceStep = PlayerPrefs.GetInt("revive_sequence_challenge", 0);
+				showContinueAdsButton =  reviveType.Equals("optimize_ads") || (reviveType.Equals("sequence") && sequenceStep == 0);
 				if(reviveType.Equals("sequence")) {
-					PlayerPrefs.SetInt("revive_sequence_challenge", val == 0 ? 1 : 0);
+					PlayerPrefs.SetInt("revive_sequence_challenge", sequenceStep == 0 ? 1 : 0);
 					PlayerPrefs.Save();
 				}
 			}else{
-				var val = PlayerPrefs.GetInt("revive_sequence_normal", 0);
-				showContinueAdsButton = reviveType.Equals("optimize_ads") || (reviveType.Equals("sequence") && val == 0);
+				var sequenceStep = PlayerPrefs.GetInt("revive_sequence_normal", 0);
+				showContinueAdsButton = reviveType.Equals("optimize_ads") || (reviveType.Equals("sequence") && sequenceStep == 0);
 				if(reviveType.Equals("sequence")) {
-					PlayerPrefs.SetInt("revive_sequence_normal", val == 0 ? 1 : 0);
+					PlayerPrefs.SetInt("revive_sequence_normal", sequenceStep == 0 ? 1 : 0);
 					PlayerPrefs.Save();
 				}
 			}
@@ -748,8 +748,8 @@ namespace QuaroNor.TwistTheBall {
 					if(bannerVisible) {
 						bgSize = orginalBgSize;
 
-						Vector3 t = resultButtons[0].transform.localPosition;
-						if(t.y.Equals(btnPosition.localPosition.y)) {
+						Vector3 firstButtonPosition = resultButtons[0].transform.localPosition;
+						if(firstButtonPosition.y.Equals(btnPosition.localPosition.y)) {
 							foreach(GameObject btn in resultButtons){
 								btn.transform.DOLocalMoveY(btnPositionWithBanner.localPosition.y, 0.2f);
 							}
@@ -772,7 +772,7 @@ namespace QuaroNor.TwistTheBall {
 			DOTween.Kill(btnNoThanks.transform);
 			SoundManager.playSoundOnClick();
 			if (AdsManager.isRewardedVideoAvailable ()) {
-				FindObjectOfType<AdsManager>().ShowRewardedVideo("revive", (t) =>{
+				FindObjectOfType<AdsManager>().ShowRewardedVideo("revive", (reward) =>{
 					Log("onClickBtnContinueAds TypeReward xxx");
 					logEventContinueGame("ads", 0);
 					logEventEndgameAction("continue");
@@ -782,8 +782,8 @@ namespace QuaroNor.TwistTheBall {
 			}else if (Application.platform == RuntimePlatform.WindowsEditor) {
 				continuePlay();
 			}else { 
-				var d = DialogUtil.showDialogConfirm(LeanLocalization.GetTranslationText("error"), LeanLocalization.GetTranslationText("watch_video_ads_err"), LeanLocalization.GetTranslationText("ok"));
-				d.setOnButton1Click(() => {
+				var dialog = DialogUtil.showDialogConfirm(LeanLocalization.GetTranslationText("error"), LeanLocalization.GetTranslationText("watch_video_ads_err"), LeanLocalization.GetTranslationText("ok"));
+				dialog.setOnButton1Click(() => {
 					circleProgressBar.GetComponent<CircleProgressBarSmooth>().resumeCountDown();
 				});
 			}
@@ -876,16 +876,16 @@ namespace QuaroNor.TwistTheBall {
 			bonusDiamonds += collectedStars * 2;
 
 			if(star > 0) {
-				var temp = 0;
+				var comboBonus = 0;
 				if(gameManager.maxComboLevelReached == 1) {
-					temp = 1;
+					comboBonus = 1;
 				}else if(gameManager.maxComboLevelReached == 2) {
-					temp = 3;
+					comboBonus = 3;
 				}else if(gameManager.maxComboLevelReached == 3) {
-					temp = 6;
+					comboBonus = 6;
 				}
-				bonusDiamonds += temp;
-				currentRewardDiamond += temp;
+				bonusDiamonds += comboBonus;
+				currentRewardDiamond += comboBonus;
 			}
 
 			transformDiamondReward.GetComponentInChildren<Text>().text = "+" + currentRewardDiamond;
@@ -1564,7 +1564,7 @@ namespace QuaroNor.TwistTheBall {
                 Diamond.updateUserDiamond(bonusDiamonds);
                 StartCoroutine(showDialogDiamondRewarded(bonusDiamonds));
             }else {
-                FindObjectOfType<AdsManager>().ShowRewardedVideo("diamond", (t) =>{
+                FindObjectOfType<AdsManager>().ShowRewardedVideo("diamond", (reward) =>{
                     btnDoubleBonus.SetActive(false);
                     transformDiamondReward.gameObject.SetActive(true);
                     transformDiamondReward.GetComponent<RectTransform>().DOSizeDelta(initialDiamondRewardSize, 0.3f);
