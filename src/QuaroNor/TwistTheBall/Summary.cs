@@ -560,7 +560,6 @@ namespace QuaroNor.TwistTheBall {
 		void collapseBottomBackgrounds(TweenCallback callback = null) {
 			var size = this.bottomLine.GetComponent<RectTransform>().sizeDelta;
 			var endValue = size.y;
-			var bottomBackgroundTranform = this.bottomBackgrounds.transform;
             RectTransform bgTranform = btnBg.GetComponent<RectTransform>();
 			bottomBackgrounds.GetComponent<CanvasGroup>().DOFade(1f, 0.1f).SetDelay(0.1f);
 			bgTranform.DOSizeDelta( new Vector2(bgTranform.sizeDelta.x, endValue), 0.2f)
@@ -858,8 +857,6 @@ namespace QuaroNor.TwistTheBall {
 		}
 
 		void calculateBonus() {
-			var toDiamonds = User.main.diamonds;
-			var toStars = User.main.stars;
 			var star = gameManager.getCheckpoint();
 			var lastStar = Score.loadBestStars(songData.file);
 			isNewStar = star > lastStar;
