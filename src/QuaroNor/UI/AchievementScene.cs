@@ -95,7 +95,7 @@ namespace QuaroNor.UI
                 RectTransform rect = verticleGroup.GetChild(i).GetComponent<RectTransform>();
                 // Each row grows from zero width. Child i starts after (i-1)*0.1 s, so the first
                 // two rows both start at once (a negative delay acts as none).
-                rect.DOSizeDelta(new UnityEngine.Vector2(0, (float)rect.sizeDelta.y), 0.5f).SetDelay((i - 1) * 0.1f).From().SetEase(Ease.OutQuad);
+                rect.DOSizeDelta(new UnityEngine.Vector2(0, rect.sizeDelta.y), 0.5f).SetDelay((i - 1) * 0.1f).From().SetEase(Ease.OutQuad);
             }
         }
 
@@ -146,7 +146,7 @@ namespace QuaroNor.UI
         public void signInGameService()
         {
             SoundManager.playSoundOnClick();
-            Cloud.SignIn(true, (UnityAction<bool>)delegate(bool success)
+            Cloud.SignIn(true, delegate(bool success)
             {
                 if (success)
                 {
@@ -184,7 +184,7 @@ namespace QuaroNor.UI
             UnityEngine.Vector3 initLocalpos = source.parent.InverseTransformPoint(target.position);
             // Copied with world position kept, under the same parent, so the local targets
             // computed above apply to it.
-            GameObject diamondClone = (GameObject)GameObject.Instantiate(source.gameObject, source.parent, true);
+            GameObject diamondClone = GameObject.Instantiate(source.gameObject, source.parent, true);
 
             Canvas diamondCanvas = diamondClone.AddComponent<Canvas>();
             // Its own canvas draws it above the scroll list, which would otherwise mask it.
@@ -230,7 +230,7 @@ namespace QuaroNor.UI
             foreach (AchievementItemData item in AchievementHelper.achievementItemData)
             {
                 // Rows are added after the fixed share and connect rows already in the group.
-                Transform newItemTransform = ((GameObject)Instantiate(itemPrefab)).transform;
+                Transform newItemTransform = Instantiate(itemPrefab).transform;
                 newItemTransform.SetParent(verticleGroup);
                 newItemTransform.localScale = new Vector3(1, 1, 1);
                 newItemTransform.GetComponent<AchievementItem>().setData(item);

@@ -144,7 +144,7 @@ public class FreeShop : ShopGeneral
 			// Only zero-price balls are listed, and id 0 is excluded.
 			if (d.diamondSpent == (0) && d.id != 0)
 			{
-				var realGO = Instantiate(ballItemPrefab, gridviewBall) as GameObject;
+				var realGO = Instantiate(ballItemPrefab, gridviewBall);
 				realGO.SetActive(true);
 				realGO.GetComponent<ItemBallSingleScript>().setData(d);
 			}
@@ -157,7 +157,7 @@ public class FreeShop : ShopGeneral
 			{
 				if (d.diamondSpent == (0) && d.id != 0)
 				{
-					var realGO = Instantiate(ballItemPrefab, gridviewBall) as GameObject;
+					var realGO = Instantiate(ballItemPrefab, gridviewBall);
 					realGO.SetActive(true);
 					realGO.GetComponent<ItemBallSingleScript>().setData(d);
 				}
@@ -172,7 +172,7 @@ public class FreeShop : ShopGeneral
 			// Only songs whose type is "ads" are listed.
 			if (d.type.Equals("ads"))
 			{
-				var realGO = Instantiate(songItemPrefab, verticleGroup) as GameObject;
+				var realGO = Instantiate(songItemPrefab, verticleGroup);
 				realGO.SetActive(true);
 				realGO.GetComponent<SongHolder>().setSongData(d);
 			}

@@ -84,7 +84,7 @@ namespace QuaroNor.UI
             if ( cube == null)
             {
                 
-                GameObject newCube = GameObject.Instantiate(platformPrefab) as GameObject;
+                GameObject newCube = GameObject.Instantiate(platformPrefab);
                 newCube.name = "bgCube";
                 newCube.transform.SetParent(cubeGroup,true);
                 listCube.Add(newCube);

@@ -173,7 +173,7 @@ namespace QuaroNor.UI
             // only once per app run.
             GameObject ads = new GameObject();
             ads.name = "AdsManager";
-            AdsManager adsManager = (AdsManager) ads.AddComponent<AdsManager>();
+            AdsManager adsManager = ads.AddComponent<AdsManager>();
             DontDestroyOnLoad(ads);
             adsManager.requestInterstitial();
         }

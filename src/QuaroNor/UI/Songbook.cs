@@ -626,7 +626,7 @@ namespace QuaroNor.UI{
 					firstItemSong.SetActive(true);
 					songHolderGo = firstItemSong;
 				}else{
-					songHolderGo = Instantiate(prefabItemSong, verticleGroup) as GameObject;
+					songHolderGo = Instantiate(prefabItemSong, verticleGroup);
 				}
 				SongHolder songHolder = songHolderGo.GetComponent<SongHolder>();
 				songHolder.setSongData(songData);
@@ -1096,7 +1096,7 @@ namespace QuaroNor.UI{
 
 
 				GameObject newIntro 
-				= UnityEngine.Object.Instantiate(Resources.Load("FreeShopIntro") as GameObject) as GameObject;
+				= UnityEngine.Object.Instantiate(Resources.Load("FreeShopIntro") as GameObject);
 
 				newIntro.transform.SetParent(menuRoot.transform, true);
 				RectTransform newIntroRt = newIntro.GetComponent<RectTransform>();
@@ -1166,7 +1166,7 @@ namespace QuaroNor.UI{
 					targetIndex = verticleGroup.childCount - 2;//last item is item challenge, last - 1 is item rate
 				}
 
-				GameObject songHolder = Instantiate(prefabItemSong, verticleGroup) as GameObject;
+				GameObject songHolder = Instantiate(prefabItemSong, verticleGroup);
 				songHolder.transform.SetSiblingIndex(targetIndex);
 				SongHolder songHolderObject = songHolder.GetComponent<SongHolder>();
 				songHolderObject.setSongData(songData);
