@@ -42,8 +42,7 @@ namespace QuaroNor.UI
             // worldPositionStays is false, so localPosition is in platform space, the same space
             // getImpactPoint returns.
             trail = GameObject.Instantiate(prefab, transform, false).transform;
-            Vector3 tempPos = impactPoint;
-            trail.localPosition = tempPos;
+            trail.localPosition = impactPoint;
             // While set, updateEffectPosition drags the trail after the player until it reaches
             // the platform's far end.
             shadowMoving = true;

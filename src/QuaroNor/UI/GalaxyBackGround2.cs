@@ -33,7 +33,7 @@ namespace QuaroNor.UI
                 {
                     yield return delay;
                 }
-                Transform t= SpawnCube();
+                SpawnCube();
 
 
             }

@@ -99,9 +99,8 @@ namespace QuaroNor.UI
             }
 
             RubyAnalytics.logEventCount("diamond_get_free");
-            bool isNotShow = AdsManager.checkRewardVideoIncludeErrorDialog();
             // The ad is shown only when this returns true.
-            if (isNotShow)
+            if (AdsManager.checkRewardVideoIncludeErrorDialog())
             {
                 FindObjectOfType<AdsManager>().ShowRewardedVideo("diamond", t =>
                 {

@@ -57,7 +57,6 @@ namespace QuaroNor.UI
             AppsFlyer.setAppID(Constant.APP_ID);
             AppsFlyer.init(Constant.APPFLYER_KEY);
             AppsFlyer.loadConversionData("AppsFlyerTrackerCallbacks");
-            Dictionary<string, string> dic = new Dictionary<string, string>();
         }
 
         private void enterGame()
