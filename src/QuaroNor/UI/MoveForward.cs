@@ -4,7 +4,7 @@ namespace QuaroNor.UI
     public class MoveForward : MonoBehaviour
     {
         public bool isStarted;
-        private bool looked;
+        private bool locked;
 
         /// <summary>
         /// Subscribing only while enabled keeps disabled objects from reacting to game start or
@@ -42,14 +42,14 @@ namespace QuaroNor.UI
         /// <summary>
         /// This lock is independent of isStarted, so movement resumes only once both allow it.
         /// </summary>
-        public void lockMoving(bool look)
+        public void lockMoving(bool isLocked)
         {
-            this.looked = look;
+            this.locked = isLocked;
         }
 
         void Update()
         {
-            if (isStarted && !looked)
+            if (isStarted && !locked)
             {
                 // Unscaled time ignores Time.timeScale. For example, at gameSpeed 5 the object
                 // moves 5 units per second even while timeScale is 0.

@@ -32,7 +32,7 @@ namespace QuaroNor.UI
 		public Sprite spriteUnlockPressed;
 		DateTime timeToEndCountdown;
 		internal bool isUnlocked30Mins;
-		internal bool setUnlocked;
+		internal bool isUnlocked;
 
 
 		internal void setSongData(SongData songData)
@@ -203,7 +203,7 @@ namespace QuaroNor.UI
 
 			updateButtonLeaderboard ();
 
-			setUnlocked = true;
+			isUnlocked = true;
 		}
 
 		void updateButtonLeaderboard() {
@@ -382,7 +382,7 @@ namespace QuaroNor.UI
 				if (DateTime.Now < timeToEndCountdown) {
 					TimeSpan time = timeToEndCountdown.Subtract (DateTime.Now);
 					textCountdown.text = time.Minutes + ":" + time.Seconds.ToString ("00");
-				} else if (setUnlocked) {
+				} else if (isUnlocked) {
 					textCountdown.gameObject.SetActive (false);
 					isUnlocked30Mins = false;
 
@@ -403,7 +403,7 @@ namespace QuaroNor.UI
 			lockedGroup.SetActive (true);
 			btnWatchAds.SetActive (false);
 			descriptionText.gameObject.SetActive (true);
-			setUnlocked = false;
+			isUnlocked = false;
 		}
 
 		public void onClickButtonLeaderboard() {

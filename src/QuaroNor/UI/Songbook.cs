@@ -632,7 +632,7 @@ namespace QuaroNor.UI{
 				songHolder.setSongData(songData);
 
                 // Only rows that are locked or on a 30-minute unlock receive the 1-second tick.
-                if (!songHolder.setUnlocked || songHolder.isUnlocked30Mins){
+                if (!songHolder.isUnlocked || songHolder.isUnlocked30Mins){
 				    onCountdown += songHolder.onCountdown;
                 }
 			}
@@ -1171,7 +1171,7 @@ namespace QuaroNor.UI{
 				SongHolder songHolderObject = songHolder.GetComponent<SongHolder>();
 				songHolderObject.setSongData(songData);
 
-                if (!songHolderObject.setUnlocked || songHolderObject.isUnlocked30Mins){
+                if (!songHolderObject.isUnlocked || songHolderObject.isUnlocked30Mins){
 				    onCountdown += songHolderObject.onCountdown;
                 }
 

@@ -47,7 +47,7 @@ namespace QuaroNor.UI
                 holder.setSongData(listSong[i]);
 
                 // Rows still locked or on the 30-minute unlock get songbook countdown ticks.
-                if (!holder.setUnlocked || holder.isUnlocked30Mins)
+                if (!holder.isUnlocked || holder.isUnlocked30Mins)
                 {
                     FindObjectOfType<Songbook>().onCountdown += holder.onCountdown;
                 }
