@@ -80,10 +80,10 @@ namespace QuaroNor.UI
         private Vector3 getImpactPoint(Transform player)
         {
             var scaleHeight = cube.localScale.y;
-            var Height = cube.localPosition.y + scaleHeight / 2 + 0.01f;
+            var height = cube.localPosition.y + scaleHeight / 2 + 0.01f;
             Vector3 impactPoint = transform.InverseTransformPoint(player.position);
             impactPoint.x = 0;
-            impactPoint.y = Height;
+            impactPoint.y = height;
             return impactPoint;
         }
 
@@ -172,9 +172,9 @@ namespace QuaroNor.UI
             {
                 // Find searches only direct children of the cube's parent. Without a ComboHolder
                 // there is nothing to activate.
-                var tempOb = cube.parent.Find("ComboHolder");
-                if (tempOb != null)
-                    tempOb.GetComponent<PerfectPoint>().activate();
+                var comboHolder = cube.parent.Find("ComboHolder");
+                if (comboHolder != null)
+                    comboHolder.GetComponent<PerfectPoint>().activate();
                 else
                     return;
             });
@@ -194,9 +194,9 @@ namespace QuaroNor.UI
             {
                 cube.DOLocalMoveZ(targetZ, 0.1f).SetEase(Ease.InQuad).OnComplete(() =>
                 {
-                    var tempOb = cube.parent.Find("ComboHolder");
-                    if (tempOb != null)
-                        tempOb.GetComponent<PerfectPoint>().activate();
+                    var comboHolder = cube.parent.Find("ComboHolder");
+                    if (comboHolder != null)
+                        comboHolder.GetComponent<PerfectPoint>().activate();
                     else
                         return;
                 });

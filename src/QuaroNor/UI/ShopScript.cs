@@ -209,11 +209,11 @@ namespace QuaroNor.UI
             itemHeader.localPosition += Vector3.down * Device.matchedHeightHeight;
             int index = 0;
 
-            var locadList = BallHelper.ballList;
+            var ballList = BallHelper.ballList;
             if (RemoteConfig.getInstance().getConfigNewPricing())
-                locadList = BallHelper.ballListNewPrice;
+                ballList = BallHelper.ballListNewPrice;
 
-            foreach (BallData item in locadList)
+            foreach (BallData item in ballList)
             {
 
                 GameObject gridItem = Instantiate(prefabItemBall, gridViewItemBalls);

@@ -429,9 +429,9 @@ namespace QuaroNor.UI
 				// with the same song id that has one.
 				if (buttonLeaderboard == null) {
 					SongHolder[] songHolders = FindObjectsOfType<SongHolder>();
-					foreach (var obj in songHolders) {
-						if (obj.buttonLeaderboard != null && obj.songData != null && obj.songData.songId.Equals(songData.songId)) {
-							obj.updateButtonLeaderboard();
+					foreach (var holder in songHolders) {
+						if (holder.buttonLeaderboard != null && holder.songData != null && holder.songData.songId.Equals(songData.songId)) {
+							holder.updateButtonLeaderboard();
 							break;
 						}
 					}

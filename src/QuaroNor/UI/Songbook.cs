@@ -120,42 +120,42 @@ namespace QuaroNor.UI{
 		{
 			string[] parameters = eventParam.Split(new string[] { ";" }, System.StringSplitOptions.RemoveEmptyEntries);
 			if(parameters.Length > 0){
-				string event_name = parameters[0];
+				string eventName = parameters[0];
 				string key1 = string.Empty;
 				string value1 = string.Empty;
 				string key2 = string.Empty;
 				string value2 = string.Empty;
 
 				if(parameters.Length > 1){
-					string[] pairPrams = parameters[1].Split(new string[]{ "," }, System.StringSplitOptions.RemoveEmptyEntries);
-					if(pairPrams.Length > 0){
-						string[] pPram = pairPrams[0].Split(new string[]{"@"}, System.StringSplitOptions.RemoveEmptyEntries );
-						if(pPram.Length >= 2 && !string.IsNullOrEmpty(pPram[0]) && !string.IsNullOrEmpty(pPram[1])){
-							key1 = pPram[0];
-							value1 = pPram[1];
+					string[] pairs = parameters[1].Split(new string[]{ "," }, System.StringSplitOptions.RemoveEmptyEntries);
+					if(pairs.Length > 0){
+						string[] pair = pairs[0].Split(new string[]{"@"}, System.StringSplitOptions.RemoveEmptyEntries );
+						if(pair.Length >= 2 && !string.IsNullOrEmpty(pair[0]) && !string.IsNullOrEmpty(pair[1])){
+							key1 = pair[0];
+							value1 = pair[1];
 						}
 					}
 
-					if(pairPrams.Length > 1){
-						string[] pPram = pairPrams[1].Split(new string[]{ "@" }, System.StringSplitOptions.RemoveEmptyEntries );
-						if(pPram.Length >= 2 && !string.IsNullOrEmpty(pPram[0]) && !string.IsNullOrEmpty(pPram[1])){
-							key2 = pPram[0];
-							value2 = pPram[1];
+					if(pairs.Length > 1){
+						string[] pair = pairs[1].Split(new string[]{ "@" }, System.StringSplitOptions.RemoveEmptyEntries );
+						if(pair.Length >= 2 && !string.IsNullOrEmpty(pair[0]) && !string.IsNullOrEmpty(pair[1])){
+							key2 = pair[0];
+							value2 = pair[1];
 						}
 					}
 				}
 
-				if(!string.IsNullOrEmpty(event_name)){
+				if(!string.IsNullOrEmpty(eventName)){
 					// A missing first pair means any second pair is ignored too, because the
 					// checks go in order.
 					if(string.IsNullOrEmpty(key1)){ //empty param
-						LogEvent(event_name);
+						LogEvent(eventName);
 					}
 					else if(string.IsNullOrEmpty(key2)){ //1 param
-						LogEvent(event_name, key1, value1);
+						LogEvent(eventName, key1, value1);
 					}
 					else{ //2 params
-						LogEvent(event_name, key1, value1, key2, value2);
+						LogEvent(eventName, key1, value1, key2, value2);
 					}
 				}
 			}
@@ -1166,13 +1166,13 @@ namespace QuaroNor.UI{
 					targetIndex = verticleGroup.childCount - 2;//last item is item challenge, last - 1 is item rate
 				}
 
-				GameObject songHolder = Instantiate(prefabItemSong, verticleGroup);
-				songHolder.transform.SetSiblingIndex(targetIndex);
-				SongHolder songHolderObject = songHolder.GetComponent<SongHolder>();
-				songHolderObject.setSongData(songData);
+				GameObject songHolderGo = Instantiate(prefabItemSong, verticleGroup);
+				songHolderGo.transform.SetSiblingIndex(targetIndex);
+				SongHolder songHolder = songHolderGo.GetComponent<SongHolder>();
+				songHolder.setSongData(songData);
 
-                if (!songHolderObject.isUnlocked || songHolderObject.isUnlocked30Mins){
-				    onCountdown += songHolderObject.onCountdown;
+                if (!songHolder.isUnlocked || songHolder.isUnlocked30Mins){
+				    onCountdown += songHolder.onCountdown;
                 }
 
 				LayoutRebuilder.ForceRebuildLayoutImmediate(verticleGroup.GetComponent<RectTransform>());
@@ -1207,14 +1207,14 @@ namespace QuaroNor.UI{
 			return false;
 		}
 	
-		IEnumerator showNewSongs(SongData songData, System.Action onDissmiss){
+		IEnumerator showNewSongs(SongData songData, System.Action onDismiss){
 			Log("show dialog NewSongUnlocked");
 			yield return SceneManager.LoadSceneAsync("TwistTheBall-PlatformJumper/Scene/NewSongUnlocked", LoadSceneMode.Additive);
 			FindObjectOfType<UnlockedSongScene>().setSongData(new List<SongData>(){ songData });
 			FindObjectOfType<UnlockedSongScene>().changeTitle();
 			Log("setData for NewSongUnlocked");
 			FindObjectOfType<UnlockedSongScene>().onDismiss = () => {
-				if(onDissmiss != null) onDissmiss();
+				if(onDismiss != null) onDismiss();
 				if(UnityEngine.PlayerPrefs.GetInt("music_setting", 1) == 1){	
 					resumePreviewing();
 				}
