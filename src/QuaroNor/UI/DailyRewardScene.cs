@@ -49,12 +49,12 @@ namespace QuaroNor.UI
 		/// </summary>
 		private List<Reward> rewards = new List<Reward>
 		{
-			new Reward ("reward diamond", 10),
-			new Reward ("reward diamond", 20),
-			new Reward ("reward diamond", 30),
-			new Reward ("reward diamond", 40),
-			new Reward ("reward diamond", 50),
-			new Reward ("reward diamond", 100)
+			new Reward (Reward.TYPE_DIAMOND, 10),
+			new Reward (Reward.TYPE_DIAMOND, 20),
+			new Reward (Reward.TYPE_DIAMOND, 30),
+			new Reward (Reward.TYPE_DIAMOND, 40),
+			new Reward (Reward.TYPE_DIAMOND, 50),
+			new Reward (Reward.TYPE_DIAMOND, 100)
 		};
 
 		internal Action onDismiss;
@@ -64,7 +64,6 @@ namespace QuaroNor.UI
 		int rewardIndex;
 		
 		float animTime = 0.4f;
-		static Action aga;
 		private static void Log(object message)
 		{
 			float timeSinceStartup = Time.realtimeSinceStartup;
@@ -316,7 +315,7 @@ namespace QuaroNor.UI
 			card.DOLocalMove(Vector3.zero, animTime);
 			card.DOScale(2, animTime).OnComplete(() =>
 			{
-				if (rewards[rewardIndex].type.Equals("reward diamond"))
+				if (rewards[rewardIndex].type.Equals(Reward.TYPE_DIAMOND))
 				{
 					claimDiamond(card, parent);
 				}
@@ -403,7 +402,7 @@ namespace QuaroNor.UI
 		{
 			Reward reward = rewards[rewardIndex];
 
-			if (reward.type.Equals("reward diamond"))
+			if (reward.type.Equals(Reward.TYPE_DIAMOND))
 			{
 				int amount = reward.number * multiply;
 				Diamond.updateUserDiamond(amount);
@@ -450,9 +449,9 @@ namespace QuaroNor.UI
 		{
 			DailyRewardScene.Log("hasDailyReward start");
 			bool result = false;
-			int nos = PlayerPrefs.GetInt(PREFS_CLAIM_DAILY, 0);
+			int lastClaimDate = PlayerPrefs.GetInt(PREFS_CLAIM_DAILY, 0);
 			// First run: start the streak at slot 0.
-			if (nos == 0)
+			if (lastClaimDate == 0)
 			{
 				PlayerPrefs.DeleteKey(PREFS_LAST_DAILY_REWARD);
 				PlayerPrefs.Save();
@@ -461,10 +460,10 @@ namespace QuaroNor.UI
 			else
 			{
 				// Both dates are local midnights, so the time of day does not matter.
-				DateTime date = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
+				DateTime today = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
 				// Unpack yyyymmdd into year, month and day.
-				DateTime date2 = new DateTime(nos / 10000, (nos / 100) % 100, nos % 100);
-				var diffResult = date - date2;
+				DateTime lastClaimDay = new DateTime(lastClaimDate / 10000, (lastClaimDate / 100) % 100, lastClaimDate % 100);
+				var diffResult = today - lastClaimDay;
 
 				// A missed day resets the streak to slot 0. Clearing the date makes later calls
 				// take the first-run branch.
@@ -506,9 +505,6 @@ namespace QuaroNor.UI
 	{
 		public const string TYPE_ITEM_PERFECT = "reward item perfect";
 		public const string TYPE_ITEM_ONETOUCH = "reward item onetouch";
-		/// <summary>
-		/// Must equal the "reward diamond" literal used in the rewards list and in the type checks.
-		/// </summary>
 		public const string TYPE_DIAMOND = "reward diamond";
 		public string type;
 		public int number;
