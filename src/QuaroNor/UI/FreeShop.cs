@@ -142,7 +142,7 @@ public class FreeShop : ShopGeneral
 		foreach (BallData d in listBall)
 		{
 			// Only zero-price balls are listed, and id 0 is excluded.
-			if (d.diamondSpent == (0) && d.id != 0)
+			if (d.diamondSpent == 0 && d.id != 0)
 			{
 				var realGO = Instantiate(ballItemPrefab, gridviewBall);
 				realGO.SetActive(true);
@@ -155,7 +155,7 @@ public class FreeShop : ShopGeneral
 		{
 			foreach (BallData d in BallHelper.eggList)
 			{
-				if (d.diamondSpent == (0) && d.id != 0)
+				if (d.diamondSpent == 0 && d.id != 0)
 				{
 					var realGO = Instantiate(ballItemPrefab, gridviewBall);
 					realGO.SetActive(true);

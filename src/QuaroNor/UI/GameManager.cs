@@ -162,7 +162,7 @@ namespace QuaroNor.UI
             SoundManager.instance.soundImpl.loadSong(this, songData, false, 0, null);
 
             canvasManager.setAppearanceValues();
-            if (getGameMode() != 1)
+            if (getGameMode() != (int)GameMode.ENDLESS)
             {
                 canvasManager.initProgressBar();
             }
@@ -200,7 +200,7 @@ namespace QuaroNor.UI
             gameSpeed = baseSpeed * speedFactor;
             bgCubeSpeed = gameSpeed;
             canvasManager.moveIn();
-            if (getGameMode() == 1)
+            if (getGameMode() == (int)GameMode.ENDLESS)
             {
                 canvasManager.hideOnEndlessMode();
             }
@@ -320,12 +320,12 @@ namespace QuaroNor.UI
                 checkpoint++;
                 restartNote = nextNote;
                 checkpointScore = canvasManager.getPoint();
-                if (getGameMode() != 1)
+                if (getGameMode() != (int)GameMode.ENDLESS)
                 {
                     canvasManager.createCheckPointSeed(checkpoint);
                 }
             }
-            if (getGameMode() != 1)
+            if (getGameMode() != (int)GameMode.ENDLESS)
             {
                 canvasManager.createProgressSeed(notes[nextNote].time / (notes[notes.Count - 1].time + 1));
             }
@@ -352,7 +352,7 @@ namespace QuaroNor.UI
         /// </summary>
         private void endOfTrack()
         {
-            if (getGameMode() != 1)
+            if (getGameMode() != (int)GameMode.ENDLESS)
             {
                 endRound("GameComplete");
                 return;
@@ -446,12 +446,12 @@ namespace QuaroNor.UI
                 canvasManager.cacheEndlessScore();
                 canvasManager.setDiamondText(0);
                 canvasManager.resetProgressStar();
-                if (getGameMode() != 1)
+                if (getGameMode() != (int)GameMode.ENDLESS)
                 {
                     canvasManager.setValueToProgressBar(0);
                 }
             }
-            else if (getGameMode() == 1)
+            else if (getGameMode() == (int)GameMode.ENDLESS)
             {
                 endlessModeContinueCount++;
                 restartNote = -1;

@@ -372,7 +372,7 @@ namespace QuaroNor.UI
 		void loadGameplayScene() {
             if (songData.isNewSong)
                 SongHelper.setPlayedForNewSong(songData);
-    		string theme = (GameSystem.currentTheme==0?"TwistTheBall-PlatformJumper/Scene/TwistTheme1":"TwistTheBall-PlatformJumper/Scene/TwistTheme2");
+    		string theme = (GameSystem.currentTheme==Theme.THEME_1?"TwistTheBall-PlatformJumper/Scene/TwistTheme1":"TwistTheBall-PlatformJumper/Scene/TwistTheme2");
     		SceneManager.LoadSceneAsync(theme);
 
 		}

@@ -44,7 +44,7 @@ namespace QuaroNor.UI
 			// Waits 0.7 s for the songbook to leave before loading the theme additively.
 			yield return new WaitForSeconds (0.7f);
 
-			string theme = (GameSystem.currentTheme == 0 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2");
+			string theme = (GameSystem.currentTheme == Theme.THEME_1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2");
 			SceneManager.LoadSceneAsync(theme, LoadSceneMode.Additive);
 
 		}

@@ -49,8 +49,8 @@ namespace QuaroNor.UI
                                 SongHelper.setPlayedForNewSong(songData);
                             }
 
-                            // Theme 0 loads the first scene; any other value loads the second.
-                            string levelName = GameSystem.currentTheme == 0 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2";
+                            // THEME_1 loads the first scene; any other value loads the second.
+                            string levelName = GameSystem.currentTheme == Theme.THEME_1 ? "TwistTheBall-PlatformJumper/Scene/TwistTheme1" : "TwistTheBall-PlatformJumper/Scene/TwistTheme2";
                             SceneManager.LoadSceneAsync(levelName);
                         });
                     });
