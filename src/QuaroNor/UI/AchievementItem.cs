@@ -66,11 +66,6 @@ namespace QuaroNor.UI
                 progressFill.fillAmount = 1;
                 buttonClaim.GetComponentInChildren<Button>().interactable = true;
                 UppercaseHelper.updateAllObjects();
-
-                ExpandableButton expandableButton = buttonClaim.GetComponent<ExpandableButton>();
-                if (expandableButton != null)
-                {
-                }
             }
         }
 

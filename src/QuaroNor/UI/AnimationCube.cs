@@ -62,9 +62,7 @@ namespace QuaroNor.UI
                 jumpingAura.GetComponent<SpriteRenderer>().DOFade(0f, 0.8f).SetDelay(0.5f).OnComplete(() =>
                 {
                     Destroy(jumpingAura);
-                    return;
                 });
-                return;
             });
 
             // The growth from 0.01 to 0.75 runs alongside the 0.2s fade-in, since both start this
@@ -175,8 +173,6 @@ namespace QuaroNor.UI
                 var comboHolder = cube.parent.Find("ComboHolder");
                 if (comboHolder != null)
                     comboHolder.GetComponent<PerfectPoint>().activate();
-                else
-                    return;
             });
         }
 
@@ -197,10 +193,7 @@ namespace QuaroNor.UI
                     var comboHolder = cube.parent.Find("ComboHolder");
                     if (comboHolder != null)
                         comboHolder.GetComponent<PerfectPoint>().activate();
-                    else
-                        return;
                 });
-                return;
             });
 
             // The head cube moves the same way but activates no ComboHolder.
@@ -213,7 +206,6 @@ namespace QuaroNor.UI
                 headCube.DOLocalMoveZ(headTargetZ - 1, animTime).SetEase(Ease.InQuad).OnComplete(() =>
                 {
                     headCube.DOLocalMoveZ(headTargetZ, 0.1f).SetEase(Ease.InQuad);
-                    return;
                 });
             }
         }
@@ -224,7 +216,6 @@ namespace QuaroNor.UI
             tf.DOLocalMoveY(-0.2f, 0.07f).SetRelative().SetEase(Ease.OutQuad).OnComplete(() =>
             {
                 tf.DOLocalMoveY(0.2f, 0.07f).SetRelative().SetEase(Ease.InQuad).OnComplete(callback);
-                return;
             });
         }
     }
