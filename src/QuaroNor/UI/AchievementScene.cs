@@ -122,8 +122,8 @@ namespace QuaroNor.UI
         /// </summary>
         public int calculateTopItemIndex()
         {
-            float tempValue = verticleGroup.localPosition.y - zeroRef;
-            int result = (int)(tempValue / itemHeightNPadding);
+            float scrollDistance = verticleGroup.localPosition.y - zeroRef;
+            int result = (int)(scrollDistance / itemHeightNPadding);
             return Mathf.Max(0, result);
         }
 

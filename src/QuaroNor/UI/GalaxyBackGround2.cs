@@ -44,17 +44,17 @@ namespace QuaroNor.UI
         {
             Transform cube = GetPooledCube();
            
-            float v1 = Random.Range(-10f, 10f);
-            float v2 = Random.Range(-10f, 10f);
+            float x = Random.Range(-10f, 10f);
+            float y = Random.Range(-10f, 10f);
             // A point in the central 10x10 square is moved 5 outwards on both axes so cubes do
             // not spawn in the middle of the view.
-            if (v1 >= -5 && v1 <= 5 && v2 >= -5 && v2 <= 5)
+            if (x >= -5 && x <= 5 && y >= -5 && y <= 5)
             {
-                v2 += v2 < 0 ? -5 : 5;
-                v1 += v1 < 0 ? -5 : 5;
+                y += y < 0 ? -5 : 5;
+                x += x < 0 ? -5 : 5;
             }
-            vector3Temp.x = v1;
-            vector3Temp.y = v2;
+            vector3Temp.x = x;
+            vector3Temp.y = y;
             // 30 to 79 units ahead of the player, since the int overload of Random.Range excludes
             // its max.
             vector3Temp.z = PlayerParent.transform.position.z + Random.Range(30, 80);

@@ -194,9 +194,9 @@ namespace QuaroNor.UI
             float deltaY = listview.GetChild(0).localPosition.y - originVerticleGroupPosY;
             // 250 units of scroll give full opacity. Example: deltaY 125 gives 0.5, and negative
             // values clamp to 0.
-            float a = Mathf.Clamp01(deltaY / 250.0f);
-            topGradientAlpha = a;
-            topGradient.color = Utils.setAlpha(Color.white, a);
+            float alpha = Mathf.Clamp01(deltaY / 250.0f);
+            topGradientAlpha = alpha;
+            topGradient.color = Utils.setAlpha(Color.white, alpha);
         }
 
         private void addItemBalls()
