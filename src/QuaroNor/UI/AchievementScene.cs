@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Events;
 using CloudOnce;
 using Facebook.Unity;
 using DG.Tweening;

@@ -618,11 +618,11 @@ namespace QuaroNor.UI
             }
         }
 
-        public void setDiamondText(int x)
+        public void setDiamondText(int diamonds)
         {
             // Child 1 of the gem panel holds the count text. The layout is rebuilt immediately so
             // the panel resizes to fit the new digit count.
-            diamond.transform.GetChild(1).GetComponent<Text>().text = x.ToString();
+            diamond.transform.GetChild(1).GetComponent<Text>().text = diamonds.ToString();
             LayoutRebuilder.ForceRebuildLayoutImmediate(diamond.GetComponent<RectTransform>());
         }
 
