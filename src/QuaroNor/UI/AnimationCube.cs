@@ -42,8 +42,7 @@ namespace QuaroNor.UI
             // worldPositionStays is false, so localPosition is in platform space, the same space
             // getImpactPoint returns.
             trail = GameObject.Instantiate(prefab, transform, false).transform;
-            Vector3 tempPos = impactPoint;
-            trail.localPosition = tempPos;
+            trail.localPosition = impactPoint;
             // While set, updateEffectPosition drags the trail after the player until it reaches
             // the platform's far end.
             shadowMoving = true;
@@ -63,9 +62,7 @@ namespace QuaroNor.UI
                 jumpingAura.GetComponent<SpriteRenderer>().DOFade(0f, 0.8f).SetDelay(0.5f).OnComplete(() =>
                 {
                     Destroy(jumpingAura);
-                    return;
                 });
-                return;
             });
 
             // The growth from 0.01 to 0.75 runs alongside the 0.2s fade-in, since both start this
@@ -81,10 +78,10 @@ namespace QuaroNor.UI
         private Vector3 getImpactPoint(Transform player)
         {
             var scaleHeight = cube.localScale.y;
-            var Height = cube.localPosition.y + scaleHeight / 2 + 0.01f;
+            var height = cube.localPosition.y + scaleHeight / 2 + 0.01f;
             Vector3 impactPoint = transform.InverseTransformPoint(player.position);
             impactPoint.x = 0;
-            impactPoint.y = Height;
+            impactPoint.y = height;
             return impactPoint;
         }
 
@@ -173,11 +170,9 @@ namespace QuaroNor.UI
             {
                 // Find searches only direct children of the cube's parent. Without a ComboHolder
                 // there is nothing to activate.
-                var tempOb = cube.parent.Find("ComboHolder");
-                if (tempOb != null)
-                    tempOb.GetComponent<PerfectPoint>().activate();
-                else
-                    return;
+                var comboHolder = cube.parent.Find("ComboHolder");
+                if (comboHolder != null)
+                    comboHolder.GetComponent<PerfectPoint>().activate();
             });
         }
 
@@ -195,13 +190,10 @@ namespace QuaroNor.UI
             {
                 cube.DOLocalMoveZ(targetZ, 0.1f).SetEase(Ease.InQuad).OnComplete(() =>
                 {
-                    var tempOb = cube.parent.Find("ComboHolder");
-                    if (tempOb != null)
-                        tempOb.GetComponent<PerfectPoint>().activate();
-                    else
-                        return;
+                    var comboHolder = cube.parent.Find("ComboHolder");
+                    if (comboHolder != null)
+                        comboHolder.GetComponent<PerfectPoint>().activate();
                 });
-                return;
             });
 
             // The head cube moves the same way but activates no ComboHolder.
@@ -214,7 +206,6 @@ namespace QuaroNor.UI
                 headCube.DOLocalMoveZ(headTargetZ - 1, animTime).SetEase(Ease.InQuad).OnComplete(() =>
                 {
                     headCube.DOLocalMoveZ(headTargetZ, 0.1f).SetEase(Ease.InQuad);
-                    return;
                 });
             }
         }
@@ -225,7 +216,6 @@ namespace QuaroNor.UI
             tf.DOLocalMoveY(-0.2f, 0.07f).SetRelative().SetEase(Ease.OutQuad).OnComplete(() =>
             {
                 tf.DOLocalMoveY(0.2f, 0.07f).SetRelative().SetEase(Ease.InQuad).OnComplete(callback);
-                return;
             });
         }
     }

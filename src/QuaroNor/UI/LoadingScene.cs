@@ -57,7 +57,6 @@ namespace QuaroNor.UI
             AppsFlyer.setAppID(Constant.APP_ID);
             AppsFlyer.init(Constant.APPFLYER_KEY);
             AppsFlyer.loadConversionData("AppsFlyerTrackerCallbacks");
-            Dictionary<string, string> dic = new Dictionary<string, string>();
         }
 
         private void enterGame()
@@ -173,7 +172,7 @@ namespace QuaroNor.UI
             // only once per app run.
             GameObject ads = new GameObject();
             ads.name = "AdsManager";
-            AdsManager adsManager = (AdsManager) ads.AddComponent<AdsManager>();
+            AdsManager adsManager = ads.AddComponent<AdsManager>();
             DontDestroyOnLoad(ads);
             adsManager.requestInterstitial();
         }

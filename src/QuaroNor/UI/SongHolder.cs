@@ -32,7 +32,7 @@ namespace QuaroNor.UI
 		public Sprite spriteUnlockPressed;
 		DateTime timeToEndCountdown;
 		internal bool isUnlocked30Mins;
-		internal bool setUnlocked;
+		internal bool isUnlocked;
 
 
 		internal void setSongData(SongData songData)
@@ -203,7 +203,7 @@ namespace QuaroNor.UI
 
 			updateButtonLeaderboard ();
 
-			setUnlocked = true;
+			isUnlocked = true;
 		}
 
 		void updateButtonLeaderboard() {
@@ -372,7 +372,7 @@ namespace QuaroNor.UI
 		void loadGameplayScene() {
             if (songData.isNewSong)
                 SongHelper.setPlayedForNewSong(songData);
-    		string theme = (GameSystem.currentTheme==0?"TwistTheBall-PlatformJumper/Scene/TwistTheme1":"TwistTheBall-PlatformJumper/Scene/TwistTheme2");
+    		string theme = (GameSystem.currentTheme==Theme.THEME_1?"TwistTheBall-PlatformJumper/Scene/TwistTheme1":"TwistTheBall-PlatformJumper/Scene/TwistTheme2");
     		SceneManager.LoadSceneAsync(theme);
 
 		}
@@ -382,7 +382,7 @@ namespace QuaroNor.UI
 				if (DateTime.Now < timeToEndCountdown) {
 					TimeSpan time = timeToEndCountdown.Subtract (DateTime.Now);
 					textCountdown.text = time.Minutes + ":" + time.Seconds.ToString ("00");
-				} else if (setUnlocked) {
+				} else if (isUnlocked) {
 					textCountdown.gameObject.SetActive (false);
 					isUnlocked30Mins = false;
 
@@ -403,7 +403,7 @@ namespace QuaroNor.UI
 			lockedGroup.SetActive (true);
 			btnWatchAds.SetActive (false);
 			descriptionText.gameObject.SetActive (true);
-			setUnlocked = false;
+			isUnlocked = false;
 		}
 
 		public void onClickButtonLeaderboard() {
@@ -429,9 +429,9 @@ namespace QuaroNor.UI
 				// with the same song id that has one.
 				if (buttonLeaderboard == null) {
 					SongHolder[] songHolders = FindObjectsOfType<SongHolder>();
-					foreach (var obj in songHolders) {
-						if (obj.buttonLeaderboard != null && obj.songData != null && obj.songData.songId.Equals(songData.songId)) {
-							obj.updateButtonLeaderboard();
+					foreach (var holder in songHolders) {
+						if (holder.buttonLeaderboard != null && holder.songData != null && holder.songData.songId.Equals(songData.songId)) {
+							holder.updateButtonLeaderboard();
 							break;
 						}
 					}
