@@ -144,11 +144,11 @@ public class ChallengeScene : MonoBehaviour, BackPressListener, EventListener<Ch
         itemSongFinished3.gameObject.SetActive(!challengeData.isCurrent);
         if (challengeData.myRecord != null)
         {
-            int num = getMyRank();
+            int myRank = getMyRank();
             // Ranks above 100 show as "100+". A rank of -1 means there are no records, and it
             // overrides this text with "--".
-            textRank.text = ((num <= 100) ? num.ToString() : "100+");
-            if (num == -1)
+            textRank.text = ((myRank <= 100) ? myRank.ToString() : "100+");
+            if (myRank == -1)
             {
                 textRank.text = "--";
             }
@@ -156,10 +156,10 @@ public class ChallengeScene : MonoBehaviour, BackPressListener, EventListener<Ch
             int currentRank = ChallengeHelper.getCurrentRank(challengeData.challengeId);
             // The rank is saved and logged to analytics only when it changes, so redrawing the
             // screen does not log duplicate events.
-            if (currentRank != num)
+            if (currentRank != myRank)
             {
-                ChallengeHelper.setCurrentRank(num, challengeData.challengeId);
-                RubyAnalytics.logFirebaseEvent(new FirebaseEventBuilder("challenge_rank").addStringValue("rank", (num <= 100) ? num.ToString() : "100+"));
+                ChallengeHelper.setCurrentRank(myRank, challengeData.challengeId);
+                RubyAnalytics.logFirebaseEvent(new FirebaseEventBuilder("challenge_rank").addStringValue("rank", (myRank <= 100) ? myRank.ToString() : "100+"));
             }
         }
         else
@@ -245,11 +245,11 @@ public class ChallengeScene : MonoBehaviour, BackPressListener, EventListener<Ch
     {
         rewardIndex = challengeData.rewards.Count - 1;
         int myRank = getMyRank();
-        for (int num = challengeData.rewards.Count - 1; num >= 0; num--)
+        for (int i = challengeData.rewards.Count - 1; i >= 0; i--)
         {
-            if (myRank >= challengeData.rewards[num].range)
+            if (myRank >= challengeData.rewards[i].range)
             {
-                rewardIndex = num;
+                rewardIndex = i;
                 break;
             }
         }
@@ -266,16 +266,16 @@ public class ChallengeScene : MonoBehaviour, BackPressListener, EventListener<Ch
         {
             return -1;
         }
-        int num = (defaultRank == -1) ? (-1) : (challengeData.records.Count + 1);
+        int rank = (defaultRank == -1) ? (-1) : (challengeData.records.Count + 1);
         for (int i = 0; i < challengeData.records.Count; i++)
         {
             if (challengeData.records[i].user.objectId.Equals(User.main.id))
             {
-                num = i + 1;
+                rank = i + 1;
             }
         }
-        print("rank = " + num);
-        return num;
+        print("rank = " + rank);
+        return rank;
     }
 
     public void onClickButtonClaim()
