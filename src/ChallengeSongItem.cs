@@ -61,16 +61,16 @@ public class ChallengeSongItem : SongHolderGeneral
         textScore.text = ((songScore == 0) ? "--" : songScore.ToString());
         if (isNewChallenge)
         {
-            bool flag = ChallengeScene.isPlayedPrevSong(songData.songId);
-            print("isPlayedPrevSong = " + flag);
-            textDescription.gameObject.SetActive(!flag);
-            textScore.gameObject.SetActive(flag);
-            textProgress.gameObject.SetActive(flag);
-            if (flag)
+            bool isPrevSongPlayed = ChallengeScene.isPlayedPrevSong(songData.songId);
+            print("isPlayedPrevSong = " + isPrevSongPlayed);
+            textDescription.gameObject.SetActive(!isPrevSongPlayed);
+            textScore.gameObject.SetActive(isPrevSongPlayed);
+            textProgress.gameObject.SetActive(isPrevSongPlayed);
+            if (isPrevSongPlayed)
             {
                 textProgress.text = ChallengeHelper.getSongCompletion(ChallengeScene.challengeData.challengeId, songData.songId) + "%";
             }
-            if (!flag)
+            if (!isPrevSongPlayed)
             {
                 buttonPlay.SetActive(false);
                 buttonReplay.SetActive(false);
@@ -131,16 +131,16 @@ public class ChallengeSongItem : SongHolderGeneral
     public void onClickButtonReplayByDiamond() {
         RubyAnalytics.logEventCount("challenge_song_diamond_click");
         if (User.main.diamonds >= diamondPrice) {
-            Transform transform = FindObjectOfType<ChallengeScene>().diamondAnimLayer;
-            transform.gameObject.SetActive(value: true);
-            Transform original = FindObjectOfType<DiamondUIDirector>().transform.Find("Icon");
-            Transform trans = Object.Instantiate(original, transform, worldPositionStays: true);
+            Transform diamondAnimLayer = FindObjectOfType<ChallengeScene>().diamondAnimLayer;
+            diamondAnimLayer.gameObject.SetActive(true);
+            Transform diamondIcon = FindObjectOfType<DiamondUIDirector>().transform.Find("Icon");
+            Transform flyingDiamond = Instantiate(diamondIcon, diamondAnimLayer, true);
             RubyAnalytics.logEventCount("challenge_song_diamond_pay");
             // The diamond icon flies to the button before the play starts. The price is deducted
             // only when the flight completes, after the play call.
-            trans.DOMove(buttonReplay.transform.position, 0.3f).OnComplete(delegate {
-                transform.gameObject.SetActive(value: false);
-                Object.Destroy(trans.gameObject);
+            flyingDiamond.DOMove(buttonReplay.transform.position, 0.3f).OnComplete(delegate {
+                diamondAnimLayer.gameObject.SetActive(false);
+                Destroy(flyingDiamond.gameObject);
                 onClickButtonPlay();
                 Diamond.updateUserDiamond(-diamondPrice);
             });
