@@ -73,11 +73,11 @@ public class ChallengeHelper
         // If the stored date fails to parse, TryParse leaves DateTime.MinValue, so the elapsed
         // time becomes huge and the result clamps to 0.
         DateTime.TryParse(PlayerPrefs.GetString("caching_time_of_challenge_remaining"), out cacheDate);
-        long cachedRemaining = (long)(DateTime.Now - cacheDate).TotalSeconds;
+        long elapsedSeconds = (long)(DateTime.Now - cacheDate).TotalSeconds;
 
         // Example: 7200 cached seconds read 600 seconds later gives 6600; moving the device clock
         // shifts this result.
-        long remainingTime = cloudRemainingTime - cachedRemaining;
+        long remainingTime = cloudRemainingTime - elapsedSeconds;
         Debug.Log("cached remaining time: " + remainingTime);
         return remainingTime > 0 ? remainingTime : 0;
     }
@@ -247,9 +247,9 @@ public class ChallengeHelper
 
     public static long getClientOldChallengeId()
     {
-        long clientChallengeId = 0;
-        long.TryParse(PlayerPrefs.GetString("old_challenge_id"), out clientChallengeId);
-        return clientChallengeId;
+        long clientOldChallengeId = 0;
+        long.TryParse(PlayerPrefs.GetString("old_challenge_id"), out clientOldChallengeId);
+        return clientOldChallengeId;
     }
 
     /// <summary>
