@@ -25,12 +25,12 @@ public class ChallengeLeaderboardItem : MonoBehaviour
             focusBg.SetActive(true);
         }
 
-        string language = record.user.country;
+        string country = record.user.country;
         // "xx" is treated like an empty country, so no flag is loaded.
-        if (!string.IsNullOrEmpty(language) && !language.Equals("xx"))
+        if (!string.IsNullOrEmpty(country) && !country.Equals("xx"))
         {
-            string imageName = "flag_" + language + ".gif";
-            countryFlag.load(new NetworkImageData("http://flagpedia.net/data/flags/small/" + language + ".png", imageName, "language_icon/", null));
+            string imageName = "flag_" + country + ".gif";
+            countryFlag.load(new NetworkImageData("http://flagpedia.net/data/flags/small/" + country + ".png", imageName, "language_icon/", null));
         }
     }
 
