@@ -302,7 +302,7 @@ public class BallHelper
     /// <summary>
     /// Searches ballList, then eggList; returns null when neither has the id.
     /// </summary>
-    internal static BallData getPrefabNameById(int ballId)
+    internal static BallData getBallById(int ballId)
     {
         foreach (BallData ball in ballList)
         {

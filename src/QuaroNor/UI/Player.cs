@@ -24,7 +24,7 @@ namespace QuaroNor.UI
 
         void Start()
         {
-            BallData ballData = BallHelper.getPrefabNameById(GameManager.testBall ? GameManager.testBallID : BallHelper.getCurrentBallId());
+            BallData ballData = BallHelper.getBallById(GameManager.testBall ? GameManager.testBallID : BallHelper.getCurrentBallId());
             if (ballData != null)
             {
                 Instantiate(Resources.Load<GameObject>("balls/" + ballData.prefabName), ball, false).transform.SetAsFirstSibling();
