@@ -37,7 +37,6 @@ public class UnityAudio : SoundManagerImpl
             // Device songs are read from their own path as a file URL.
             if (songData.fromDevice)
             {
-                mp3Path = songData.mp3;
                 mp3Path = "file://" + mp3Path;
             }
             else
@@ -189,10 +188,9 @@ public class UnityAudio : SoundManagerImpl
         if (isLoaded)
         {
             didResetVolume = false;
-            float v = audioSource.volume;
 
             // The fade keeps running to its end but stops applying once volume is set by hand.
-            DOVirtual.Float(v, 0, time, delegate (float value) {
+            DOVirtual.Float(audioSource.volume, 0, time, delegate (float value) {
                 if (!didResetVolume) {
                     audioSource.volume = value;
                 }
@@ -214,7 +212,7 @@ public class UnityAudio : SoundManagerImpl
         if (isLoaded)
         {
             // Pitch is scaled directly, so 0.8 plays at 80 % speed and lower pitch.
-            audioSource.pitch = 1f * percent;
+            audioSource.pitch = percent;
         }
     }
 
