@@ -198,7 +198,7 @@ public class UnityAudio : SoundManagerImpl
         }
     }
 
-    public void resetVelocity()
+    public void resetVolume()
     {
         if (isLoaded)
         {
