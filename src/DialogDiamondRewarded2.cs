@@ -69,16 +69,16 @@ public class DialogDiamondRewarded2 : Dialog {
 		float animTime = 0.4f;
 		diamondGroup.DOScale(2, animTime);
 		diamondGroup.DOLocalMove(Vector3.zero, animTime).OnComplete(delegate { 
-			float cd = 0;
+			float countDelay = 0;
 			// The loop runs from the last child down, and each icon waits 0.2 s more than the one
 			// before it. Child 0 therefore lands last, and its callback destroys the group.
 			for (int i = diamondGroup.childCount-1; i>=0; i--) {
 				var _i = i;
                 Transform diamondIcon = diamondGroup.GetChild(i);
-				cd += 0.2f;
-				diamondIcon.DOScale(0.4f, animTime).SetEase(Ease.InExpo).SetDelay(cd);
-				diamondIcon.DOLocalMoveX(localPos.x/2, animTime).SetDelay(cd).SetEase(Ease.Linear);
-				diamondIcon.DOLocalMoveY(localPos.y/2, animTime).SetDelay(cd).OnComplete(delegate { 
+				countDelay += 0.2f;
+				diamondIcon.DOScale(0.4f, animTime).SetEase(Ease.InExpo).SetDelay(countDelay);
+				diamondIcon.DOLocalMoveX(localPos.x/2, animTime).SetDelay(countDelay).SetEase(Ease.Linear);
+				diamondIcon.DOLocalMoveY(localPos.y/2, animTime).SetDelay(countDelay).OnComplete(delegate { 
 					diamondIcon.GetComponent<Image>().DOFade(0, 0.2f);
 					if(_i == 0) {
 						originTarget.gameObject.SetActive(true);
