@@ -76,8 +76,8 @@ public class GiftBoxDetailScene : MonoBehaviour, BackPressListener
             return;
         }
 
-        string name = boxNames[boxClass];
-        title.text = name;
+        string boxName = boxNames[boxClass];
+        title.text = boxName;
 
         // The defaults are platinum's values. The branches below override them for golden and
         // silver.
@@ -110,9 +110,9 @@ public class GiftBoxDetailScene : MonoBehaviour, BackPressListener
             if (ball.ballClass == boxClass + 1) {
                 // Instances are added, never cleared, so calling setData twice duplicates the
                 // list.
-                GameObject iball = Instantiate(ballPrefab, listBalls);
-                iball.GetComponent<Image>().sprite = Resources.Load<Sprite>("balls/preview/" + ball.iconName);
-                iball.SetActive(true);
+                GameObject ballItem = Instantiate(ballPrefab, listBalls);
+                ballItem.GetComponent<Image>().sprite = Resources.Load<Sprite>("balls/preview/" + ball.iconName);
+                ballItem.SetActive(true);
             }
         }
     }
