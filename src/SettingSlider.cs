@@ -49,8 +49,8 @@ public class SettingSlider : MonoBehaviour, IPointerDownHandler, IDragHandler, I
 	public void  setValue (float value)
 	{
 		// Inverse of onSlide: 0 puts the handle on minPosition and 1 puts it on maxPosition.
-		var newfillWidth = value * (maxPosition.position.x - minPosition.position.x) + minPosition.position.x;
-		handle.position = new Vector2(newfillWidth, handle.position.y);
+		var newHandlePosX = value * (maxPosition.position.x - minPosition.position.x) + minPosition.position.x;
+		handle.position = new Vector2(newHandlePosX, handle.position.y);
 
 		var fillWidth = handle.localPosition.x + bg.rect.width / 2 + 50;
 		fill.sizeDelta = new Vector2(fillWidth, fill.sizeDelta.y);
