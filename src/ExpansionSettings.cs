@@ -160,11 +160,11 @@ public class ExpansionSettings : MonoBehaviour {
     }
 
     public void onDeltaTimeChanged () {
-        int val = dropdownDeltaTime.value;
-        PlayerPrefs.SetInt ("moving_delta_time", val);
+        int deltaTime = dropdownDeltaTime.value;
+        PlayerPrefs.SetInt ("moving_delta_time", deltaTime);
         if (GameSystem.instance != null) {
-            print ("game system delta time = " + val);
-            GameSystem.instance.deltaTime = val;
+            print ("game system delta time = " + deltaTime);
+            GameSystem.instance.deltaTime = deltaTime;
         }
     }
 
