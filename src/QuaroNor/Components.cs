@@ -72,13 +72,6 @@ namespace QuaroNor
     }
 
     /// <summary>
-    /// A button that grows to show more; the claim button of an achievement may carry one.
-    /// </summary>
-    public class ExpandableButton : MonoBehaviour
-    {
-    }
-
-    /// <summary>
     /// A ring that empties over maxLevel seconds, showing the seconds left, then calls back.
     /// </summary>
     public class CircleProgressBarSmooth : MonoBehaviour
