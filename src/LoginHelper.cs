@@ -156,17 +156,17 @@ public class LoginHelper
             // listener set.
             switch (code)
             {
-                case 201:
+                case ParseClient.CODE_PARSE_FIRST_LOGIN:
                     Songbook.reloadSongList();
                     invokeCallback();
                     GameSystem.instance.StartCoroutine(showRewardForFirstLogin());
                     break;
-                case 200:
-                case 250:
+                case ParseClient.CODE_PARSE_CLOUD_SUCCESS:
+                case ParseClient.CODE_ACCEPTED_LOGIN:
                     Songbook.reloadSongList();
                     invokeCallback();
                     break;
-                case 140:
+                case ParseClient.CODE_DENIED_LOGIN:
                     if ("Google".Equals(providerId))
                     {
                         GoogleSignInManager.getInstance().signOut();
@@ -178,7 +178,7 @@ public class LoginHelper
                     }
                     invokeCallback();
                     break;
-                case 141:
+                case ParseClient.CODE_PARSE_CLOUD_ERROR:
                     invokeCallback();
                     break;
             }
