@@ -206,7 +206,7 @@ public class ParseClient
             {
                 onComplete();
                 var dict = JsonReader.Deserialize<Dictionary<string, Record>>(response);
-                Record record = (Record)dict["result"];
+                Record record = dict["result"];
                 if (record.stars > stars || record.score > score)
                 {
                     Score.deleteCacheOfFriendRank(record.songId);
@@ -279,7 +279,7 @@ public class ParseClient
             try
             {
                 var dict = JsonReader.Deserialize<Dictionary<string, ParseUser>>(response);
-                var user = (ParseUser)dict["result"];
+                var user = dict["result"];
                 int diamondsFromServer = user.diamonds;
                 Log("updateUserDiamond: diamond from server = " + diamondsFromServer);
                 if (diamondsFromServer != User.main.diamonds)
@@ -363,7 +363,7 @@ public class ParseClient
             {
                 onComplete();
                 var dict = JsonReader.Deserialize<Dictionary<string, ParseUser>>(response);
-                var user = (ParseUser)dict["result"];
+                var user = dict["result"];
                 List<int> purchasedBallsFromServer = user.purchasedBalls;
                 Log("addPurchasedBall: purchasedBalls from server = " + Utils.stringify(purchasedBallsFromServer));
                 
@@ -424,7 +424,7 @@ public class ParseClient
             {
                 onComplete();
                 var dict = JsonReader.Deserialize<Dictionary<string, ParseUser>>(response);
-                var user = (ParseUser)dict["result"];
+                var user = dict["result"];
                 List<string> unlockedSongsFromServer = user.unlockedSongs;
                 Log("addUnlockedSong: unlockedSongs from server = " + Utils.stringify(unlockedSongsFromServer));
 
@@ -461,7 +461,7 @@ public class ParseClient
                 onComplete();
                 Log("updateUserAchievement: " + response);
                 var dict = JsonReader.Deserialize<Dictionary<string, ParseUser>>(response);
-                var user = (ParseUser)dict["result"];
+                var user = dict["result"];
                 Dictionary<string, AchievementStatus> achievementsFromServer = user.achievements;
                 foreach (string key in achievementsFromServer.Keys)
                 {
@@ -818,7 +818,7 @@ public class ParseClient
         ParseConnection.sendRequest("getChallengeRemainingTime", (Dictionary<string, string>)null).OnSuccess(response =>
         {
             var dict = JsonReader.Deserialize<Dictionary<string, ChallengeRemainingTime>>(response);
-            var remainingTimeObj = (ChallengeRemainingTime)dict["result"];
+            var remainingTimeObj = dict["result"];
             if (remainingTimeObj.remainingTime == -1)
             {
                 ChallengeHelper.syncChallengeCaches(remainingTimeObj.challengeId, remainingTimeObj.oldChallengeId);
@@ -853,7 +853,7 @@ public class ParseClient
             {
                 onComplete();
                 var dict = JsonReader.Deserialize<Dictionary<string, ChallengeData>>(response);
-                var challengeData = (ChallengeData)dict["result"];
+                var challengeData = dict["result"];
                 if (challengeData.challengeId != 0)
                 {
                     Debug.Log("get challenge data success: ");
@@ -891,7 +891,7 @@ public class ParseClient
             {
                 onComplete();
                 var dict = JsonReader.Deserialize<Dictionary<string, ChallengeData>>(response);
-                var challengeData = (ChallengeData)dict["result"];
+                var challengeData = dict["result"];
                 if (challengeData.challengeId != 0)
                 {
                     Debug.Log("getChallengeDataOldBeforeNew success: ");
@@ -994,7 +994,7 @@ public class ParseClient
             {
                 onComplete();
                 var dict = JsonReader.Deserialize<Dictionary<string, UpdateChallengeRecordResponse>>(response);
-                var res = (UpdateChallengeRecordResponse)dict["result"];
+                var res = dict["result"];
                 if (res.records != null && res.records.Count > 0)
                 {
                     ChallengeHelper.cacheChallengeRecords(res.records);
@@ -1013,7 +1013,7 @@ public class ParseClient
         ParseConnection.sendRequest("setClaimedToRecord", "uid", User.main.id, "challengeId", challengeId).OnSuccess(response =>
         {
             var dict = JsonReader.Deserialize<Dictionary<string, ChallengeData>>(response);
-            var challengeData = (ChallengeData)dict["result"];
+            var challengeData = dict["result"];
             if (challengeData.challengeId != 0)
             {
                 Debug.Log("setClaimedToRecord success: ");
