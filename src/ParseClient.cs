@@ -484,7 +484,7 @@ public class ParseClient
         public string uid;
     }
 
-    private class AchievementRequest2
+    private class AchievementProgressRequest
     {
         public class Achievement
         {
@@ -503,12 +503,12 @@ public class ParseClient
         }
         var delegateAction = new DelegateAction().delegateStart((Action onComplete) =>
         {
-            var req = new AchievementRequest2();
+            var req = new AchievementProgressRequest();
             req.uid = User.main.id;
-            req.achievements = new List<AchievementRequest2.Achievement>();
+            req.achievements = new List<AchievementProgressRequest.Achievement>();
             foreach (string key in sendingAchievements.Keys)
             {
-                AchievementRequest2.Achievement item = new AchievementRequest2.Achievement();
+                AchievementProgressRequest.Achievement item = new AchievementProgressRequest.Achievement();
                 item.id = key;
                 item.progress = sendingAchievements[key];
                 req.achievements.Add(item);
