@@ -41,9 +41,9 @@ public class ParseClient
                 return;
             }
         }
-        string eval = userParams.ContainsKey("email") ? userParams["email"] : userParams["providerId"] + userParams["providerUid"];
-        string username = Utils.Md5Sum("ruby_u_" + eval);
-        string password = Utils.Md5Sum("ruby_p_" + eval);
+        string accountKey = userParams.ContainsKey("email") ? userParams["email"] : userParams["providerId"] + userParams["providerUid"];
+        string username = Utils.Md5Sum("ruby_u_" + accountKey);
+        string password = Utils.Md5Sum("ruby_p_" + accountKey);
         userParams.Add("username", username);
         userParams.Add("password", password);
         userParams.Add("diamonds", User.main.diamonds.ToString());
