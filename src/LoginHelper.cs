@@ -49,7 +49,7 @@ public class LoginHelper
     /// Faulted and canceled sign-ins both end in onLoginFailed with an empty message, so the user
     /// sees the localized network error.
     /// </summary>
-    private static Action<Task<Google.GoogleSignInUser>> singInGoogleCallback = delegate (Task<Google.GoogleSignInUser> task) {
+    private static Action<Task<Google.GoogleSignInUser>> signInGoogleCallback = delegate (Task<Google.GoogleSignInUser> task) {
         if (task.IsFaulted)
         {
             using (IEnumerator<Exception> enumerator = task.Exception.InnerExceptions.GetEnumerator())
@@ -109,7 +109,7 @@ public class LoginHelper
             }
             else
             {
-                GoogleSignInManager.getInstance().signIn(singInGoogleCallback);
+                GoogleSignInManager.getInstance().signIn(signInGoogleCallback);
             }
             SoundManager.playSoundOnClick();
         }
@@ -195,16 +195,16 @@ public class LoginHelper
         SceneManager.LoadSceneAsync("TwistTheBall-PlatformJumper/Scene/FirstLoginReward", LoadSceneMode.Additive);
     }
 
-    private static void onLoginFailed(string mss = "")
+    private static void onLoginFailed(string message = "")
     {
         // The listener is released before the error dialog is shown.
         invokeCallback();
         GameSystem.showIndicator(false, true);
-        if (string.IsNullOrEmpty(mss))
+        if (string.IsNullOrEmpty(message))
         {
-            mss = LeanLocalization.GetTranslationText("network_error_msg");
+            message = LeanLocalization.GetTranslationText("network_error_msg");
         }
-        DialogUtil.showDialogConfirm(LeanLocalization.GetTranslationText("error"), mss, 
+        DialogUtil.showDialogConfirm(LeanLocalization.GetTranslationText("error"), message, 
             LeanLocalization.GetTranslationText("ok"));
     }
 
