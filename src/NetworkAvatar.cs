@@ -82,8 +82,8 @@ public class NetworkAvatar : MonoBehaviour {
 		try {
 			// Parsing or a missing field throws into the catch, which reports null, so
 			// onUrlFetched is called exactly once either way.
-			GoogleApiResponse apu_result = JsonReader.Deserialize<GoogleApiResponse>(www.text);
-			string rawUrl = findGoogleAvatarUrl(apu_result);
+			GoogleApiResponse apiResponse = JsonReader.Deserialize<GoogleApiResponse>(www.text);
+			string rawUrl = findGoogleAvatarUrl(apiResponse);
 			if (!string.IsNullOrEmpty(rawUrl)) {
 				// Asks for the 120-pixel size by replacing the "s100" size token in the returned
 				// URL.
