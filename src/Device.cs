@@ -56,7 +56,6 @@ public class Device : MonoBehaviour {
         float ratioY = sizeDelta.y/ Screen.height;
         // Subtracting half the canvas size moves the origin from the bottom-left screen corner to
         // the canvas centre.
-        Vector2 localPoint = new Vector2(screenPoint.x*ratioX - sizeDelta.x/2, screenPoint.y*ratioY- sizeDelta.y /2);
-        return localPoint;
+        return new Vector2(screenPoint.x*ratioX - sizeDelta.x/2, screenPoint.y*ratioY- sizeDelta.y /2);
     }
 }
