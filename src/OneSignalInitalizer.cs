@@ -4,7 +4,7 @@ using QuaroNor;
 public class OneSignalInitalizer : MonoBehaviour
 {
     private static OneSignal.NotificationOpened
-      DELEGATE_HandleNotificationOpened = delegate (OSNotificationOpenedResult result) {
+      onNotificationOpened = delegate (OSNotificationOpenedResult result) {
         OSNotificationPayload payload = result.notification.payload;
         Dictionary<string, object> additionalData = payload.additionalData;
         string body = payload.body;
@@ -18,7 +18,7 @@ public class OneSignalInitalizer : MonoBehaviour
     void Start()
     {
         OneSignal.StartInit("YOUR_ONESIGNAL_APP_ID")
-          .HandleNotificationOpened(DELEGATE_HandleNotificationOpened)
+          .HandleNotificationOpened(onNotificationOpened)
           .EndInit();
 
         // Notifications arriving while the app is in the foreground are still shown as system
