@@ -13,7 +13,7 @@ namespace TapBattle.Networking
     {
         public OnSuccess onSuccess;
         public OnError onError;
-        public Action DLG_OnError;
+        public Action onErrorAction;
         public Response OnSuccess(OnSuccess onSuccess)
         {
             this.onSuccess = onSuccess;
@@ -28,7 +28,7 @@ namespace TapBattle.Networking
 
         public Response OnError(Action onError)
         {
-            this.DLG_OnError = onError;
+            this.onErrorAction = onError;
             return this;
         }
     }
@@ -67,9 +67,9 @@ namespace TapBattle.Networking
                 }
                 
 
-                if(response.DLG_OnError != null)
+                if(response.onErrorAction != null)
                 {
-                    response.DLG_OnError();
+                    response.onErrorAction();
                 }
                 
             }
