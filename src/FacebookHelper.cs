@@ -6,11 +6,6 @@ using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 public class FacebookHelper
 {
-	/// <summary>
-	/// This static field is never read or written here.
-	/// </summary>
-	static FacebookDelegate<IAppRequestResult> ago;
-
 	private static void Log(object message) {
 		Utils.Log ("FacebookHelper", message);
 	}
